@@ -1,0 +1,10 @@
+using Mirror;
+using UnityEngine;
+using UnityEngine.AI;
+
+/// <summary>
+/// Adds nothing to CharacterControl.
+/// </summary>
+public class Blacksmith : CharacterControl
+{
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Carried good with only the base pickup, put and repair behaviour.
+/// </summary>
+public class ForgeHammer : ProductionGood
+{
+}
