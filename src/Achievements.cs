@@ -31,5 +31,7 @@ public enum Achievements {
 
     Kill_1000_minions,
     Buy_one_object,
-    Create_3_cavalaries_in_a_row
+    Create_3_cavalaries_in_a_row,
+    Blacksmith = Kill_100_minion_equiped_diamond_armor,
+    MonsterHunter = Kill_500_minions
 }

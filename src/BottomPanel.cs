@@ -173,7 +173,7 @@ public class BottomPanel : UIWindow
     public void SetTranslation(TextMeshProUGUI textItem, int key)
     {
         var translationKey = "key_" + key;
-        var (str, font) = Singleton<LocalizationHelper>.Instance.GetTranslation(translationKey);
+        var (str, font) = Singleton<LocalizationHelper>.Instance.GetTranslation(translationKey, FontType.Default);
         // An empty translation leaves the previous text in place.
         if (!string.IsNullOrEmpty(str))
         {

@@ -133,7 +133,7 @@ public class CPUGameHelper : Singleton<CPUGameHelper>
                                         DOVirtual.DelayedCall(1, ()=> {
                                             if(step.SHIELD > -1)
                                             {
-                                                unit.Helper.Wear(XItemTypes.Shield, step.SHIELD);
+                                                unit.Helper.Wear(XItemTypes.Shield, step.SHIELD, null);
                                             }
                                         });
                                     });
@@ -150,7 +150,7 @@ public class CPUGameHelper : Singleton<CPUGameHelper>
                         DOVirtual.DelayedCall(1, ()=> {
                             if(step.ARBALET > -1)
                             {
-                                unit.Helper.Wear(XItemTypes.Arbalet, step.ARBALET);
+                                unit.Helper.Wear(XItemTypes.Arbalet, step.ARBALET, null);
                             }
 
                         });
@@ -170,7 +170,7 @@ public class CPUGameHelper : Singleton<CPUGameHelper>
                                         DOVirtual.DelayedCall(1, ()=> {
                                             if(step.VEHICLE > -1)
                                             {
-                                                unit.Helper.Wear(XItemTypes.Horse, step.VEHICLE);
+                                                unit.Helper.Wear(XItemTypes.Horse, step.VEHICLE, null);
                                             }
 
                                         });

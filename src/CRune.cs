@@ -69,7 +69,7 @@ public class CRune : MonoBehaviour,IPointerEnterHandler,IPointerExitHandler
              Description = global::JallaRia.Utils.GetTranslation(Data);
              
             _toolTip.transform.position = transform.position + new Vector3(1, 1);
-            var font = Singleton<LocalizationHelper>.Instance?.GetFont();
+            var font = Singleton<LocalizationHelper>.Instance?.GetFont(FontType.Default);
             _toolTip.SetText(Description,font);
             _toolTip.gameObject.SetActive(true);
         }

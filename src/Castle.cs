@@ -16,27 +16,34 @@ public class Castle : NetworkBehaviour
 
     [SyncVar(hook = nameof(HandleCoin))]
     public int Coin;
+    public int NetworkCoin { get => Coin; set { var old = Coin; Coin = value; if (old != value) HandleCoin(old, value); } }
 
     [SyncVar]
     public float MaxHealth;
+    public float NetworkMaxHealth { get => MaxHealth; set => MaxHealth = value; }
 
     [SyncVar]
     public int Team;
+    public int NetworkTeam { get => Team; set => Team = value; }
 
     [SyncVar(hook = nameof(HandleHealth))]
     public float Health;
+    public float NetworkHealth { get => Health; set { var old = Health; Health = value; if (old != value) HandleHealth(old, value); } }
 
     [SyncVar(hook = nameof(HandleCoolDown))]
     public int CoolDownTime;
+    public int NetworkCoolDownTime { get => CoolDownTime; set { var old = CoolDownTime; CoolDownTime = value; if (old != value) HandleCoolDown(old, value); } }
 
     [SyncVar]
     public bool CoolDownIsEnded;
+    public bool NetworkCoolDownIsEnded { get => CoolDownIsEnded; set => CoolDownIsEnded = value; }
 
     [SyncVar]
     public bool IsCpu;
 
     [SyncVar]
     public bool IsTwitchConnected;
+    public bool NetworkIsTwitchConnected { get => IsTwitchConnected; set => IsTwitchConnected = value; }
 
     public Transform BallistaDefaultTarget;
 
@@ -78,6 +85,7 @@ public class Castle : NetworkBehaviour
 
     [SyncVar]
     public bool GatesAreActive;
+    public bool NetworkGatesAreActive { get => GatesAreActive; set => GatesAreActive = value; }
 
     public Player RepairingBy;
 
@@ -612,7 +620,7 @@ public class Castle : NetworkBehaviour
         if (!IsDead)
         {
             OnCastleDeath(this.Team);
-            EventManager.FireLocal(LocalActionTypes.GameEnded, this.Team);
+            EventManager.FireLocal<int>(LocalActionTypes.GameEnded, this.Team);
         }
     }
 
@@ -627,7 +635,7 @@ public class Castle : NetworkBehaviour
     [ClientRpc]
     public void OnCastleDeath(int team)
     {
-        EventManager.FireLocal(LocalActionTypes.GameEnded, team);
+        EventManager.FireLocal<int>(LocalActionTypes.GameEnded, team);
     }
 
     [ClientRpc]
@@ -717,7 +725,7 @@ public class Castle : NetworkBehaviour
             //TUTORIAL
             if (Singleton<CPlayerHelper>.Instance.Game.GameType == GameTypes.Tutorial)
             {
-                EventManager.FireLocal(InteractionType.AssignSoldier, TutorialAction.Create(InteractionType.AssignSoldier, "", null, type));
+                EventManager.FireLocal<TutorialAction>(InteractionType.AssignSoldier, TutorialAction.Create(InteractionType.AssignSoldier, "", null, type));
             }
         }
     }
@@ -900,7 +908,7 @@ public class Castle : NetworkBehaviour
             return;
         }
 
-        EventManager.FireLocal(LocalActionTypes.StartMove, PlayerAction.Create(o, null, playerId, team, null));
+        EventManager.FireLocal<PlayerAction>(LocalActionTypes.StartMove, PlayerAction.Create(o, null, playerId, team, null));
     }
 
     [ClientRpc]
@@ -912,13 +920,13 @@ public class Castle : NetworkBehaviour
             return;
         }
 
-        EventManager.FireLocal(LocalActionTypes.EndMove, PlayerAction.Create(o, null, playerId, team, isCancel));
+        EventManager.FireLocal<PlayerAction>(LocalActionTypes.EndMove, PlayerAction.Create(o, null, playerId, team, isCancel));
 
         //TUTORIAL
         if (Singleton<CPlayerHelper>.Instance.Game.GameType == GameTypes.Tutorial)
         {
-            EventManager.FireLocal(InteractionType.Move, TutorialAction.Create(InteractionType.Move, o , null, UnitTypes.Unsetted));
-            EventManager.FireLocal(InteractionType.BuyPlace, TutorialAction.Create(InteractionType.BuyPlace, o, null, UnitTypes.Unsetted));
+            EventManager.FireLocal<TutorialAction>(InteractionType.Move, TutorialAction.Create(InteractionType.Move, o , null, UnitTypes.Unsetted));
+            EventManager.FireLocal<TutorialAction>(InteractionType.BuyPlace, TutorialAction.Create(InteractionType.BuyPlace, o, null, UnitTypes.Unsetted));
         }
     }
 
@@ -931,11 +939,11 @@ public class Castle : NetworkBehaviour
             return;
         }
 
-        EventManager.FireLocal(LocalActionTypes.PickItem, PlayerAction.Create(o, po, playerId, team, null));
+        EventManager.FireLocal<PlayerAction>(LocalActionTypes.PickItem, PlayerAction.Create(o, po, playerId, team, null));
 
         if (Singleton<CPlayerHelper>.Instance.Game.GameType == GameTypes.Tutorial)
         {
-            EventManager.FireLocal(InteractionType.Pick, TutorialAction.Create(InteractionType.Pick, o, po, UnitTypes.Unsetted));
+            EventManager.FireLocal<TutorialAction>(InteractionType.Pick, TutorialAction.Create(InteractionType.Pick, o, po, UnitTypes.Unsetted));
         }
     }
 
@@ -948,10 +956,10 @@ public class Castle : NetworkBehaviour
             return;
         }
 
-        EventManager.FireLocal(LocalActionTypes.PutItem, PlayerAction.Create(o, po, playerId, team, null));
+        EventManager.FireLocal<PlayerAction>(LocalActionTypes.PutItem, PlayerAction.Create(o, po, playerId, team, null));
         if(Singleton<CPlayerHelper>.Instance.Game.GameType == GameTypes.Tutorial)
         {
-            EventManager.FireLocal(InteractionType.Put, TutorialAction.Create(InteractionType.Put, o, po, UnitTypes.Unsetted));
+            EventManager.FireLocal<TutorialAction>(InteractionType.Put, TutorialAction.Create(InteractionType.Put, o, po, UnitTypes.Unsetted));
         }
     }
 
@@ -964,7 +972,7 @@ public class Castle : NetworkBehaviour
             return;
         }
 
-        EventManager.FireLocal(LocalActionTypes.MinionWear, PlayerAction.Create(null, null, playerId, team, null));
+        EventManager.FireLocal<PlayerAction>(LocalActionTypes.MinionWear, PlayerAction.Create(null, null, playerId, team, null));
     }
     #endregion
 }

@@ -115,7 +115,7 @@ public class CastleManager : MonoBehaviour
             // The trade-completed event fires before the character's own EndMove handling, so
             // listeners see the trade first.
             ObjectTradeOrder orderTradeData = new ObjectTradeOrder(action.Co.Type, action.Team, action.PlayerId);
-            EventManager.FireLocal(LocalActionTypes.CastleObjectTradeCompleted, orderTradeData);
+            EventManager.FireLocal<ObjectTradeOrder>(LocalActionTypes.CastleObjectTradeCompleted, orderTradeData);
             // character is already known to be non-null here, so the null check in this call never
             // matters.
             character?.CH.EndMove(action);
@@ -319,11 +319,11 @@ public class CastleManager : MonoBehaviour
             co.ItemObj.OnItemSold();
             co.ItemObj.PlaySellSFX();
             ObjectTradeOrder orderTradeData = new ObjectTradeOrder(action.Co.Type, action.Team, action.PlayerId, action.Co.AssetId);
-            EventManager.FireLocal(LocalActionTypes.CastleObjectTradeCompleted, orderTradeData);
+            EventManager.FireLocal<ObjectTradeOrder>(LocalActionTypes.CastleObjectTradeCompleted, orderTradeData);
             // Tutorial games also get a Sell interaction so the tutorial can advance.
             if (Singleton<CPlayerHelper>.Instance.Game.GameType == GameTypes.Tutorial)
             {
-                EventManager.FireLocal(InteractionType.Sell,TutorialAction.Create(InteractionType.Sell,action.Co.AssetId));
+                EventManager.FireLocal<TutorialAction>(InteractionType.Sell,TutorialAction.Create(InteractionType.Sell,action.Co.AssetId));
             }
             // Busy is cleared only after every sell event has fired.
             character.Busy = false;
@@ -361,7 +361,7 @@ public class CastleManager : MonoBehaviour
         if(character != null) {
             // Unlike the sell path, this order carries no AssetId.
             ObjectTradeOrder orderTradeData = new ObjectTradeOrder(action.Co.Type, action.Team, action.PlayerId);
-            EventManager.FireLocal(LocalActionTypes.CastleObjectTradeCompleted, orderTradeData);
+            EventManager.FireLocal<ObjectTradeOrder>(LocalActionTypes.CastleObjectTradeCompleted, orderTradeData);
             CastleObject co = COHelper.Get(action.Co.AssetId);
             // The object is tied to the buyer's team castle, not to this manager's castle.
             var castle = CTeamHelper.GetTeamCastle(character.Player.Team);

@@ -13,6 +13,7 @@ public class CastleObject : NetworkBehaviour
     [SyncVar] public XItemTypes Type;
     [SyncVar(hook = nameof(HandleLevel))] public int Level;
     [SyncVar] public int Capacity;
+    public int NetworkCapacity { get => Capacity; set => Capacity = value; }
     [SyncVar] public bool IsInteractable;
     [SyncVar] public bool Purchasable;
     [SyncVar] public bool IsMoveable;
@@ -25,20 +26,25 @@ public class CastleObject : NetworkBehaviour
     [SyncVar] public bool IsPickable;
     [SyncVar] public bool IsNonfunctional;
     [SyncVar] public float InteractionTime;
+    public float NetworkInteractionTime { get => InteractionTime; set => InteractionTime = value; }
     [SyncVar] public float BurnTime;
     [SyncVar] public bool ForceShownIndicator;
     [SyncVar] public IndicatorType IndicatorType;
     [SyncVar] public bool HasProcess;
     [SyncVar] public CastleObjectProcess Process;
     [SyncVar(hook = nameof(HandleWork))] public bool IsWorking;
+    public bool NetworkIsWorking { get => IsWorking; set { var old = IsWorking; IsWorking = value; if (old != value) HandleWork(old, value); } }
     [SyncVar] public bool IsBusy;
+    public bool NetworkIsBusy { get => IsBusy; set => IsBusy = value; }
     [SyncVar] public string Name;
     [SyncVar] public bool Moving;
+    public bool NetworkMoving { get => Moving; set => Moving = value; }
     [SyncVar] public bool Upgrading;
     [SyncVar] public bool Selling;
     [SyncVar] public float Price;
     [SyncVar] public int Index;
     [SyncVar] public int SiegeWeaponCount;
+    public int NetworkSiegeWeaponCount { get => SiegeWeaponCount; set => SiegeWeaponCount = value; }
 
     public readonly SyncDictionary<string, XItem> StoredObjects = new SyncDictionary<string, XItem>();
     public LocalStorage LocalObjects = new LocalStorage();
@@ -63,12 +69,12 @@ public class CastleObject : NetworkBehaviour
         if (good.CurrentState != ProductionGoodState.Broken)
         {
             var response = GameResponse.Ok("your " + good.ResourceName + " process completed");
-            EventManager.FireLocal(LocalActionTypes.Success, response);
+            EventManager.FireLocal<GameResponse>(LocalActionTypes.Success, response);
         }
         else
         {
             var response = GameResponse.Error("your " + good.ResourceName + " broken");
-            EventManager.FireLocal(LocalActionTypes.Error, response);
+            EventManager.FireLocal<GameResponse>(LocalActionTypes.Error, response);
         }
     }
 
@@ -106,7 +112,7 @@ public class CastleObject : NetworkBehaviour
 
         // The cost is read at the current Level, before the increment, so it is the price of
         // moving from this level to the next.
-        var currentLevelCost = GameScenario.GetObjectDecleration(Type).Upgrades[Level].UpgradeCost;
+        var currentLevelCost = GameScenario.GetObjectDecleration(Type, Team).Upgrades[Level].UpgradeCost;
 
         // On insufficient funds the flags are cleared and the coroutine ends without changing
         // Level or spending anything.
@@ -718,7 +724,7 @@ public class CastleObject : NetworkBehaviour
         }
 
         var action = PlayerAction.Create(assetId, null, playerId, team, null);
-        EventManager.FireLocal(LocalActionTypes.StartProcess, action);
+        EventManager.FireLocal<PlayerAction>(LocalActionTypes.StartProcess, action);
     }
 
     [ClientRpc]
@@ -740,7 +746,7 @@ public class CastleObject : NetworkBehaviour
   
         LocalObjects.Objects.First().Obj.SetActive(true);
         var action = PlayerAction.Create(assetId, null, playerId, team, null);
-        EventManager.FireLocal(LocalActionTypes.EndProcess, action);
+        EventManager.FireLocal<PlayerAction>(LocalActionTypes.EndProcess, action);
     }
 
     /// <summary>

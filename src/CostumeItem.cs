@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -77,7 +78,7 @@ public class CostumeItem : UIItem
     {
         var translationKey = "key_" + key;
 
-        var (str, font) = Singleton<LocalizationHelper>.Instance.GetTranslation(translationKey);
+        var (str, font) = Singleton<LocalizationHelper>.Instance.GetTranslation(translationKey, FontType.Default);
         if (!string.IsNullOrEmpty(str))
         {
             textItem.SetTextContent(font, str);

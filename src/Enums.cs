@@ -149,7 +149,7 @@ public enum ApiType {Development, Beta, Production }
 /// If you want to create an enum, make sure that there is no other enum in the project with the same name.
 /// </summary>
 public enum ObjectProperty {Health, MoveSpeed, Capacity, AttackSpeed, Damage, Range, PowerUp, Price,UpgradeCost, InteractionTime, ActiveIncome, PassiveIncome }
-public enum PlayerType { Unsetted, Engineer, Blacksmith, Armorer, Commander }
+public enum PlayerType { Unsetted, Engineer, Blacksmith, Armorer, Commander, None = Unsetted, Invalid = Unsetted }
 public enum GameTypes {PVP, PVE, Tutorial, Private}
 public enum ProductionType { None, Processing, Burning, Cooling,Forging, Repairing, Building}
 /// <summary>
@@ -161,7 +161,8 @@ public enum XItemTypes {
     OreSource, Ore, Trash, Horse, Rubbish, DisposeLever, Ladder, Ballista, Arbalet,
     Sword,Shield,Armor, Tent, EmptyBench, ShieldMold, SwordMold, ArbaletMold, CastleWall, Castle,
     Stable, ArbaletRack, ShieldRack, SwordRack, ArmorRack, ForgeHammerContainer, RepairHammerContainer,
-    BallistaHead, Infantry, Archer, Cavalry, SiegeWeapon, Player, AllObjects, Commander, Engineer, Blacksmith, Armorer, SurrenderFlag, TorcheSource, Torche
+    BallistaHead, Infantry, Archer, Cavalry, SiegeWeapon, Player, AllObjects, Commander, Engineer, Blacksmith, Armorer, SurrenderFlag, TorcheSource, Torche,
+    StabilityRing, BowMold, WallMold, StackedSmallParts, StackedMediumParts, AnvilCradle, MachineHammer, None = Unsetted
 }
 /// <summary>
 /// Order differs from UnitTypes, where Unsetted is 0 and Infantry is 1, so the two cannot be cast
@@ -169,13 +170,13 @@ public enum XItemTypes {
 /// </summary>
 public enum MinionTypes { Cavalry, Archer, Infantry, SiegeWeapon}
 public enum ActiveObjectTypes {
-     None, CastleObject, Minion, Wall, Player
+     None, CastleObject, Minion, Wall, Player, PickUp
 }
 /// <summary>
 /// None is -1 so that the first real step starts at 0, with SecondStart and SecondEnd following as
 /// 1 and 2.
 /// </summary>
-public enum IAT { None = -1, First = 0, SecondStart=1, SecondEnd=2,Cancel=3}
+public enum IAT { None = -1, First = 0, SecondStart=1, SecondEnd=2,Cancel=3, Complete=4}
 public enum UnitState {
     Unsetted, Marching,Spotted,Engaged,Attacking, Idle, Moving, Dead, Exit, Ready, ExplodeDead
 }
@@ -183,7 +184,7 @@ public enum UnitState {
 /// Implicit values follow declaration order, so new requests belong at the end after Dance.
 /// </summary>
 public enum RequestType { Move, Interact, Upgrade, Sell, Put, Pick, Repair, Climb, WearMinion, Drop, EndInteract,EndRepair, StartUpgrade, CancelUpgrade, CancelSell, Buy, CancelDrop, AssignMinion, Slap, PassItem, 
-    SurrenderAttempt, EndClimb, Dance}
+    SurrenderAttempt, EndClimb, Dance, Movement = Move}
 
 public enum UIPosition {Up,Down,Left,Right, TopLeft, TopRight, BottomLeft, BottomRight,Center}
 public enum WaypointType {Spawn,Slot,Wear,Exit, Unsetted, SiegeWeapon}
@@ -220,9 +221,9 @@ public enum Theme { Default, Viking, Egypt}
 public enum CPUGameType { OneVsCpu, FourVsCpu}
 public enum QualityLevels {Low, Medium, High}
 public enum GateType {Battle, Castle, Economy, Production}
-public enum RoomStatus { WAITING, LOOKING_FOR_GAME, PLAYING}
+public enum RoomStatus { WAITING, LOOKING_FOR_GAME, PLAYING, InGame = PLAYING}
 public enum MessageType { Success, Error, Info}
-public enum LobbyActionType {Connect, Disconnect, ChangeType}
+public enum LobbyActionType {Connect, Disconnect, ChangeType, Join = Connect}
 public enum ItemActionType { None,Upgrade, Sell}
 /// <summary>
 /// Members are numbered by position; None is 0, so an unassigned key defaults to no sound.
@@ -233,7 +234,8 @@ public enum AudioKey {
     SwordAttack2, SwordAttack3, Pickup, Put, Carry, Drop, CastleDoorOpen,
     CastleDoorClose,Upgrade,LeverPull, Interact, HammerHit, BallistaFire, MinionDamage,
     OreMelt, HorseSigh, Repair, OvenPut,MinionReady, MinionDress, CastleDamage, InGameMusicT1, InGameMusicT2, InGameMusicT3,
-    MenuMusic,CameraWoosh, Win, Lose, TrashEmpty, PGBreak,MinionWrongPut,MinionCry, CommanderDeath, Buy, Sell, Click, ClickBack, AddSoldierToQueue, Error
+    MenuMusic,CameraWoosh, Win, Lose, TrashEmpty, PGBreak,MinionWrongPut,MinionCry, CommanderDeath, Buy, Sell, Click, ClickBack, AddSoldierToQueue, Error,
+    WearSuccess = MinionDress, WearFailed = MinionWrongPut
 }
 public enum MixerKeys {MusicMixerKey, SFXMixerKey, CastleSFXMixerKey, WarSceneSFXMixerKey, UIMixerKey, EnemyCastleMixerKey}
 public enum DebugColors { Info,Warning, Error, Success}

@@ -182,7 +182,7 @@ public class GameNetworkManager : NetworkManager
 
             Singleton<WebApi>.Instance.ConnectToProxy(() =>
             {
-                Singleton<WebApi>.Instance.Send(Request.Create(ActionTypes.GetGameDetails, parameters));
+                Singleton<WebApi>.Instance.Send(Request.Create(ActionTypes.GetGameDetails, parameters, true));
             });
         }
 
@@ -297,7 +297,7 @@ public class GameNetworkManager : NetworkManager
                 //server, send request to get game settings
                 Singleton<WebApi>.Instance.ConnectToProxy(() =>
                 {
-                    Singleton<WebApi>.Instance.Send(Request.Create(ActionTypes.GetGameDetails, parameters));
+                    Singleton<WebApi>.Instance.Send(Request.Create(ActionTypes.GetGameDetails, parameters, true));
 
                 });
 
@@ -423,7 +423,7 @@ public class GameNetworkManager : NetworkManager
             {"GAME_GUID",Instance.CurrentGame.GAME_GUID},
         };
 
-        Singleton<WebApi>.Instance.Send(Request.Create(ActionTypes.EndGame, parameters));
+        Singleton<WebApi>.Instance.Send(Request.Create(ActionTypes.EndGame, parameters, true));
     }
 
     IEnumerator<WaitForSeconds> CreateScene()

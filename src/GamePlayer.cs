@@ -104,7 +104,7 @@ public class GamePlayer : Player
                 }
             });
             
-            labelText = Singleton<UIManager>.Instance.MainPanel.SetNamePanel(NickName, transform);
+            labelText = Singleton<UIManager>.Instance.MainPanel.SetNamePanel(NickName, transform, false);
            
             Singleton<UIManager>.Instance.MainPanel.nameLabels.Add(PlayerId, labelText);
         }

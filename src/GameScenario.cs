@@ -29,10 +29,10 @@ public class GameScenario : Singleton<GameScenario>
         var baseValue = Singleton<GameScenario>.Instance.Game.PassiveIncome;
 
         var runeIncome =
-            Singleton<RuneHelper>.Instance.GetTotalForPlayers(team, ObjectProperty.Health, "PassiveIncome");
+            Singleton<RuneHelper>.Instance.GetTotalForPlayers(team, ObjectProperty.Health, "PassiveIncome", true);
         var gateIncome =
             Singleton<DesicionGatesHelper>.Instance.GetTotalForPlayers(team, ObjectProperty.Health,
-                "PassiveIncome");
+                "PassiveIncome", true);
 
         var income = baseValue * runeIncome * gateIncome;
         return System.Convert.ToInt32(income);
@@ -48,8 +48,8 @@ public class GameScenario : Singleton<GameScenario>
             currentType = XItemTypes.Commander;
             var playerHealth =
                 player.Health * Singleton<RuneHelper>.Instance.GetTotalForPlayers(team, ObjectProperty.Health,
-                    currentType) *
-                Singleton<DesicionGatesHelper>.Instance.GetTotalForPlayers(team, ObjectProperty.Health, currentType);
+                    currentType, true) *
+                Singleton<DesicionGatesHelper>.Instance.GetTotalForPlayers(team, ObjectProperty.Health, currentType, true);
             player.Health = playerHealth;
         }
         else if (type == PlayerType.Armorer)
@@ -67,8 +67,8 @@ public class GameScenario : Singleton<GameScenario>
         
         var moveSpeed =
             player.MoveSpeed * Singleton<RuneHelper>.Instance.GetTotalForPlayers(team, ObjectProperty.MoveSpeed,
-                currentType) *
-            Singleton<DesicionGatesHelper>.Instance.GetTotalForPlayers(team, ObjectProperty.MoveSpeed, currentType);
+                currentType, true) *
+            Singleton<DesicionGatesHelper>.Instance.GetTotalForPlayers(team, ObjectProperty.MoveSpeed, currentType, true);
         player.MoveSpeed = moveSpeed;
         return player;
     }
@@ -114,40 +114,40 @@ public class GameScenario : Singleton<GameScenario>
         }
         
         var price = unit.Price *
-                    Singleton<RuneHelper>.Instance.GetTotalForMinions(team, ObjectProperty.Price, objectType) *
+                    Singleton<RuneHelper>.Instance.GetTotalForMinions(team, ObjectProperty.Price, objectType, true) *
                     Singleton<DesicionGatesHelper>.Instance.GetTotalForMinions(team, ObjectProperty.Price,
-                        objectType);
+                        objectType, true);
         unit.Price = price;
 
         var health = unit.Health * Singleton<RuneHelper>.Instance.GetTotalForMinions(team, ObjectProperty.Health,
-                         objectType) *
+                         objectType, true) *
                      Singleton<DesicionGatesHelper>.Instance.GetTotalForMinions(team, ObjectProperty.Health,
-                         objectType);
+                         objectType, true);
         unit.Health = health;
 
         var attackSpeed =
             unit.AttackSpeed * Singleton<RuneHelper>.Instance.GetTotalForMinions(team, ObjectProperty.AttackSpeed,
-                objectType) *
+                objectType, true) *
             Singleton<DesicionGatesHelper>.Instance.GetTotalForMinions(team, ObjectProperty.AttackSpeed,
-                objectType);
+                objectType, true);
         unit.AttackSpeed = attackSpeed;
         var range = unit.Range * Singleton<RuneHelper>.Instance.GetTotalForMinions(team, ObjectProperty.Range,
-            objectType) *
+            objectType, true) *
                     Singleton<DesicionGatesHelper>.Instance.GetTotalForMinions(team, ObjectProperty.Range,
-                        objectType);
+                        objectType, true);
         unit.Range = range;
 
         var moveSpeed = unit.MoveSpeed *
                         Singleton<RuneHelper>.Instance.GetTotalForMinions(team, ObjectProperty.MoveSpeed,
-                            objectType) *
+                            objectType, true) *
                         Singleton<DesicionGatesHelper>.Instance.GetTotalForMinions(team, ObjectProperty.MoveSpeed,
-                            objectType);
+                            objectType, true);
         unit.MoveSpeed = moveSpeed;
 
         var damage = unit.Damage * Singleton<RuneHelper>.Instance.GetTotalForMinions(team, ObjectProperty.Damage,
-                         objectType) *
+                         objectType, true) *
                      Singleton<DesicionGatesHelper>.Instance.GetTotalForMinions(team, ObjectProperty.Damage,
-                         objectType);
+                         objectType, true);
         unit.Damage = damage;
         return unit;
     }
@@ -166,15 +166,15 @@ public class GameScenario : Singleton<GameScenario>
         foreach (var upgrade in item.Upgrades)
         {
             var price = upgrade.Price *
-                        Singleton<RuneHelper>.Instance.GetTotalForObjects(team, ObjectProperty.Price, type) *
+                        Singleton<RuneHelper>.Instance.GetTotalForObjects(team, ObjectProperty.Price, type, true) *
                         Singleton<DesicionGatesHelper>.Instance.GetTotalForObjects(team, ObjectProperty.Price,
-                            type);
+                            type, true);
             upgrade.Price = price;
             var upgradeCost = upgrade.UpgradeCost *
                               Singleton<RuneHelper>.Instance.GetTotalForObjects(team, ObjectProperty.UpgradeCost,
-                                  type) *
+                                  type, true) *
                               Singleton<DesicionGatesHelper>.Instance.GetTotalForObjects(team,
-                                  ObjectProperty.UpgradeCost, type);
+                                  ObjectProperty.UpgradeCost, type, true);
             upgrade.UpgradeCost = upgradeCost;
             var capacity = upgrade.Capacity + Singleton<RuneHelper>.Instance.GetTotalForObjects(team,
                                ObjectProperty.Capacity,
@@ -185,14 +185,14 @@ public class GameScenario : Singleton<GameScenario>
 
             var time = upgrade.InteractionTime * Singleton<RuneHelper>.Instance.GetTotalForObjects(team,
                            ObjectProperty.InteractionTime,
-                           type) *
+                           type, true) *
                        Singleton<DesicionGatesHelper>.Instance.GetTotalForObjects(team, ObjectProperty.InteractionTime,
-                           type);
+                           type, true);
             upgrade.InteractionTime = time;
 
             var damage = upgrade.Damage *
-                         Singleton<RuneHelper>.Instance.GetTotalForObjects(team, ObjectProperty.Damage, type) *
-                         Singleton<DesicionGatesHelper>.Instance.GetTotalForObjects(team, ObjectProperty.Damage, type);
+                         Singleton<RuneHelper>.Instance.GetTotalForObjects(team, ObjectProperty.Damage, type, true) *
+                         Singleton<DesicionGatesHelper>.Instance.GetTotalForObjects(team, ObjectProperty.Damage, type, true);
             upgrade.Damage = damage;
             
         }

@@ -85,7 +85,7 @@ public class GameServerManager : Singleton<GameServerManager>
             {"GAME_GUID",GameNetworkManager.Instance.CurrentGame.GAME_GUID},
         };
 
-        Singleton<WebApi>.Instance.Send(Request.Create(ActionTypes.EndGame, parameters));
+        Singleton<WebApi>.Instance.Send(Request.Create(ActionTypes.EndGame, parameters, true));
 
         //end game
         this.GameData.IsGameEnded = true;

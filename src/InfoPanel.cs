@@ -2,7 +2,6 @@ using JallaRia;
 using Mirror;
 using UnityEngine;
 using UnityEngine.UI;
-using Utilities;
 
 public class InfoPanel : MonoBehaviour
 {
@@ -27,7 +26,7 @@ public class InfoPanel : MonoBehaviour
 		// In a tutorial game, opening a panel reports an InfoPanel interaction to the tutorial.
 		if (Singleton<CPlayerHelper>.Instance.Game.GameType == GameTypes.Tutorial)
 		{
-			EventManager.FireLocal(InteractionType.InfoPanel,TutorialAction.Create(InteractionType.InfoPanel));
+			EventManager.FireLocal<TutorialAction>(InteractionType.InfoPanel,TutorialAction.Create(InteractionType.InfoPanel, type.CastleObj.AssetId));
 		}
 		
 		textMesh = GetComponentInChildren<TMPro.TextMeshProUGUI>();

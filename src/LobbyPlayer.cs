@@ -11,34 +11,42 @@ public class LobbyPlayer : NetworkBehaviour
     #region SyncVariables
     [SyncVar]
     public int Index;
+    public int NetworkIndex { get => Index; set => Index = value; }
 
     [SyncVar]
     public string PlayerId;
+    public string NetworkPlayerId { get => PlayerId; set => PlayerId = value; }
 
     [SyncVar]
     public PlayerType Type;
+    public PlayerType NetworkType { get => Type; set => Type = value; }
 
     [SyncVar]
     public string SteamId;
+    public string NetworkSteamId { get => SteamId; set => SteamId = value; }
 
     [SyncVar]
     public string TeamId;
 
     [SyncVar]
     public bool IsReady;
+    public bool NetworkIsReady { get => IsReady; set => IsReady = value; }
 
     [SyncVar]
     public string PlayerName;
 
     [SyncVar]
     public int GameId;
+    public int NetworkGameId { get => GameId; set => GameId = value; }
 
     [SyncVar]
     public string GameGuid;
+    public string NetworkGameGuid { get => GameGuid; set => GameGuid = value; }
 
     #endregion
 
     [SyncVar(hook = nameof(HandleLeader))] public bool IsLeader;
+    public bool NetworkIsLeader { get => IsLeader; set { var old = IsLeader; IsLeader = value; if (old != value) HandleLeader(old, value); } }
 
     public string SessionId;
     public List<RuneData> Runes;
@@ -116,7 +124,7 @@ public class LobbyPlayer : NetworkBehaviour
             }
 
             Singleton<LobbyScene>.Instance.ReadyImages[Index].gameObject.SetActive(IsReady);
-            EventManager.FireLocal(LocalActionTypes.PlayerJoinToLobby, this);
+            EventManager.FireLocal<LobbyPlayer>(LocalActionTypes.PlayerJoinToLobby, this);
         }
     }
 
@@ -224,19 +232,19 @@ public class LobbyPlayer : NetworkBehaviour
     [TargetRpc]
     public void ActivateGameMode(NetworkConnectionToClient cnn, GameTypes type)
     {
-        EventManager.FireLocal(LocalActionTypes.GameModeChanged, type);
+        EventManager.FireLocal<GameTypes>(LocalActionTypes.GameModeChanged, type);
     }
 
     [ClientRpc]
     public void ActivateRoomCode(int code)
     {
-        EventManager.FireLocal(LocalActionTypes.CreateRoomCode, code);
+        EventManager.FireLocal<int>(LocalActionTypes.CreateRoomCode, code);
     }
 
     [ClientRpc]
     public void ActivateSetRoomCode(int code)
     {
-        EventManager.FireLocal(LocalActionTypes.SetRoomCode, code);
+        EventManager.FireLocal<int>(LocalActionTypes.SetRoomCode, code);
     }
 
     [ClientRpc]
@@ -348,44 +356,44 @@ public class LobbyPlayer : NetworkBehaviour
     [ClientRpc]
     public void ActivateReadyStatus(LobbyPlayer player)
     {
-        EventManager.FireLocal(LocalActionTypes.LobbyPlayerReadyStatus, player);
+        EventManager.FireLocal<LobbyPlayer>(LocalActionTypes.LobbyPlayerReadyStatus, player);
     }
 
     [TargetRpc]
     public void ActivatePlayerDisconnect(NetworkConnectionToClient cnn, int index)
     {
-        EventManager.FireLocal(LocalActionTypes.PlayerLeaveFromLobby, index);
+        EventManager.FireLocal<int>(LocalActionTypes.PlayerLeaveFromLobby, index);
     }
 
 
     [TargetRpc]
     public void ActivateGameFound(NetworkConnectionToClient cnn, CreateGameResponse response)
     {
-        EventManager.FireLocal(LocalActionTypes.GameCreated, response);
+        EventManager.FireLocal<CreateGameResponse>(LocalActionTypes.GameCreated, response);
     }
 
     [TargetRpc]
     public void ActivateRuneList(NetworkConnectionToClient cnn, List<RuneData> data)
     {
-        EventManager.FireLocal(LocalActionTypes.LoadRune, data);
+        EventManager.FireLocal<List<RuneData>>(LocalActionTypes.LoadRune, data);
     }
 
     [TargetRpc]
     public void ActivateShowMatchFind(NetworkConnectionToClient cnn, GameTypes type)
     {
-        EventManager.FireLocal(LocalActionTypes.MatchFinding, type);
+        EventManager.FireLocal<GameTypes>(LocalActionTypes.MatchFinding, type);
     }
 
     [TargetRpc]
     public void ActivateCancelFindMatch(NetworkConnectionToClient cnn)
     {
-        EventManager.FireLocal(LocalActionTypes.CancelMatchFinding, 0);
+        EventManager.FireLocal<int>(LocalActionTypes.CancelMatchFinding, 0);
     }
 
     [TargetRpc]
     public void ActivateMatchFound(NetworkConnectionToClient cnn, int o)
     {
-        EventManager.FireLocal(LocalActionTypes.MatchFound, 0);
+        EventManager.FireLocal<int>(LocalActionTypes.MatchFound, 0);
     }
 
     #endregion
@@ -441,7 +449,7 @@ public class LobbyPlayer : NetworkBehaviour
         var players = Singleton<LobbyHelper>.Instance.Lobby.Players;
 
 
-        EventManager.FireLocal(LocalActionTypes.LobbyClientDisconnected, this);
+        EventManager.FireLocal<LobbyPlayer>(LocalActionTypes.LobbyClientDisconnected, this);
     }
 
     private List<Color> _colorList = new List<Color> {Color.blue, Color.red, Color.green, Color.black};

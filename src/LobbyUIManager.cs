@@ -190,7 +190,7 @@ public class LobbyUIManager : Singleton<LobbyUIManager>
 
             if (rune1 != null)
             {
-                _mainMenu.Rune1.SetData(rune1);
+                _mainMenu.Rune1.SetData(rune1, null);
                 _mainMenu.Rune1.SetImage(true);
             }
             else
@@ -202,7 +202,7 @@ public class LobbyUIManager : Singleton<LobbyUIManager>
 
             if (rune2 != null)
             {
-                _mainMenu.Rune2.SetData(rune2);
+                _mainMenu.Rune2.SetData(rune2, null);
                 _mainMenu.Rune2.SetImage(true);
             }
             else
@@ -482,7 +482,7 @@ public class LobbyUIManager : Singleton<LobbyUIManager>
     {
         if (Singleton<CRuneHelper>.Instance.SelectedRunes.Count > 0)
         {
-            _mainMenu.Rune1.SetData(Singleton<CRuneHelper>.Instance.SelectedRunes[0]);
+            _mainMenu.Rune1.SetData(Singleton<CRuneHelper>.Instance.SelectedRunes[0], null);
             _mainMenu.Rune1.SetImage(true);
         }
         else
@@ -492,7 +492,7 @@ public class LobbyUIManager : Singleton<LobbyUIManager>
 
         if (Singleton<CRuneHelper>.Instance.SelectedRunes.Count > 1)
         {
-            _mainMenu.Rune2.SetData(Singleton<CRuneHelper>.Instance.SelectedRunes[1]);
+            _mainMenu.Rune2.SetData(Singleton<CRuneHelper>.Instance.SelectedRunes[1], null);
             _mainMenu.Rune2.SetImage(true);
         }
         else

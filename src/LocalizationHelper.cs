@@ -105,7 +105,7 @@ public class LocalizationHelper : Singleton<LocalizationHelper>
 
             Dictionary<string, object> dict = new Dictionary<string, object>();
             dict.Add("GAME_LANGUAGE", language);
-            var req = Request.Create(ActionTypes.LoadLanguage, dict);
+            var req = Request.Create(ActionTypes.LoadLanguage, dict, false);
             Singleton<WebApi>.Instance.Send(req);
             return;
         } 

@@ -98,7 +98,7 @@ public class LoginHelper : MonoBehaviour
         var @params = new Dictionary<string, object>();
         @params.Add("STEAM_ID", CPlayerHelper.Instance.Player.SteamId);
         SetLoadingText("Checking active games");
-        WebApi.Instance.Send(Request.Create(ActionTypes.CheckActiveGame, @params));
+        WebApi.Instance.Send(Request.Create(ActionTypes.CheckActiveGame, @params, false));
 
         NextStep();
     }
@@ -143,7 +143,7 @@ public class LoginHelper : MonoBehaviour
             @params.Add("SESSION_ID", CPlayerHelper.Instance.Player.SessionId);
             @params.Add("REGION", CPlayerHelper.Instance.Player.Country);
             NextStep();
-            WebApi.Instance.Send(Request.Create(ActionTypes.LobbyData, @params));
+            WebApi.Instance.Send(Request.Create(ActionTypes.LobbyData, @params, false));
         }
     }
 
@@ -168,7 +168,7 @@ public class LoginHelper : MonoBehaviour
         @params.Add("STEAM_ID", CPlayerHelper.Instance.Player.SteamId);
 
         SetLoadingText("Getting steam info");
-        WebApi.Instance.Send(Request.Create(ActionTypes.SteamUserInfo, @params));
+        WebApi.Instance.Send(Request.Create(ActionTypes.SteamUserInfo, @params, false));
         
         NextStep();
     }
@@ -247,7 +247,7 @@ public class LoginHelper : MonoBehaviour
         };
 
         SetLoadingText("Logging to server");
-        WebApi.Instance.Send(Request.Create(ActionTypes.Login, @params));
+        WebApi.Instance.Send(Request.Create(ActionTypes.Login, @params, false));
     }
 
     private void OnFriendRichPresenceUpdate(FriendRichPresenceUpdate_t pCallback)
@@ -278,7 +278,7 @@ public class LoginHelper : MonoBehaviour
         {
             var @params = new Dictionary<string, object>();
             @params.Add("ORDER_ID", pCallback.m_ulOrderID);
-            WebApi.Instance.Send(Request.Create(ActionTypes.CompleteOrder, @params));
+            WebApi.Instance.Send(Request.Create(ActionTypes.CompleteOrder, @params, false));
         }
         EventManager.FireLocal<int>(LocalActionTypes.BuyScreenClosed, Convert.ToInt32(pCallback.m_bAuthorized));
     }

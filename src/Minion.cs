@@ -102,7 +102,7 @@ public class Minion : Unit
 
     public void OnNickNameChange(string nickName)
     {
-        _namePanel = Singleton<UIManager>.Instance.MainPanel.SetNamePanel(nickName, transform,activeExit:true).gameObject;
+        _namePanel = Singleton<UIManager>.Instance.MainPanel.SetNamePanel(nickName, transform, false, true).gameObject;
     }
 
     public void EquipItem(XEquipment item)

@@ -469,11 +469,11 @@ public class PgPermissionHelper : Singleton<PgPermissionHelper>
             if (!obj.IsCleanable && !obj.IsNonfunctional)
             {
                 XItem stored = obj.StoredObjects.FirstOrDefault().Value;
-                CastleObjectResult result = obj.Process.Outputs.FirstOrDefault();
+                CastleObjectResult output = obj.Process.Outputs.FirstOrDefault();
 
                 // Compares the first stored item with the first process output: if its state
                 // already equals the output state, the work is done.
-                if (stored.CurrentState == result.State)
+                if (stored.CurrentState == output.State)
                 {
                     gr.Success = false;
                     gr.Message = "Interaction already completed for this good";

@@ -3,14 +3,6 @@ using TMPro;
 using JallaRia;
 using UnityEngine.UI;
 
-public enum PlayerType
-{
-    LocalRed,
-    RemoteRed,
-    LocalBlue,
-    RemoteBlue
-}
-
 /// <summary>
 /// Card for one player. It is filled in team colour once named and faded to half alpha when
 /// disabled.

@@ -14,56 +14,79 @@ public class Unit : NetworkBehaviour
 {
     [Header("UNIT PROPERTIES"), SyncVar]
     public String UnitID;
+    public String NetworkUnitID { get => UnitID; set => UnitID = value; }
     [SyncVar(hook = nameof(HandleAssign))]
     public UnitTypes Type;
+    public UnitTypes NetworkType { get => Type; set { var old = Type; Type = value; if (old != value) HandleAssign(old, value); } }
     [SyncVar]
     public UnitTypes OldType;
     [SyncVar(hook = nameof(HandleHealth))]
     public float Health;
+    public float NetworkHealth { get => Health; set { var old = Health; Health = value; if (old != value) HandleHealth(old, value); } }
     [SyncVar]
     public float MaxHealth;
+    public float NetworkMaxHealth { get => MaxHealth; set => MaxHealth = value; }
     [SyncVar]
     public float Speed;
+    public float NetworkSpeed { get => Speed; set => Speed = value; }
     [SyncVar]
     public float Range;
+    public float NetworkRange { get => Range; set => Range = value; }
     [SyncVar]
     public float Damage;
+    public float NetworkDamage { get => Damage; set => Damage = value; }
     [SyncVar]
     public float AttackSpeed;
+    public float NetworkAttackSpeed { get => AttackSpeed; set => AttackSpeed = value; }
     [SyncVar]
     public float AttackAnimationSpeed;
+    public float NetworkAttackAnimationSpeed { get => AttackAnimationSpeed; set => AttackAnimationSpeed = value; }
     [SyncVar(hook = nameof(HandleLevel))]
     public int Level;
+    public int NetworkLevel { get => Level; set { var old = Level; Level = value; if (old != value) HandleLevel(old, value); } }
     [SyncVar]
     public int Team;
+    public int NetworkTeam { get => Team; set => Team = value; }
     [SyncVar]
     public bool isStatic;
     [SyncVar(hook = nameof(HandleState))]
     public UnitState State;
+    public UnitState NetworkState { get => State; set { var old = State; State = value; if (old != value) HandleState(old, value); } }
     [SyncVar]
     public float Distance;
+    public float NetworkDistance { get => Distance; set => Distance = value; }
     [SyncVar]
     public float ViewRadius;
+    public float NetworkViewRadius { get => ViewRadius; set => ViewRadius = value; }
     [SyncVar]
     public bool Arrived;
+    public bool NetworkArrived { get => Arrived; set => Arrived = value; }
     [SyncVar]
     public float Velocity;
+    public float NetworkVelocity { get => Velocity; set => Velocity = value; }
     [SyncVar(hook = nameof(NickNameHandler))]
     public String NickName;
+    public String NetworkNickName { get => NickName; set { var old = NickName; NickName = value; if (old != value) NickNameHandler(old, value); } }
     public readonly SyncList<XEquipment> Equipments = new SyncList<XEquipment>();
     [SyncVar]
     public float DummyMoveSpeed;
+    public float NetworkDummyMoveSpeed { get => DummyMoveSpeed; set => DummyMoveSpeed = value; }
     [SyncVar]
     public float AgentRadius;
+    public float NetworkAgentRadius { get => AgentRadius; set => AgentRadius = value; }
     [SyncVar(hook = nameof(HandleBoost))]
     public Boolean Boosted;
+    public Boolean NetworkBoosted { get => Boosted; set { var old = Boosted; Boosted = value; if (old != value) HandleBoost(old, value); } }
     [SyncVar(hook = nameof(HandleGhost))]
     public bool IsGhost;
+    public bool NetworkIsGhost { get => IsGhost; set { var old = IsGhost; IsGhost = value; if (old != value) HandleGhost(old, value); } }
     
     [SyncVar]
     public float TPX;
+    public float NetworkTPX { get => TPX; set => TPX = value; }
     [SyncVar]
     public float TPZ;
+    public float NetworkTPZ { get => TPZ; set => TPZ = value; }
 
     [SerializeField]
     public Transform Target;

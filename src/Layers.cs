@@ -1,0 +1,7 @@
+/// <summary>
+/// Unity layer indices the code compares gameObject.layer with.
+/// </summary>
+public enum Layers
+{
+    Pickable = 8
+}

@@ -1,0 +1,159 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Backend;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Start
+{
+    /// <summary>
+    /// Does the engine host's part: starts the backend stand-in, supplies the scenes, loads the
+    /// first one and runs the frame loop and the typed actions.
+    /// </summary>
+    public class Host
+    {
+        public readonly Settings Settings;
+        public readonly BackendServer Backend = new BackendServer();
+
+        public Host(Settings settings)
+        {
+            Settings = settings;
+        }
+
+        public bool QuitRequested => Engine.QuitRequested;
+
+        public void Boot()
+        {
+            Engine.Reset();
+            HttpInFlight.Watch();
+            Backend.LobbyPort = Settings.LobbyPort;
+            Backend.Start(Settings.BackendPort);
+            var scenes = new Scenes(this);
+            scenes.Register();
+            scenes.CreatePersistent();
+            SceneManager.LoadScene(Scenes.Splash);
+        }
+
+        public void Stop()
+        {
+            Backend.Stop();
+            Engine.Reset();
+        }
+
+        /// <summary>
+        /// Game time passes frame by frame; before each frame the HTTP requests in flight are
+        /// given up to ten seconds of real time to be answered.
+        /// </summary>
+        public void Wait(float seconds)
+        {
+            var frames = Math.Max(1, (int)Math.Round(seconds / Engine.FrameTime));
+            for (var i = 0; i < frames && !Engine.QuitRequested; i++)
+            {
+                for (var waited = 0; HttpInFlight.Count > 0 && waited < 10000; waited += 5)
+                {
+                    Thread.Sleep(5);
+                }
+
+                Engine.Step();
+                Thread.Sleep(1);
+            }
+        }
+
+        /// <summary>
+        /// Waits up to a span of game time for a condition; true when it held.
+        /// </summary>
+        public bool WaitFor(Func<bool> condition, float seconds)
+        {
+            for (var t = 0f; t < seconds; t += Engine.FrameTime)
+            {
+                if (condition())
+                {
+                    return true;
+                }
+
+                Wait(Engine.FrameTime);
+            }
+
+            return condition();
+        }
+
+        public void Execute(string line)
+        {
+            var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0 || words[0].StartsWith("#"))
+            {
+                return;
+            }
+
+            switch (words[0])
+            {
+                case "click":
+                    Click(words[1], words.Length > 2 ? string.Join(" ", words.Skip(2)) : null);
+                    break;
+                case "press":
+                    Press(words[1], words.Length > 2 ? float.Parse(words[2], CultureInfo.InvariantCulture) : 0f);
+                    break;
+                case "wait":
+                    Wait(float.Parse(words[1], CultureInfo.InvariantCulture));
+                    break;
+                case "quit":
+                    Application.Quit();
+                    break;
+                default:
+                    Console.WriteLine("unknown action: " + line);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// A click on a button wired to a public method of the scene's component of that type.
+        /// </summary>
+        public void Click(string target, string argument)
+        {
+            var dot = target.LastIndexOf('.');
+            var typeName = target.Substring(0, dot);
+            var methodName = target.Substring(dot + 1);
+            var component = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
+                .FirstOrDefault(x => x.GetType().Name == typeName);
+            if (component == null)
+            {
+                Console.WriteLine("no " + typeName + " in the scene");
+                return;
+            }
+
+            var method = component.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
+                .First(x => x.Name == methodName && x.GetParameters().Length == (argument == null ? 0 : 1));
+            var args = argument == null
+                ? new object[0]
+                : new[] { Convert(argument, method.GetParameters()[0].ParameterType) };
+            method.Invoke(component, args);
+            Wait(Engine.FrameTime);
+        }
+
+        private static object Convert(string text, Type type)
+        {
+            if (type.IsEnum)
+            {
+                return Enum.Parse(type, text);
+            }
+
+            return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// A key, button or axis held for a span of game time (one frame by default).
+        /// </summary>
+        public void Press(string name, float seconds)
+        {
+            Input.SetKey(name, true);
+            Input.SetAxis(name, 1f);
+            Wait(Math.Max(seconds, Engine.FrameTime));
+            Input.SetKey(name, false);
+            Input.SetAxis(name, 0f);
+            Wait(Engine.FrameTime);
+        }
+    }
+}

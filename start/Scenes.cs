@@ -1,0 +1,76 @@
+using System;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Start
+{
+    /// <summary>
+    /// What each scene would hold: its root objects and components, with the values that the
+    /// scene's inspector would have set.
+    /// </summary>
+    public class Scenes
+    {
+        public const string Splash = "SplashScene";
+        public const string Lobby = "LobbyScene";
+        public const string Game = "GameScene";
+
+        private readonly Host _host;
+
+        public Scenes(Host host)
+        {
+            _host = host;
+        }
+
+        public void Register()
+        {
+            SceneManager.Register(Splash, () => Build(Splash, BuildSplash));
+            SceneManager.Register(Lobby, () => Build(Lobby, () => { }));
+            SceneManager.Register(Game, () => Build(Game, () => { }));
+        }
+
+        private static void Build(string name, Action build)
+        {
+            Console.WriteLine("[scene] " + name);
+            build();
+        }
+
+        /// <summary>
+        /// The singletons that live across scenes (DontDestroyOnLoad), made once at boot.
+        /// </summary>
+        public void CreatePersistent()
+        {
+            var root = new GameObject("Persistent");
+            UnityEngine.Object.DontDestroyOnLoad(root);
+            root.AddComponent<SteamManager>();
+            root.AddComponent<EventManager>();
+            var player = root.AddComponent<CPlayerHelper>();
+            player.Player = new PlayerData();
+            player.Lobby = new LobbyData();
+            player.Game = new GameData();
+            player.Twitch = new TwitchData();
+            root.AddComponent<WebApi>().ProxyUrl = _host.Backend.Url + "proxy";
+            root.AddComponent<LocalizationHelper>();
+            root.AddComponent<ScreenManager>();
+        }
+
+        private void BuildSplash()
+        {
+            var login = new GameObject("Login").AddComponent<LoginHelper>();
+            login.ProgressBar = Ui<Image>("ProgressBar");
+            login.LoadingText = Ui<TextMeshProUGUI>("LoadingText");
+        }
+
+        public static T Ui<T>(string name, Transform parent = null) where T : Component
+        {
+            var go = new GameObject(name);
+            if (parent != null)
+            {
+                go.transform.SetParent(parent, false);
+            }
+
+            return go.AddComponent<T>();
+        }
+    }
+}

@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Start;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// A fresh start for one test: the start's host on free local ports, with its own working
+    /// folder (PlayerPrefs, language cache).
+    /// </summary>
+    public sealed class World : IDisposable
+    {
+        public readonly Host Host;
+        private readonly string _previousDirectory = Environment.CurrentDirectory;
+
+        public World(Action<Settings> configure = null)
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            Environment.CurrentDirectory = folder;
+            UnityEngine.PlayerPrefs.FilePath = Path.Combine(folder, "playerprefs.json");
+            var settings = new Settings { BackendPort = FreePort(), LobbyPort = FreePort() };
+            configure?.Invoke(settings);
+            Host = new Host(settings);
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        public void Dispose()
+        {
+            Host.Stop();
+            Environment.CurrentDirectory = _previousDirectory;
+        }
+    }
+}
