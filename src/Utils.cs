@@ -169,7 +169,7 @@ namespace JallaRia
 
         public static List<T> GetEnumValues<T>()
         {
-            return Enum.GetValues(typeof(T)).Cast<T>().ToList();
+            return Enum.GetValues(typeof(T)).Cast<T>().Distinct().ToList();
         }
     }
 }
