@@ -16,7 +16,7 @@ public class Castle : NetworkBehaviour
 
     [SyncVar(hook = nameof(HandleCoin))]
     public int Coin;
-    public int NetworkCoin { get => Coin; set { var old = Coin; Coin = value; if (old != value) HandleCoin(old, value); } }
+    public int NetworkCoin { get => Coin; set { var old = Coin; Coin = value; if (old != value && isClient) HandleCoin(old, value); } }
 
     [SyncVar]
     public float MaxHealth;
@@ -28,11 +28,11 @@ public class Castle : NetworkBehaviour
 
     [SyncVar(hook = nameof(HandleHealth))]
     public float Health;
-    public float NetworkHealth { get => Health; set { var old = Health; Health = value; if (old != value) HandleHealth(old, value); } }
+    public float NetworkHealth { get => Health; set { var old = Health; Health = value; if (old != value && isClient) HandleHealth(old, value); } }
 
     [SyncVar(hook = nameof(HandleCoolDown))]
     public int CoolDownTime;
-    public int NetworkCoolDownTime { get => CoolDownTime; set { var old = CoolDownTime; CoolDownTime = value; if (old != value) HandleCoolDown(old, value); } }
+    public int NetworkCoolDownTime { get => CoolDownTime; set { var old = CoolDownTime; CoolDownTime = value; if (old != value && isClient) HandleCoolDown(old, value); } }
 
     [SyncVar]
     public bool CoolDownIsEnded;

@@ -367,7 +367,7 @@ public class GameNetworkManager : NetworkManager
     public override void OnClientDisconnect()
     {
         base.OnClientDisconnect();
-        State = ConnectState.Client;
+        State = ConnectState.Disconnected;
     }
 
     public override void OnServerConnect(NetworkConnectionToClient conn)

@@ -90,7 +90,7 @@ public class Item : NetworkBehaviour
         _offset = Utils.GetItemOffset(Width, Height);
         // Only moveable or space-taking objects claim grid cells; SetRotation must run first so
         // pivots and offset exist for SnapToCell.
-        if (CastleObj.IsMoveable || CastleObj.RequiresSpace)
+        if ((CastleObj.IsMoveable || CastleObj.RequiresSpace) && Floor != null)
         {
             SetRotation(CastleObj.transform.rotation.eulerAngles.y);
             SnapToCell();

@@ -266,8 +266,8 @@ public class LobbyScene : Singleton<LobbyScene>
         if (lh != null)
         {
             string key = "";
-            // PVE and Tutorial clear the cancel action, so only PVP searches show a cancel option.
-            if (type == GameTypes.PVP)
+            // PVE and Tutorial clear the cancel action, so only PVP and private (by code) searches show a cancel option.
+            if (type == GameTypes.PVP || type == GameTypes.Private)
             {
                 key = "key_469";
             }

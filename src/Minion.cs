@@ -229,10 +229,20 @@ public class Minion : Unit
         return points;
     }
 
+    /// <summary>
+    /// A client that connects after the unit started meets it here, as its own copy would in Start;
+    /// before Start nothing listens to the dummy event yet, so Start builds it then.
+    /// </summary>
+    public override void OnStartClient()
+    {
+        if (Type != UnitTypes.SiegeWeapon)
+            Events.OnDummyCreate();
+    }
+
     private void DummyCreated()
     {
         // Runs on clients only. The server never builds visual models.
-        if (isServer)
+        if (!isClient)
             return;
 
         NetworkIsGhost = true;

@@ -19,6 +19,8 @@ public class TwitchConnector : Singleton<TwitchConnector>
 {
     [SerializeField] private TwitchApiCallHelper twitchApiCallHelper;
     [SerializeField] private string twitchAuthUrl = "https://id.twitch.tv/oauth2/authorize";
+    [SerializeField] private string twitchTokenUrl = "https://id.twitch.tv/oauth2/token";
+    [SerializeField] private string twitchUsersUrl = "https://api.twitch.tv/helix/users";
     /// <summary>
     /// The same value is used as the listener prefix and as redirect_uri in both the authorize and
     /// token requests. It has to match the redirect registered for the client, and HttpListener
@@ -143,7 +145,7 @@ public class TwitchConnector : Singleton<TwitchConnector>
     /// </summary>
     private void GetTokenFromCode(string code)
     {
-        string url = "https://id.twitch.tv/oauth2/token" +
+        string url = twitchTokenUrl +
                      "?client_id=" + Singleton<CPlayerHelper>.Instance.Twitch.ClientId +
                      "&client_secret=" + Singleton<CPlayerHelper>.Instance.Twitch.ClientSecret +
                      "&code=" + code +
@@ -181,7 +183,7 @@ public class TwitchConnector : Singleton<TwitchConnector>
 
     IEnumerator GetBroadcasterInfo(string access_token, string refresh_token, Action onSuccess, Action onError)
     {
-        string url = "https://api.twitch.tv/helix/users";
+        string url = twitchUsersUrl;
 
         HttpClient client = new HttpClient();
 

@@ -93,6 +93,7 @@ public class TwitchMessageParser : MonoBehaviour
     {
         IsConnected = true;
         TeamHelper.GetCastle(Team).NetworkIsTwitchConnected = true;
+        Singleton<NickNameHelper>.Instance.Status[Team] = true;
     }
 
     IEnumerator GetBroadcasterInfo()
@@ -216,9 +217,10 @@ public class TwitchMessageParser : MonoBehaviour
                 (HttpResponseMessage r) => {
                     if (r.IsSuccessStatusCode)
                     {
-                        // The created poll is kept so EndPoll can refer to it. A failed create
-                        // clears PollData.
-                        PollData = JsonConvert.DeserializeObject<TwitchPollData>(r.ReadAsString());
+                        // The created poll (data[0] of the reply) is kept as the request that ends
+                        // it in EndPollPost. A failed create clears PollData.
+                        PollData = Newtonsoft.Json.Linq.JObject.Parse(r.ReadAsString())["data"][0].ToObject<TwitchPollData>();
+                        PollData.status = "TERMINATED";
                     }
                     else
                     {
@@ -308,7 +310,6 @@ public class TwitchMessageParser : MonoBehaviour
             {
                 var refreshTokenResult = JsonConvert.DeserializeObject<RefreshTokenResult>(result);
                 Irc.Bearer = refreshTokenResult.access_token;
-                onSuccess?.Invoke();
             }
             else
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Net.Http;
 using System.Reflection;
 using System.Threading;
 using Backend;
@@ -30,7 +31,17 @@ namespace Start
             Engine.Reset();
             HttpInFlight.Watch();
             Backend.LobbyPort = Settings.LobbyPort;
+            Backend.PlayedTutorial = Settings.PlayedTutorial;
+            // The deployment starts a game server (-game:<id>) when the backend is asked to, on the frame loop.
+            Backend.ServerExecuteRequested += gameId => Battlehub.Dispatcher.Dispatcher.Current.BeginInvoke(() => GameServerSetup.Start(this, gameId));
             Backend.Start(Settings.BackendPort);
+            TwitchSetup.Start(this);
+            // The first scene loads once the backend answers.
+            using (var probe = new HttpClient())
+            {
+                probe.GetStringAsync(Backend.Url + "proxy").Wait();
+            }
+
             var scenes = new Scenes(this);
             scenes.Register();
             scenes.CreatePersistent();
@@ -44,8 +55,9 @@ namespace Start
         }
 
         /// <summary>
-        /// Game time passes frame by frame; before each frame the HTTP requests in flight are
-        /// given up to ten seconds of real time to be answered.
+        /// Game time passes frame by frame, faster than real time; before each frame the HTTP
+        /// requests in flight are given up to ten seconds of real time to be answered, and for a
+        /// second after an answer frames keep to real time while the reply is handled.
         /// </summary>
         public void Wait(float seconds)
         {
@@ -58,7 +70,8 @@ namespace Start
                 }
 
                 Engine.Step();
-                Thread.Sleep(1);
+                var recent = DateTime.UtcNow - HttpInFlight.LastAnswer < TimeSpan.FromSeconds(1);
+                Thread.Sleep(recent ? (int)(Engine.FrameTime * 1000) : 1);
             }
         }
 
@@ -98,6 +111,9 @@ namespace Start
                     break;
                 case "wait":
                     Wait(float.Parse(words[1], CultureInfo.InvariantCulture));
+                    break;
+                case "chat":
+                    TwitchSetup.Chat(words[1], words[2], string.Join(" ", words.Skip(3)));
                     break;
                 case "quit":
                     Application.Quit();

@@ -26,8 +26,8 @@ namespace Start
         public void Register()
         {
             SceneManager.Register(Splash, () => Build(Splash, BuildSplash));
-            SceneManager.Register(Lobby, () => Build(Lobby, () => { }));
-            SceneManager.Register(Game, () => Build(Game, () => { }));
+            SceneManager.Register(Lobby, () => Build(Lobby, LobbySceneSetup.Build));
+            SceneManager.Register(Game, () => Build(Game, GameSceneSetup.Build));
         }
 
         private static void Build(string name, Action build)
@@ -53,6 +53,7 @@ namespace Start
             root.AddComponent<WebApi>().ProxyUrl = _host.Backend.Url + "proxy";
             root.AddComponent<LocalizationHelper>();
             root.AddComponent<ScreenManager>();
+            LobbySceneSetup.CreateServer(_host);
         }
 
         private void BuildSplash()

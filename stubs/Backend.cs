@@ -55,8 +55,14 @@ namespace Backend
         public readonly List<BackendGame> Games = new List<BackendGame>();
         public readonly Dictionary<string, Dictionary<string, string>> Languages = new Dictionary<string, Dictionary<string, string>>
         {
-            { "english", new Dictionary<string, string> { { "PLAY", "Play" }, { "READY", "Ready" }, { "SETTINGS", "Settings" }, { "QUIT", "Quit" } } },
-            { "turkish", new Dictionary<string, string> { { "PLAY", "Oyna" }, { "READY", "Hazır" }, { "SETTINGS", "Ayarlar" }, { "QUIT", "Çık" } } }
+            { "english", new Dictionary<string, string> { { "PLAY", "Play" }, { "READY", "Ready" }, { "SETTINGS", "Settings" }, { "QUIT", "Quit" },
+                { "key_179", "Commander" }, { "key_180", "Engineer" }, { "key_181", "Blacksmith" }, { "key_182", "Armorer" },
+                { "key_183", "Viking" }, { "key_184", "Egypt" }, { "key_185", "Default" },
+                { "key_468", "Preparing your game" }, { "key_469", "Looking for an opponent" } } },
+            { "turkish", new Dictionary<string, string> { { "PLAY", "Oyna" }, { "READY", "Hazır" }, { "SETTINGS", "Ayarlar" }, { "QUIT", "Çık" },
+                { "key_179", "Komutan" }, { "key_180", "Mühendis" }, { "key_181", "Demirci" }, { "key_182", "Zırhçı" },
+                { "key_183", "Viking" }, { "key_184", "Mısır" }, { "key_185", "Varsayılan" },
+                { "key_468", "Oyun hazırlanıyor" }, { "key_469", "Rakip aranıyor" } } }
         };
 
         public string LobbyAddress = "127.0.0.1";
@@ -65,6 +71,36 @@ namespace Backend
         public string TwitchClientSecret = "";
 
         public string Url { get; private set; }
+
+        /// <summary>The port the first game server is given; each game created after it takes the next one.</summary>
+        public int GamePort = 7800;
+
+        /// <summary>PLAYED_TUTORIAL of a player the backend meets for the first time.</summary>
+        public int PlayedTutorial;
+
+        /// <summary>Raised (on the backend's thread) when the lobby server asks for a game's server to be executed.</summary>
+        public event Action<int> ServerExecuteRequested;
+
+        /// <summary>The rune catalogue: what each rune changes (an XModifier member) on which object, and by how much.</summary>
+        public readonly List<object> Runes = new List<object>
+        {
+            new { ID = 1, PLAYER_TYPE = "Commander", TYPE = "Health", OBJECT = "Commander", OBJECT_VARIABLE = "Health", VALUE = 1.2f },
+            new { ID = 2, PLAYER_TYPE = "Engineer", TYPE = "Speed", OBJECT = "Engineer", OBJECT_VARIABLE = "MoveSpeed", VALUE = 1.1f },
+            new { ID = 3, PLAYER_TYPE = "Blacksmith", TYPE = "Oven", OBJECT = "Oven", OBJECT_VARIABLE = "InteractionTime", VALUE = 0.8f },
+            new { ID = 4, PLAYER_TYPE = "Armorer", TYPE = "Anvil", OBJECT = "Anvil", OBJECT_VARIABLE = "InteractionTime", VALUE = 0.8f },
+            new { ID = 5, PLAYER_TYPE = "Special", TYPE = "Price", OBJECT = "AllObjects", OBJECT_VARIABLE = "Price", VALUE = 0.9f }
+        };
+
+        /// <summary>
+        /// The decision gates: four rows a level, the first two team 0's options and the last two team 1's, each
+        /// changing one XModifier member of a category of the team's things (for TIME minutes, 0: for good).
+        /// </summary>
+        public readonly List<object> DesicionGates = Enumerable.Range(1, 5).SelectMany(level => new[] { 1, 2, 3, 4 }.Select(row => row % 2 == 1
+            ? (object)new { ID = level * 10 + row, LEVEL = "LEVEL_" + level, OBJECT = "Castle", OBJECT_VARIABLE = "Health", CATEGORY = "Castle", VALUE = 1.2f, TIME = 0f }
+            : new { ID = level * 10 + row, LEVEL = "LEVEL_" + level, OBJECT = "Players", OBJECT_VARIABLE = "MoveSpeed", CATEGORY = "Players", VALUE = 1.1f, TIME = 1f })).ToList();
+
+        /// <summary>Achievement progress by Steam id, as the game servers last sent it.</summary>
+        public readonly Dictionary<string, JObject> Achievements = new Dictionary<string, JObject>();
 
         private HttpListener _listener;
         private readonly object _lock = new object();
@@ -156,6 +192,18 @@ namespace Backend
                     return new { SERVER_REGION = (string)data["REGION"], SERVER_NAME = "Lobby", SERVER_ADDRESS = LobbyAddress, SERVER_PORT = LobbyPort };
                 case 13: return CheckActiveGame((string)data["STEAM_ID"]);
                 case 21: return LoadLanguage((string)data["GAME_LANGUAGE"]);
+                case 6: return Runes;
+                case 5: return DesicionGates;
+                case 12: return GetGameDetails((int)data["GAME_ID"]);
+                case 16: return GameServerReady((int)data["GAME_ID"]);
+                case 17: return EndGame((string)data["GAME_GUID"]);
+                case 19: return GetAchievements((string)data["STEAM_ID"]);
+                case 20: return SendAchievements(data);
+                case 8: return GameCreate(data);
+                case 14: return GameServerExecuted((int)data["GAME_ID"]);
+                case 15: return GameServerStatus((int)data["GAME_ID"]);
+                case 28: return Runes;
+                case 31: return UpdateTeamId((string)data["STEAM_ID"], (string)data["TEAM_ID"]);
                 case 24:
                     return new { response = new { @params = new { currency = Players[(string)data["STEAM_ID"]].Currency } } };
                 default: return null;
@@ -167,7 +215,7 @@ namespace Backend
             var steamId = (string)data["STEAM_ID"];
             if (!Players.TryGetValue(steamId, out var player))
             {
-                player = new BackendPlayer { SteamId = steamId };
+                player = new BackendPlayer { SteamId = steamId, PlayedTutorial = PlayedTutorial };
                 Players.Add(steamId, player);
             }
 
@@ -220,6 +268,100 @@ namespace Backend
             }
 
             return rows.Select(x => new { Key = x.Key, Content = x.Value }).ToList();
+        }
+
+        private object GetGameDetails(int gameId)
+        {
+            var game = Games.First(x => x.GameId == gameId);
+            var players = JArray.Parse(game.Players ?? "[]");
+            var winCounts = game.WinCounts ?? JsonConvert.SerializeObject(players.Select(x => (string)x["SteamId"]).Select(id => new
+            {
+                steam_id = id,
+                win_count = Players.TryGetValue(id, out var p) ? p.WinCount : 0
+            }));
+            return new
+            {
+                GAME_ID = game.GameId, SERVER_ID = game.GameId, SERVER_PORT = game.Port, SERVER_ADDRESS = game.Address,
+                TEAMS = game.Teams, ROOMS = game.Rooms, PLAYERS = game.Players, SERVER_STATUS = game.Status,
+                GAME_GUID = game.Guid, GAME_TYPE = game.Type, DIFFICULTY = game.Difficulty, WIN_COUNTS = winCounts,
+                API_URL = Url + "api"
+            };
+        }
+
+        private object GameServerReady(int gameId)
+        {
+            var game = Games.First(x => x.GameId == gameId);
+            game.Status = "OPENED";
+            return new { GAME_ID = game.GameId, GAME_GUID = game.Guid, STATUS = game.Status };
+        }
+
+        private object EndGame(string guid)
+        {
+            var game = Games.First(x => x.Guid == guid);
+            game.Ended = true;
+            return new { GAME_ID = game.GameId, GAME_GUID = game.Guid };
+        }
+
+        private object GetAchievements(string steamId)
+        {
+            return Achievements.TryGetValue(steamId, out var record) ? record : new JObject { ["STEAM_ID"] = steamId };
+        }
+
+        /// <summary>Keeps the player's counters; the competitive win count is the one the profile shows.</summary>
+        private object SendAchievements(JObject data)
+        {
+            var steamId = (string)data["STEAM_ID"];
+            var record = (JObject)data.DeepClone();
+            record.Remove("API_KEY");
+            record.Remove("GAME_ID");
+            Achievements[steamId] = record;
+            if (Players.TryGetValue(steamId, out var player))
+            {
+                player.WinCount = (int)data["WIN_COMPETITIVE_COUNT"];
+            }
+
+            return new { STEAM_ID = steamId };
+        }
+
+        private object UpdateTeamId(string steamId, string teamId)
+        {
+            Players[steamId].TeamId = teamId;
+            return new { STEAM_ID = steamId, TEAM_ID = teamId };
+        }
+
+        /// <summary>A new game record for the lobby's match, WAITING for its server, on the next free game port.</summary>
+        private object GameCreate(JObject data)
+        {
+            var game = new BackendGame
+            {
+                GameId = Games.Count == 0 ? 1 : Games.Max(x => x.GameId) + 1,
+                Guid = (string)data["GAME_GUID"],
+                Type = (string)data["GAME_TYPE"],
+                Difficulty = (int)data["DIFFICULTY"],
+                Port = GamePort + Games.Count,
+                Teams = (string)data["TEAMS"],
+                Rooms = (string)data["ROOMS"],
+                Players = (string)data["PLAYERS"]
+            };
+            Games.Add(game);
+            return new
+            {
+                GAME_ID = game.GameId, GAME_GUID = game.Guid, SERVER_ADDRESS = game.Address, SERVER_PORT = game.Port,
+                PLAYERS = game.Players, API_URL = Url + "api"
+            };
+        }
+
+        private object GameServerExecuted(int gameId)
+        {
+            var game = Games.First(x => x.GameId == gameId);
+            ServerExecuteRequested?.Invoke(game.GameId);
+            return new { GAME_ID = game.GameId, GAME_GUID = game.Guid, STATUS = game.Status };
+        }
+
+        private object GameServerStatus(int gameId)
+        {
+            var game = Games.First(x => x.GameId == gameId);
+            return new { GAME_ID = game.GameId, GAME_GUID = game.Guid, STATUS = game.Status };
         }
     }
 }

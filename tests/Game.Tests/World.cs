@@ -23,6 +23,7 @@ namespace Game.Tests
             var folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             Environment.CurrentDirectory = folder;
+            Steamworks.SteamStandIn.Reset();
             UnityEngine.PlayerPrefs.FilePath = Path.Combine(folder, "playerprefs.json");
             var settings = new Settings { BackendPort = FreePort(), LobbyPort = FreePort() };
             configure?.Invoke(settings);

@@ -1,0 +1,179 @@
+using System;
+using System.IO;
+using System.Linq;
+using Backend;
+using Steamworks;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The lobby server and the player's party, from the start (a returning player: the tutorial is played).
+    /// </summary>
+    public class LobbyTests
+    {
+        /// <summary>Boots, signs in and waits until the player's lobby object is the local player.</summary>
+        public static World SignIntoLobby(Action<BackendServer> seed = null)
+        {
+            var world = new World(s => s.PlayedTutorial = 1);
+            seed?.Invoke(world.Host.Backend);
+            world.Host.Boot();
+            // The lobby server keeps its parties in a static registry: a fresh server starts without any.
+            LobbyRoomHelper.Rooms.Clear();
+            Assert.True(world.Host.WaitFor(() => CPlayerHelper.Instance.Player.PlayerLobbyObject != null, 15f));
+            world.Host.Wait(0.2f);
+            return world;
+        }
+
+        [Fact]
+        public void SignedInPlayerIsSeatedAsLeaderWithModelAndRunes()
+        {
+            using var world = SignIntoLobby();
+            var player = CPlayerHelper.Instance.Player;
+            var lobbyPlayer = player.PlayerLobbyObject;
+
+            Assert.True(lobbyPlayer.isLocalPlayer);
+            Assert.Same(lobbyPlayer, LobbyHelper.Instance.Lobby.Players[player.SessionId]);
+            var room = LobbyRoomHelper.Get(player.TeamId);
+            Assert.Equal(lobbyPlayer.PlayerId, room.Seats[0].PlayerId);
+            Assert.Equal(PlayerType.Commander, lobbyPlayer.Type);
+            Assert.True(lobbyPlayer.IsLeader);
+            var panel = UnityEngine.Object.FindObjectsOfType<PlayerNickNamePanel>().Single(x => x.Index == 0);
+            Assert.Equal(player.NickName, panel.NickNameText.text);
+            Assert.True(panel.LeaderImage.enabled);
+            Assert.Equal("LobbyCommander(Clone)", lobbyPlayer.transform.GetChild(0).name);
+            Assert.False(LobbyScene.Instance.InviteButtons[0].gameObject.activeSelf);
+            Assert.Equal(world.Host.Backend.Runes.Count, CRuneHelper.Instance.Runes.Count);
+        }
+
+        [Fact]
+        public void RoleThemeReadyAndModeFollowTheirRules()
+        {
+            using var world = SignIntoLobby(_ => PlayerPrefs.SetString("rune_engineer", "{\"Type\":1,\"Rune1\":2,\"Rune2\":-1}"));
+            var lobbyPlayer = CPlayerHelper.Instance.Player.PlayerLobbyObject;
+
+            // Alone in the party and not the Commander: the party may not get ready.
+            world.Host.Click("LobbyUIManager.OnChangeCharacter", "true");
+            Assert.Equal(PlayerType.Engineer, lobbyPlayer.Type);
+            Assert.Equal(2, LobbyUIManager.Instance._mainMenu.Rune1.Data.ID);
+            Assert.False(LobbyScene.Instance.ReadyButton.interactable);
+            Assert.Equal("You have to choose another character !",
+                LobbyUIManager.Instance._mainMenu._bottomPanel.NotificationPanel.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+            world.Host.Click("LobbyUIManager.OnChangeCharacter", "false");
+            Assert.Equal(PlayerType.Commander, lobbyPlayer.Type);
+            Assert.True(LobbyScene.Instance.ReadyButton.interactable);
+
+            // The theme only changes its label.
+            world.Host.Click("LobbyUIManager.OnChangeTheme", "true");
+            Assert.Equal("Viking", CPlayerHelper.Instance.Player.CurrentTheme);
+
+            world.Host.Click("LobbyUIManager.OnReady", null);
+            Assert.True(lobbyPlayer.IsReady);
+            Assert.True(LobbyScene.Instance.ReadyImages[0].gameObject.activeSelf);
+            world.Host.Click("LobbyUIManager.OnReady", null);
+            Assert.False(lobbyPlayer.IsReady);
+
+            world.Host.Click("LobbyUIManager.OnSelectGameMode", "1");
+            Assert.Equal(GameTypes.PVE, CPlayerHelper.Instance.Game.GameType);
+        }
+
+        [Fact]
+        public void InviteCarriesTheTeamAndAcceptingReconnectsIntoTheFriendsParty()
+        {
+            using var world = SignIntoLobby();
+            var teamId = CPlayerHelper.Instance.Player.TeamId;
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                world.Host.Click("LobbyUIManager.OnInvite", null);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+
+            Assert.Contains("Steam overlay: invite dialog -invite:" + teamId, output.ToString());
+
+            var first = CPlayerHelper.Instance.Player.PlayerLobbyObject;
+            SteamStandIn.Raise(new GameRichPresenceJoinRequested_t { m_rgchConnect = "-invite:friends-team" });
+            Assert.True(world.Host.WaitFor(() => CPlayerHelper.Instance.Player.PlayerLobbyObject != first &&
+                                                 CPlayerHelper.Instance.Player.PlayerLobbyObject != null, 5f));
+            world.Host.Wait(0.2f);
+
+            Assert.Null(LobbyRoomHelper.Get(teamId));
+            Assert.Equal("friends-team", CPlayerHelper.Instance.Player.PlayerLobbyObject.TeamId);
+            Assert.Single(LobbyRoomHelper.Get("friends-team").PlayerList);
+        }
+
+        [Fact]
+        public void JoiningATeamThatIsPlayingGivesANewTeam()
+        {
+            using var world = SignIntoLobby();
+            var steamId = CPlayerHelper.Instance.Player.SteamId.ToString();
+            LobbyRoomHelper.AddOrUpdate(new LobbyRoom { TeamId = "busy-team", Status = RoomStatus.PLAYING });
+
+            SteamStandIn.Raise(new GameRichPresenceJoinRequested_t { m_rgchConnect = "-invite:busy-team" });
+            world.Host.Wait(3f);
+
+            var teamId = CPlayerHelper.Instance.Player.PlayerLobbyObject.TeamId;
+            Assert.NotEqual("busy-team", teamId);
+            Assert.Equal(teamId, world.Host.Backend.Players[steamId].TeamId);
+            Assert.Empty(LobbyRoomHelper.Get("busy-team").PlayerList);
+        }
+
+        [Fact]
+        public void KickedPlayerGoesBackToSplash()
+        {
+            using var world = SignIntoLobby();
+
+            // The leader's kick reaches the kicked member's client (here the one client of the process).
+            UnityEngine.Object.FindObjectsOfType<PlayerNickNamePanel>().Single(x => x.Index == 0).OnKickClick();
+            world.Host.Wait(0.2f);
+
+            Assert.Equal("SplashScene", SceneManager.GetActiveScene().name);
+            Assert.Empty(LobbyHelper.Instance.Lobby.Players);
+        }
+
+        [Fact]
+        public void PrivateGameCodeIsCreatedAndJoinedByCode()
+        {
+            using var world = SignIntoLobby();
+            var room = LobbyRoomHelper.Get(CPlayerHelper.Instance.Player.TeamId);
+
+            world.Host.Click("LobbyUIManager.OnSelectPrivateGame", null);
+            world.Host.Click("LobbyUIManager.OnGenerateGameCode", null);
+
+            Assert.InRange(room.RoomCode, 100000, 999998);
+            Assert.Equal(room.RoomCode.ToString(), LobbyUIManager.Instance.PrivateGamePanel.codeText.text);
+
+            world.Host.Click("LobbyUIManager.OnReady", null);
+            world.Host.Click("LobbyScene.SetCode", "654321");
+
+            Assert.Equal(654321, room.RoomCode);
+            Assert.Equal(RoomStatus.LOOKING_FOR_GAME, room.Status);
+            Assert.Equal(GameTypes.Private, room.GameType);
+        }
+
+        [Fact]
+        public void QuitAsksFirstAndTheWinCountShows()
+        {
+            using var world = SignIntoLobby(backend => backend.Players.Add(SteamUser.GetSteamID().m_SteamID.ToString(),
+                new BackendPlayer { SteamId = SteamUser.GetSteamID().m_SteamID.ToString(), WinCount = 12, PlayedTutorial = 1 }));
+
+            Assert.Equal("12", LobbyScene.Instance.WinText.text);
+            world.Host.Click("LobbyUIManager.OnQuitGame", null);
+            var exitPanel = GameObject.Find("ExitPanel");
+            Assert.NotNull(exitPanel);
+            world.Host.Click("LobbyUIManager.OnQuitNo", null);
+            Assert.False(exitPanel.activeSelf);
+            Assert.False(Engine.QuitRequested);
+            world.Host.Click("LobbyUIManager.OnQuitGame", null);
+            world.Host.Click("LobbyUIManager.OnQuitYes", null);
+            Assert.True(Engine.QuitRequested);
+        }
+    }
+}

@@ -1,0 +1,156 @@
+using System;
+using System.Linq;
+using Backend;
+using Start;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class TwitchTests
+    {
+        private static void ToLobby(World world)
+        {
+            Assert.True(world.Host.WaitFor(() => SceneManager.GetActiveScene().name == "LobbyScene", 10f));
+            // TEMP until LobbySceneSetup calls it
+            TwitchSetup.Lobby(GameObject.Find("Canvas").transform, Singleton<LobbyUIManager>.Instance);
+        }
+
+        [Fact]
+        public void LinkSavesTheTokensAndToggleOffDeletesThem()
+        {
+            using var world = new World();
+            world.Host.Boot();
+            ToLobby(world);
+            var toggle = Singleton<LobbyUIManager>.Instance._settingsWindow.GeneralSettings._twitchToggle;
+
+            toggle.isOn = true;
+
+            Assert.True(world.Host.WaitFor(() => PlayerPrefs.HasKey("access_token"), 10f));
+            var token = PlayerPrefs.GetString("access_token");
+            Assert.Equal("streamer", TwitchSetup.Server.AccessTokens[token].User.Login);
+            Assert.Equal(token, CPlayerHelper.Instance.Twitch.AccessToken);
+            Assert.True(TwitchSetup.Server.RefreshTokens.ContainsKey(PlayerPrefs.GetString("refresh_token")));
+            Assert.True(Singleton<TwitchConnector>.Instance.TwitchConnected);
+
+            toggle.isOn = false;
+
+            Assert.False(PlayerPrefs.HasKey("access_token"));
+            Assert.False(PlayerPrefs.HasKey("refresh_token"));
+        }
+
+        /// <summary>A linked player joins a PVP match as team 0's Commander.</summary>
+        private static BackendGame StreamMatch(World world, string type = "PVP")
+        {
+            var me = Steamworks.SteamUser.GetSteamID().m_SteamID.ToString();
+            world.Host.Backend.Players[me] = new BackendPlayer { SteamId = me, PlayedTutorial = 1 };
+            world.Host.Boot();
+            ToLobby(world);
+            Singleton<LobbyUIManager>.Instance._settingsWindow.GeneralSettings._twitchToggle.isOn = true;
+            Assert.True(world.Host.WaitFor(() => PlayerPrefs.HasKey("access_token"), 10f));
+
+            var game = new BackendGame
+            {
+                GameId = 41, Guid = Guid.NewGuid().ToString(), Type = type, Port = World.FreePort(),
+                Players = "[{\"SteamId\":\"" + me + "\",\"NickName\":\"Me\",\"Team\":0,\"Role\":4,\"Runes\":[1]},"
+                    + "{\"SteamId\":\"200\",\"NickName\":\"Other\",\"Team\":1,\"Role\":4,\"Runes\":[1]}]"
+            };
+            world.Host.Backend.Games.Add(game);
+            GameServerSetup.Start(world.Host, game.GameId);
+            // TEMP until GameServerSetup calls TwitchSetup.GameServer
+            foreach (var irc in UnityEngine.Object.FindObjectsOfType<TwitchIrc>())
+            {
+                irc.IrcServer = "127.0.0.1";
+                irc.IrcPort = TwitchSetup.Server.IrcPort;
+                irc.ApiUrl = TwitchSetup.Server.Url + "helix/";
+                irc.RefreshTokenUrl = TwitchSetup.Server.Url + "oauth2/token";
+                irc.ClientId = TwitchSetup.Server.ClientId;
+                irc.ClientSecret = TwitchSetup.Server.ClientSecret;
+            }
+            Assert.True(world.Host.WaitFor(() => game.Status == "OPENED", 10f));
+            var helper = CPlayerHelper.Instance;
+            helper.Game.SERVER_ADDRESS = game.Address;
+            helper.Game.SERVER_PORT = game.Port;
+            helper.Game.GameType = (GameTypes)Enum.Parse(typeof(GameTypes), type);
+            helper.Player.Type = PlayerType.Commander;
+            ScreenManager.Instance.Open(Screens.GAME);
+            Assert.True(world.Host.WaitFor(() => CPlayerHelper.GameIsLoadad(), 20f));
+            return game;
+        }
+
+        [Fact]
+        public void StreamerConnectsTheTeamChannel()
+        {
+            using var world = new World();
+            StreamMatch(world);
+
+            Assert.True(world.Host.WaitFor(() => TeamHelper.GetCastle(0).IsTwitchConnected, 10f));
+            Assert.Equal("streamer", TwitchManager.Get(0).Irc.Channel);
+            Assert.True(CPlayerHelper.Instance.Player.PlayerServerObject.IsTwitchConnected);
+            Assert.False(TeamHelper.GetCastle(1).IsTwitchConnected);
+            // The token is refreshed after the call: the channel goes on with a fresh one.
+            var bearer = TwitchManager.Get(0).Irc.Bearer;
+            Assert.NotEqual(PlayerPrefs.GetString("access_token"), bearer);
+            Assert.True(TwitchSetup.Server.AccessTokens.ContainsKey(bearer));
+        }
+
+        [Fact]
+        public void TutorialNeverConnectsTwitch()
+        {
+            using var world = new World();
+            StreamMatch(world, "Tutorial");
+            world.Host.Wait(3f);
+
+            Assert.False(TwitchManager.Get(0).IsActivated);
+            Assert.False(TeamHelper.GetCastle(0).IsTwitchConnected);
+            Assert.False(CPlayerHelper.Instance.Player.PlayerServerObject.IsTwitchConnected);
+        }
+    
+        [Fact]
+        public void AttackInChatNamesTheNextMinion()
+        {
+            using var world = new World();
+            StreamMatch(world);
+            Assert.True(world.Host.WaitFor(() => TeamHelper.GetCastle(0).IsTwitchConnected, 10f));
+
+            TwitchSetup.Chat("streamer", "viewer2", "!Attack");
+            TwitchSetup.Chat("streamer", "viewer3", "!attack now");
+            TwitchSetup.Chat("streamer", "viewer1", "!attack");
+            Assert.True(world.Host.WaitFor(() => Singleton<NickNameHelper>.Instance.NickNames.Count > 0, 5f));
+            world.Host.Wait(1f);
+            Assert.Single(Singleton<NickNameHelper>.Instance.NickNames);
+            var wear = TeamHelper.GetCastle(0).Waypoints.First(x => x.Type == WaypointType.Wear);
+            var next = TeamHelper.GetCastle(0).Waypoints.First(x => x.Order == wear.Order - 1).Unit;
+            Singleton<UnitManager>.Instance.Fall(0);
+
+            Assert.True(world.Host.WaitFor(() => wear.Unit == next, 5f));
+            Assert.Equal("viewer1", next.GetComponent<Unit>().NickName);
+            Assert.Empty(Singleton<NickNameHelper>.Instance.NickNames);
+        }
+    
+        [Fact]
+        public void PollVotesChooseTheTeamsGate()
+        {
+            using var world = new World();
+            StreamMatch(world);
+            var gates = Singleton<DesicionGatesHelper>.Instance;
+            gates.GateLevels = new System.Collections.Generic.List<int> { 1, 30 };
+            Assert.True(world.Host.WaitFor(() => TwitchSetup.Server.Polls.Count == 1, 30f));
+
+            TwitchSetup.Chat("streamer", "viewer1", "F2");
+            TwitchSetup.Chat("streamer", "viewer2", "F2");
+            TwitchSetup.Chat("streamer", "viewer2", "F1");
+            TwitchSetup.Chat("streamer", "viewer3", "F1");
+
+            Assert.True(world.Host.WaitFor(() => gates.SelectedGates.Any(x => x.Team == 0), 20f));
+            Assert.Equal(12, gates.SelectedGates.Single(x => x.Team == 0).Id);
+            Assert.Equal("TERMINATED", TwitchSetup.Server.Polls[0].Status);
+
+            // The next level's poll ends in a tie (no votes): one of its two gates at random.
+            Assert.True(world.Host.WaitFor(() => gates.SelectedGates.Count(x => x.Team == 0) == 2, 40f));
+            Assert.Equal(2, TwitchSetup.Server.Polls.Count);
+            Assert.Contains(gates.SelectedGates.Last(x => x.Team == 0).Id, new[] { 21, 22 });
+        }
+    }
+}
