@@ -104,8 +104,9 @@ public class CRune : MonoBehaviour,IPointerEnterHandler,IPointerExitHandler
 
     public void OnSelect()
     {
-        // Runes of another character's category are ignored, compared by enum name without case.
-        if (!this.ForMainScreen && Type.ToString().ToLower() !=  Singleton<CPlayerHelper>.Instance.Player.PlayerLobbyObject.Type.ToString().ToLower())
+        // Runes of another character's category are ignored (special runes suit every character),
+        // compared by enum name without case.
+        if (!this.ForMainScreen && Type != RuneCategory.Special && Type.ToString().ToLower() !=  Singleton<CPlayerHelper>.Instance.Player.PlayerLobbyObject.Type.ToString().ToLower())
         { 
             return;
         }

@@ -9,6 +9,7 @@ public class CShopHelper : Singleton<CShopHelper>
 {
     [SerializeField] private CostumeItem _itemPrefab;
     [SerializeField] private Transform _content;
+    [SerializeField] private MarketWindow _marketWindow;
 
     private readonly List<string> _subscriptions = new List<string>();
 
@@ -25,7 +26,9 @@ public class CShopHelper : Singleton<CShopHelper>
 
     void OnProducts(List<GameProduct> products)
     {
-        if (products == null || _itemPrefab == null || _content == null)
+        // The items are built while the market is shown (a costume finds its buy button among its
+        // shown children); opening the market asks for the products again.
+        if (products == null || _itemPrefab == null || _content == null || !_content.gameObject.activeInHierarchy)
         {
             return;
         }
@@ -41,7 +44,11 @@ public class CShopHelper : Singleton<CShopHelper>
         {
             var item = Instantiate(_itemPrefab, _content);
             item.SetItem(product, currency);
+            item.InspectButton?.onClick.AddListener(() => _marketWindow?.Inspect(item));
         }
+
+        // The panel shows its first costumes again, now that the list is filled.
+        _content.GetComponentInParent<MarketPanel>()?.Scroll(0);
     }
 
     void OnPurchase(int totalEmerald)

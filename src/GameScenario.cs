@@ -29,9 +29,9 @@ public class GameScenario : Singleton<GameScenario>
         var baseValue = Singleton<GameScenario>.Instance.Game.PassiveIncome;
 
         var runeIncome =
-            Singleton<RuneHelper>.Instance.GetTotalForPlayers(team, ObjectProperty.Health, "PassiveIncome", true);
+            Singleton<RuneHelper>.Instance.GetTotalForPlayers(team, ObjectProperty.PassiveIncome, "PassiveIncome", true);
         var gateIncome =
-            Singleton<DesicionGatesHelper>.Instance.GetTotalForPlayers(team, ObjectProperty.Health,
+            Singleton<DesicionGatesHelper>.Instance.GetTotalForPlayers(team, ObjectProperty.PassiveIncome,
                 "PassiveIncome", true);
 
         var income = baseValue * runeIncome * gateIncome;

@@ -145,7 +145,16 @@ namespace Start
             var args = argument == null
                 ? new object[0]
                 : new[] { Convert(argument, method.GetParameters()[0].ParameterType) };
-            method.Invoke(component, args);
+            try
+            {
+                method.Invoke(component, args);
+            }
+            catch (TargetInvocationException e)
+            {
+                // As the engine does for a button's handler: the error is logged and the game goes on.
+                Debug.LogException(e.InnerException);
+            }
+
             Wait(Engine.FrameTime);
         }
 

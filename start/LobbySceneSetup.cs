@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json.Linq;
 using TMPro;
@@ -20,6 +21,63 @@ namespace Start
     /// later in LobbyScene, so LobbyNetworkManager.Instance is the client's manager (the invite's
     /// ForInvite belongs to it), and the server helpers and the client helpers are of distinct types.
     /// </summary>
+    /// <summary>
+    /// The player's pointer on the lobby's screen (the start's device, as `click` is): a typed
+    /// `click Pointer.Click Name` clicks the shown button or toggle of that name, `click Pointer.Set
+    /// Name value` drags that slider or picks that dropdown entry, `click Pointer.Rune id` clicks the rune button showing that rune.
+    /// A control that is not shown or not interactable takes no click.
+    /// </summary>
+    public class Pointer : MonoBehaviour
+    {
+        public void Click(string name)
+        {
+            var target = GameObject.Find(name);
+            if (target != null && target.TryGetComponent(out Toggle toggle) && toggle.interactable)
+            {
+                toggle.isOn = !toggle.isOn;
+            }
+            else if (target != null && target.TryGetComponent(out Button button) && button.interactable)
+            {
+                button.onClick.Invoke();
+            }
+            else
+            {
+                Console.WriteLine("pointer: no clickable " + name + " shown");
+            }
+        }
+
+        public void Set(string nameAndValue)
+        {
+            var words = nameAndValue.Split(' ');
+            var target = GameObject.Find(words[0]);
+            if (target != null && target.TryGetComponent(out Slider slider))
+            {
+                slider.value = float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture);
+            }
+            else if (target != null && target.TryGetComponent(out TMP_Dropdown dropdown))
+            {
+                dropdown.value = int.Parse(words[1]);
+            }
+            else
+            {
+                Console.WriteLine("pointer: no slider or dropdown " + words[0] + " shown");
+            }
+        }
+
+        /// <summary>A rune button is wired to its CRune.OnSelect.</summary>
+        public void Rune(int id)
+        {
+            var rune = FindObjectsOfType<CRune>().FirstOrDefault(x => !x.IsBottom && !x.ForMainScreen && x.Data != null && x.Data.ID == id);
+            if (rune == null || !rune.Button.interactable)
+            {
+                Console.WriteLine("pointer: no clickable rune " + id + " shown");
+                return;
+            }
+
+            rune.OnSelect();
+        }
+    }
+
     public static class LobbySceneSetup
     {
         public const int Seats = 4;
@@ -108,8 +166,8 @@ namespace Start
             bottom.NotificationPanel.SetActive(false);
             mainMenu._bottomPanel = bottom;
             mainMenu._topPanel = Scenes.Ui<TopPanel>("TopPanel", mainMenu.transform);
-            mainMenu.Rune1 = MainScreenRune("Rune1", mainMenu.transform);
-            mainMenu.Rune2 = MainScreenRune("Rune2", mainMenu.transform);
+            mainMenu.Rune1 = MainScreenRune("Rune1", bottom.transform);
+            mainMenu.Rune2 = MainScreenRune("Rune2", bottom.transform);
             var modes = new List<Button>();
             foreach (var mode in new[] { "PVP", "PVE", "Tutorial", "Private" })
             {
@@ -145,9 +203,162 @@ namespace Start
             ui._displayButtons = new List<LobbyButton>();
             Set(ui, "_exitPanel", exit);
             Set(ui, "_readyButton", scene.ReadyButton);
+
+            scripts.AddComponent<AudioManager>();
+            scripts.AddComponent<Pointer>();
+            Label("PlayLabel", scene.PlayButton.transform, "PLAY");
+            Label("ReadyLabel", scene.ReadyButton.transform, "READY");
+            ui._settingsWindow = SettingsWindow(ui, parent);
+            TwitchSetup.Lobby(parent);
+            Set(ui, "_runeWindow", RuneWindow(parent));
+            Set(ui, "_marketWindow", MarketWindow(scripts.GetComponent<CShopHelper>(), parent));
         }
 
-        /// <summary>A rune slot of the main screen: it opens the rune window and shows the preset.</summary>
+        /// <summary>
+        /// The settings window, opened by the lobby's settings button: one tab a page (General with the
+        /// language dropdown and the Twitch toggle, Video with the quality toggles, Audio with the three
+        /// volume sliders, Controls), each tab wired to LobbyUIManager.OnClickSettingsItem.
+        /// </summary>
+        private static SettingsWindow SettingsWindow(LobbyUIManager ui, Transform parent)
+        {
+            var settings = Scenes.Ui<SettingsWindow>("SettingsWindow", parent);
+            settings.HeaderText = Label("SettingsHeader", settings.transform, "SETTINGS");
+            Set(settings, "_headerText", settings.HeaderText);
+            settings.ExitButton = Scenes.Ui<Image>("ExitButton", settings.transform).gameObject.AddComponent<Button>().gameObject.AddComponent<UISelectable>();
+
+            var general = Scenes.Ui<GeneralPanel>("GeneralPanel", settings.transform);
+            var languageRow = Scenes.Ui<RectTransform>("LanguageSettings", general.transform);
+            var dropdown = Scenes.Ui<TMP_Dropdown>("LanguageDropdown", languageRow);
+            dropdown.gameObject.AddComponent<UIDropdown>();
+            dropdown.captionText = Scenes.Ui<TextMeshProUGUI>("Language", dropdown.transform);
+            Set(general, "_dropDownMenu", dropdown);
+            general._twitchToggle = Scenes.Ui<Toggle>("TwitchToggle", general.transform);
+            general._twitchToggle.onValueChanged.AddListener(x => ui.OnConnectTwitch());
+            general.TwitchButton = Scenes.Ui<Button>("TwitchButton", general.transform);
+            general.TwitchButton.onClick.AddPersistentListener(settings.ConnectToTwitch);
+            settings.GeneralSettings = general;
+
+            var video = Scenes.Ui<UIWindow>("VideoPanel", settings.transform);
+            Set(settings, "_videoSettings", video.gameObject.AddComponent<VideoSettings>());
+            var level = 0;
+            foreach (var name in new[] { "LowQ", "MedQ", "HiQ" })
+            {
+                var toggle = Scenes.Ui<Image>(name, video.transform).gameObject.AddComponent<QualityToggle>();
+                Set(toggle, "_qualityLevel", level++);
+            }
+
+            var audio = Scenes.Ui<AudioPanel>("AudioPanel", settings.transform);
+            Set(audio, "_musicSlider", Scenes.Ui<Slider>("MusicSlider", audio.transform));
+            Set(audio, "_sfxSlider", Scenes.Ui<Slider>("SfxSlider", audio.transform));
+            Set(audio, "_uiSlider", Scenes.Ui<Slider>("UiSlider", audio.transform));
+            Set(settings, "_audioSettings", audio);
+
+            var controls = Scenes.Ui<UIWindow>("ControlsPanel", settings.transform);
+
+            var items = new List<SettingsItem>();
+            foreach (var (type, page) in new (ItemType, UIWindow)[] { (ItemType.General, general), (ItemType.Video, video), (ItemType.Audio, audio), (ItemType.Controls, controls) })
+            {
+                var item = Scenes.Ui<Image>(type.ToString(), settings.transform).gameObject.AddComponent<SettingsItem>();
+                item.Type = type;
+                item.Panel = page;
+                Scenes.Ui<TextMeshProUGUI>(type + "Label", item.transform);
+                item.gameObject.AddComponent<Button>().onClick.AddPersistentListener(() => ui.OnClickSettingsItem(item));
+                page.gameObject.SetActive(false);
+                items.Add(item);
+            }
+
+            Set(settings, "items", items);
+            settings.gameObject.SetActive(false);
+
+            var open = Scenes.Ui<Image>("SettingsButton", parent).gameObject.AddComponent<Button>();
+            ui._displayButtons.Add(new LobbyButton { Button = open, Window = settings });
+            return settings;
+        }
+
+        /// <summary>
+        /// The rune window: a panel of runes per class and the special panel (filled from the rune list
+        /// by the panels themselves), the two chosen-rune slots, the class name and the tooltip.
+        /// </summary>
+        private static RuneWindow RuneWindow(Transform parent)
+        {
+            var window = Scenes.Ui<RuneWindow>("RuneWindow", parent);
+            window.PlayerText = Label("RunePlayerText", window.transform, null);
+            window.ToolTip = Scenes.Ui<Tooltip>("ToolTip", window.transform);
+            window.ToolTip.Text = Scenes.Ui<TextMeshProUGUI>("ToolTipText", window.ToolTip.transform);
+            var panels = new List<RunePanel>();
+            foreach (var category in new[] { RuneCategory.Commander, RuneCategory.Engineer, RuneCategory.Blacksmith, RuneCategory.Armorer })
+            {
+                panels.Add(RunePanel(category, window.transform));
+            }
+
+            Set(window, "_runePanels", panels);
+            Set(window, "_specialPanel", RunePanel(RuneCategory.Special, window.transform));
+            var bottom = Scenes.Ui<RectTransform>("RuneBottomPanel", window.transform);
+            Set(window, "_bottomPanel", bottom.gameObject);
+            window.SelectedRune1 = SlotRune("SelectedRune1", bottom);
+            window.SelectedRune2 = SlotRune("SelectedRune2", bottom);
+            window.gameObject.SetActive(false);
+            return window;
+        }
+
+        private static RunePanel RunePanel(RuneCategory category, Transform parent)
+        {
+            var panel = Scenes.Ui<RunePanel>(category + "Runes", parent);
+            panel.PanelType = category;
+            panel.RuneContainer = Scenes.Ui<RectTransform>(category + "RuneContainer", panel.transform).gameObject;
+            panel.CharacterIcon = Scenes.Ui<Image>(category + "Icon", panel.transform);
+            return panel;
+        }
+
+        private static CRune SlotRune(string name, Transform parent)
+        {
+            var image = Scenes.Ui<Image>(name, parent);
+            var rune = image.gameObject.AddComponent<CRune>();
+            rune.IsBottom = true;
+            Set(rune, "_image", image);
+            return rune;
+        }
+
+        /// <summary>
+        /// The costume market: the costume list (filled by CShopHelper from the costume prefab), the
+        /// Home and buy-FFC buttons, and the costume viewer with its arrows.
+        /// </summary>
+        private static MarketWindow MarketWindow(CShopHelper shop, Transform parent)
+        {
+            var market = Scenes.Ui<MarketWindow>("MarketWindow", parent);
+            market.HomeButton = Scenes.Ui<Image>("Home", market.transform).gameObject.AddComponent<Button>().gameObject.AddComponent<UISelectable>();
+            market.BuyFFCButton = Scenes.Ui<Image>("BuyFFCButton", market.transform).gameObject.AddComponent<Button>().gameObject.AddComponent<UISelectable>();
+            var panel = Scenes.Ui<MarketPanel>("MarketPanel", market.transform);
+            var content = Scenes.Ui<RectTransform>("Costumes", panel.transform);
+            Set(market, "_marketPanel", panel);
+
+            var inspector = Scenes.Ui<CostumeInspectorWindow>("CostumeInspector", market.transform);
+            Set(inspector, "_container", Scenes.Ui<RectTransform>("Previews", inspector.transform).gameObject);
+            var preview = Scenes.Ui<Image>("Preview", inspector.transform).gameObject;
+            preview.SetActive(false);
+            Set(inspector, "_inspectionItem", preview);
+            Set(inspector, "_rightButton", Scenes.Ui<Image>("Right", inspector.transform).gameObject.AddComponent<Button>().gameObject.AddComponent<DisableButton>());
+            Set(inspector, "_leftButton", Scenes.Ui<Image>("Left", inspector.transform).gameObject.AddComponent<Button>().gameObject.AddComponent<DisableButton>());
+            inspector.ExitButton = Scenes.Ui<Image>("ExitButton", inspector.transform).gameObject.AddComponent<Button>().gameObject.AddComponent<UISelectable>();
+            inspector.gameObject.SetActive(false);
+            Set(market, "_inspector", inspector);
+            market.gameObject.SetActive(false);
+
+            Set(shop, "_itemPrefab", Resources.Load<GameObject>("Shared/Ui/MainMenu/CostumeItem").GetComponent<CostumeItem>());
+            Set(shop, "_content", content.transform);
+            Set(shop, "_marketWindow", market);
+            return market;
+        }
+
+        /// <summary>A text translated by key (null: the code sets the key).</summary>
+        private static TextMeshProUGUI Label(string name, Transform parent, string key)
+        {
+            var text = Scenes.Ui<TextMeshProUGUI>(name, parent);
+            text.gameObject.AddComponent<LocalizationContainer>().Key = key;
+            return text;
+        }
+
+        /// <summary>A rune slot of the main screen, in the bottom panel (hidden while the rune window is shown): it opens the rune window and shows the preset.</summary>
         private static CRune MainScreenRune(string name, Transform parent)
         {
             var rune = Scenes.Ui<Image>(name, parent).gameObject.AddComponent<CRune>();

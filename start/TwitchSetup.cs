@@ -1,11 +1,9 @@
 using System;
-using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using Twitch;
 using UnityEngine;
-using UnityEngine.UI;
 using ZenFulcrum.EmbeddedBrowser;
 
 namespace Start
@@ -37,24 +35,11 @@ namespace Start
         }
 
         /// <summary>
-        /// The lobby's settings window, whose General page holds the Twitch toggle (wired to
-        /// LobbyUIManager.OnConnectTwitch) and the button that turns it on, and the TwitchConnector
-        /// with its panel and browser.
+        /// The lobby's TwitchConnector with its panel and browser (the settings window's Twitch toggle
+        /// reaches it through LobbyUIManager.OnConnectTwitch and LobbyScene.ConnectToTwitch).
         /// </summary>
-        public static void Lobby(Transform canvas, LobbyUIManager ui)
+        public static void Lobby(Transform canvas)
         {
-            var window = new GameObject("SettingsWindow");
-            window.SetActive(false);
-            window.transform.SetParent(canvas, false);
-            var settings = window.AddComponent<SettingsWindow>();
-            Set(settings, "items", new List<SettingsItem>());
-            settings.GeneralSettings = Scenes.Ui<GeneralPanel>("GeneralSettings", settings.transform);
-            settings.GeneralSettings._twitchToggle = Scenes.Ui<Toggle>("TwitchToggle", settings.GeneralSettings.transform);
-            settings.GeneralSettings._twitchToggle.onValueChanged.AddListener(x => ui.OnConnectTwitch());
-            settings.GeneralSettings.TwitchButton = Scenes.Ui<Button>("TwitchButton", settings.GeneralSettings.transform);
-            settings.GeneralSettings.TwitchButton.onClick.AddPersistentListener(settings.ConnectToTwitch);
-            ui._settingsWindow = settings;
-
             var connector = new GameObject("TwitchConnector").AddComponent<TwitchConnector>();
             Set(connector, "twitchApiCallHelper", connector.gameObject.AddComponent<TwitchApiCallHelper>());
             Set(connector, "twitchAuthUrl", Server.Url + "oauth2/authorize");

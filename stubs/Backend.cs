@@ -24,6 +24,17 @@ namespace Backend
         public float Gems;
         public int WinCount;
         public int PlayedTutorial;
+        /// <summary>Ids of the products (costumes) the player owns.</summary>
+        public readonly List<int> Owned = new List<int>();
+    }
+
+    /// <summary>A Steam micro-transaction the backend started for a player (gems to add when Steam completes it).</summary>
+    public class BackendOrder
+    {
+        public ulong OrderId;
+        public string SteamId;
+        public int Gems;
+        public bool Completed;
     }
 
     public class BackendGame
@@ -88,7 +99,8 @@ namespace Backend
             new { ID = 2, PLAYER_TYPE = "Engineer", TYPE = "Speed", OBJECT = "Engineer", OBJECT_VARIABLE = "MoveSpeed", VALUE = 1.1f },
             new { ID = 3, PLAYER_TYPE = "Blacksmith", TYPE = "Oven", OBJECT = "Oven", OBJECT_VARIABLE = "InteractionTime", VALUE = 0.8f },
             new { ID = 4, PLAYER_TYPE = "Armorer", TYPE = "Anvil", OBJECT = "Anvil", OBJECT_VARIABLE = "InteractionTime", VALUE = 0.8f },
-            new { ID = 5, PLAYER_TYPE = "Special", TYPE = "Price", OBJECT = "AllObjects", OBJECT_VARIABLE = "Price", VALUE = 0.9f }
+            new { ID = 5, PLAYER_TYPE = "Special", TYPE = "Price", OBJECT = "AllObjects", OBJECT_VARIABLE = "Price", VALUE = 0.9f },
+            new { ID = 6, PLAYER_TYPE = "Special", TYPE = "Income", OBJECT = "PassiveIncome", OBJECT_VARIABLE = "PassiveIncome", VALUE = 1.5f }
         };
 
         /// <summary>
@@ -98,6 +110,16 @@ namespace Backend
         public readonly List<object> DesicionGates = Enumerable.Range(1, 5).SelectMany(level => new[] { 1, 2, 3, 4 }.Select(row => row % 2 == 1
             ? (object)new { ID = level * 10 + row, LEVEL = "LEVEL_" + level, OBJECT = "Castle", OBJECT_VARIABLE = "Health", CATEGORY = "Castle", VALUE = 1.2f, TIME = 0f }
             : new { ID = level * 10 + row, LEVEL = "LEVEL_" + level, OBJECT = "Players", OBJECT_VARIABLE = "MoveSpeed", CATEGORY = "Players", VALUE = 1.1f, TIME = 1f })).ToList();
+
+        /// <summary>The costume catalogue of the market: id, title, price in gems and the icon key.</summary>
+        public readonly List<(int Id, string Title, float Price, string ImageKey)> Products = new List<(int, string, float, string)>
+        {
+            (1, "Viking Helmet", 150f, "viking_helmet"), (2, "Pharaoh Crown", 300f, "pharaoh_crown"),
+            (3, "Knight Cape", 200f, "knight_cape"), (4, "Golden Hammer", 500f, "golden_hammer")
+        };
+
+        /// <summary>The micro-transaction orders the backend issued, by Steam order id.</summary>
+        public readonly Dictionary<ulong, BackendOrder> Orders = new Dictionary<ulong, BackendOrder>();
 
         /// <summary>Achievement progress by Steam id, as the game servers last sent it.</summary>
         public readonly Dictionary<string, JObject> Achievements = new Dictionary<string, JObject>();
@@ -204,6 +226,10 @@ namespace Backend
                 case 15: return GameServerStatus((int)data["GAME_ID"]);
                 case 28: return Runes;
                 case 31: return UpdateTeamId((string)data["STEAM_ID"], (string)data["TEAM_ID"]);
+                case 26: return ProductList((string)data["STEAM_ID"]);
+                case 27: throw new InvalidOperationException("Purchase of product " + (int)data["PRODUCT_ID"] + " not paid");
+                case 25: return CompleteOrder((ulong)data["ORDER_ID"]);
+                case 29: throw new InvalidOperationException("No demo or licence check passes here");
                 case 24:
                     return new { response = new { @params = new { currency = Players[(string)data["STEAM_ID"]].Currency } } };
                 default: return null;
@@ -362,6 +388,32 @@ namespace Backend
         {
             var game = Games.First(x => x.GameId == gameId);
             return new { GAME_ID = game.GameId, GAME_GUID = game.Guid, STATUS = game.Status };
+        }
+
+        /// <summary>The costume catalogue, each product marked BOUGHT when the player owns it.</summary>
+        private object ProductList(string steamId)
+        {
+            var owned = Players.TryGetValue(steamId, out var player) ? player.Owned : new List<int>();
+            return Products.Select(x => new
+            {
+                ID = x.Id, TITLE = x.Title, PRICE = x.Price, BOUGHT = owned.Contains(x.Id) ? 1 : 0, IMAGE_KEY = x.ImageKey
+            }).ToList();
+        }
+
+        /// <summary>
+        /// Steam authorized an order: an order this backend issued and not yet completed adds its gems ("OK");
+        /// any other order is refused and the gems stay.
+        /// </summary>
+        private object CompleteOrder(ulong orderId)
+        {
+            if (!Orders.TryGetValue(orderId, out var order) || order.Completed || !Players.TryGetValue(order.SteamId, out var player))
+            {
+                return new { response = new { result = "Failure", totalEmerald = 0 } };
+            }
+
+            order.Completed = true;
+            player.Gems += order.Gems;
+            return new { response = new { result = "OK", totalEmerald = (int)player.Gems } };
         }
     }
 }

@@ -62,7 +62,7 @@ namespace Game.Tests
         }
 
         /// <summary>The lobby's hand-off: the client is told the match's address and goes to the game screen.</summary>
-        private static void JoinFromLobby(World world, BackendGame game, PlayerType role)
+        private static void JoinFromLobby(BackendGame game, PlayerType role)
         {
             var helper = CPlayerHelper.Instance;
             helper.Game.SERVER_ADDRESS = game.Address;
@@ -83,7 +83,7 @@ namespace Game.Tests
             GameServerSetup.Start(world.Host, game.GameId);
             Assert.True(world.Host.WaitFor(() => game.Status == "OPENED", 10f));
 
-            JoinFromLobby(world, game, role);
+            JoinFromLobby(game, role);
 
             Assert.True(world.Host.WaitFor(() => CPlayerHelper.GameIsLoadad(), 20f));
             return game;
@@ -124,32 +124,6 @@ namespace Game.Tests
             Assert.Null(UnityEngine.Object.FindObjectOfType<ServerWorld>());
             Assert.False(world.Host.QuitRequested);
             Assert.Equal("GameScene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-        }
-
-        [Fact]
-        public void ScratchChain()
-        {
-            using var world = new World();
-            JoinMatch(world, "PVP", PlayerType.Blacksmith, ("200", 1, PlayerType.Commander));
-            var p = CPlayerHelper.Instance.Player.PlayerServerObject;
-            world.Host.Wait(10f);
-            void Step(RequestType t, XItemTypes o, float wait)
-            {
-                var co = COHelper.Get(0, o);
-                var good = t == RequestType.Pick ? co.StoredObjects.Values.FirstOrDefault() : p.HeldGood;
-                p.SendRequest(t, co, good, null);
-                world.Host.Wait(wait);
-                Console.WriteLine("SCRATCH " + t + " " + o + " held=" + p.HeldGood?.Type + "/" + p.HeldGood?.CurrentState + " stored=" + string.Join(",", co.StoredObjects.Values.Select(x => x.Type + "/" + x.CurrentState)));
-            }
-            Step(RequestType.Pick, XItemTypes.OreSource, 0.5f);
-            Step(RequestType.Put, XItemTypes.Oven, 6f);
-            Step(RequestType.Pick, XItemTypes.Oven, 0.5f);
-            Step(RequestType.Put, XItemTypes.SwordMold, 5f);
-            Step(RequestType.Pick, XItemTypes.SwordMold, 0.5f);
-            Step(RequestType.Put, XItemTypes.Anvil, 0.5f);
-            Step(RequestType.Interact, XItemTypes.Anvil, 4f);
-            Step(RequestType.Pick, XItemTypes.Anvil, 0.5f);
-            Step(RequestType.Put, XItemTypes.SwordRack, 0.5f);
         }
 
         [Fact]

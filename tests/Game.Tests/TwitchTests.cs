@@ -13,8 +13,6 @@ namespace Game.Tests
         private static void ToLobby(World world)
         {
             Assert.True(world.Host.WaitFor(() => SceneManager.GetActiveScene().name == "LobbyScene", 10f));
-            // TEMP until LobbySceneSetup calls it
-            TwitchSetup.Lobby(GameObject.Find("Canvas").transform, Singleton<LobbyUIManager>.Instance);
         }
 
         [Fact]
@@ -58,16 +56,6 @@ namespace Game.Tests
             };
             world.Host.Backend.Games.Add(game);
             GameServerSetup.Start(world.Host, game.GameId);
-            // TEMP until GameServerSetup calls TwitchSetup.GameServer
-            foreach (var irc in UnityEngine.Object.FindObjectsOfType<TwitchIrc>())
-            {
-                irc.IrcServer = "127.0.0.1";
-                irc.IrcPort = TwitchSetup.Server.IrcPort;
-                irc.ApiUrl = TwitchSetup.Server.Url + "helix/";
-                irc.RefreshTokenUrl = TwitchSetup.Server.Url + "oauth2/token";
-                irc.ClientId = TwitchSetup.Server.ClientId;
-                irc.ClientSecret = TwitchSetup.Server.ClientSecret;
-            }
             Assert.True(world.Host.WaitFor(() => game.Status == "OPENED", 10f));
             var helper = CPlayerHelper.Instance;
             helper.Game.SERVER_ADDRESS = game.Address;
@@ -106,7 +94,7 @@ namespace Game.Tests
             Assert.False(TeamHelper.GetCastle(0).IsTwitchConnected);
             Assert.False(CPlayerHelper.Instance.Player.PlayerServerObject.IsTwitchConnected);
         }
-    
+
         [Fact]
         public void AttackInChatNamesTheNextMinion()
         {
@@ -128,7 +116,7 @@ namespace Game.Tests
             Assert.Equal("viewer1", next.GetComponent<Unit>().NickName);
             Assert.Empty(Singleton<NickNameHelper>.Instance.NickNames);
         }
-    
+
         [Fact]
         public void PollVotesChooseTheTeamsGate()
         {
