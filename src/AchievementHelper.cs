@@ -156,7 +156,7 @@ public class AchievementHelper : Singleton<AchievementHelper>
                 else if (achievementData.MINION_KILL_COUNT >= 1000 && !achievementData.MINION_1000_KILL_CLAIMED)
                 {
                     achievementData.MINION_1000_KILL_CLAIMED = true;
-                    ActivateAchievemenet(type, player.Team, player.SteamId);
+                    ActivateAchievemenet(Achievements.Kill_1000_minions, player.Team, player.SteamId);
                 }
             }
 
@@ -179,7 +179,7 @@ public class AchievementHelper : Singleton<AchievementHelper>
                 else if (achievementData.WIN_COMPETITIVE_COUNT >= 100 && !achievementData.WIN_COMPETITIVE_100_CLAIMED)
                 {
                     achievementData.WIN_COMPETITIVE_100_CLAIMED = true;
-                    ActivateAchievemenet(type, player.Team, player.SteamId);
+                    ActivateAchievemenet(Achievements.Win_100_competitive_game, player.Team, player.SteamId);
                 }
             }
         }

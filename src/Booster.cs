@@ -44,7 +44,7 @@ public class Booster : MonoBehaviour
     private void CheckRange()
     {
         // Only the server changes boost state; clients just see the synced IsBoosting value.
-        if (_player.isClient)
+        if (!_player.isServer)
             return;
         if (!_player.InWarZone)
         {

@@ -61,6 +61,12 @@ public class CameraControl : MonoBehaviour
                     cam.fieldOfView = settings.zoomedOutFov;
                 }
             }
+
+            // A tutorial's map-mode step is done once the map view shows.
+            if (Singleton<CPlayerHelper>.Instance?.Game.GameType == GameTypes.Tutorial)
+            {
+                EventManager.FireLocal<TutorialAction>(InteractionType.MapMode, TutorialAction.Create(InteractionType.MapMode, null));
+            }
         }
         else
         {

@@ -720,7 +720,7 @@ public class Castle : NetworkBehaviour
 
         if (this.Team == team && Singleton<CPlayerHelper>.Instance.Player.PlayerServerObject.Team == team)
         {
-            Singleton<QueuePanel>.Instance.AddToQueue(type);
+            QueuePanel.Instance.AddToQueue(type);
 
             //TUTORIAL
             if (Singleton<CPlayerHelper>.Instance.Game.GameType == GameTypes.Tutorial)
@@ -773,11 +773,12 @@ public class Castle : NetworkBehaviour
         {
             var gt = Singleton<DesicionGatesHelper>.Instance.SelectedGates.FirstOrDefault(x => x.Id == gate.Id);
             // A gate already in SelectedGates is ignored, so a repeated activation does not re-add
-            // it or restart the close delay.
-            if (gt == null)
+            // it or restart the close delay. In one process the server's list is the client's and
+            // holds the gate just chosen: it is shown, not added again.
+            if (gt == null || isServer && option >= 0)
             {
                 // Add the selected gate to the local gate list
-                Singleton<DesicionGatesHelper>.Instance.SelectedGates.Add(gate);
+                if (gt == null) Singleton<DesicionGatesHelper>.Instance.SelectedGates.Add(gate);
 
                 // The panel closes two seconds later, so the highlighted option stays visible
                 // briefly.
@@ -825,11 +826,11 @@ public class Castle : NetworkBehaviour
         if (this.Team == team && Singleton<CPlayerHelper>.Instance.Player.PlayerServerObject.Team == team)
         {
             var trash = FindObjectsOfType<Unit>().FirstOrDefault(x => x.Team == team && x.Type == UnitTypes.Trash);
-            if (trash != null && Singleton<QueuePanel>.Instance != null)
+            if (trash != null && QueuePanel.Instance != null)
             {
-                Singleton<QueuePanel>.Instance.AddToQueue(trash.OldType, true); 
+                QueuePanel.Instance.AddToQueue(trash.OldType, true); 
 
-                var soldierPanel = Singleton<QueuePanel>.Instance.soldierPanels.FirstOrDefault();
+                var soldierPanel = QueuePanel.Instance.soldierPanels.FirstOrDefault();
 
                 if(soldierPanel != null)
                 {
@@ -847,20 +848,20 @@ public class Castle : NetworkBehaviour
                                                 x.Type != UnitTypes.Unsetted && 
                                                 x.Type != UnitTypes.Trash);
 
-            if (minion != null && Singleton<QueuePanel>.Instance != null)
+            if (minion != null && QueuePanel.Instance != null)
             {
-                Singleton<QueuePanel>.Instance.AddToQueue(minion.Type);
+                QueuePanel.Instance.AddToQueue(minion.Type);
                 foreach (var equip in minion.Equipments)
                 {
-                    Singleton<QueuePanel>.Instance.Equip(equip.Type);
+                    QueuePanel.Instance.Equip(equip.Type);
                 }
             }
 
             foreach (var d in data)
             {
-                if(Singleton<QueuePanel>.Instance != null)
+                if(QueuePanel.Instance != null)
                 {
-                    Singleton<QueuePanel>.Instance.AddToQueue(d.UnitType);
+                    QueuePanel.Instance.AddToQueue(d.UnitType);
                 }
             }
         }
@@ -883,7 +884,7 @@ public class Castle : NetworkBehaviour
                 FindObjectOfType<TutorialHelper>().OnMinionWear(po);
             }
 
-            Singleton<QueuePanel>.Instance.Equip(po.Type);
+            QueuePanel.Instance.Equip(po.Type);
         }
     }
 

@@ -12,6 +12,7 @@ public class CastleObject : NetworkBehaviour
     [SyncVar] public int Team;
     [SyncVar] public XItemTypes Type;
     [SyncVar(hook = nameof(HandleLevel))] public int Level;
+    public int NetworkLevel { get => Level; set { var old = Level; Level = value; if (old != value) HandleLevel(old, value); } }
     [SyncVar] public int Capacity;
     public int NetworkCapacity { get => Capacity; set => Capacity = value; }
     [SyncVar] public bool IsInteractable;
@@ -127,7 +128,7 @@ public class CastleObject : NetworkBehaviour
         {
             // Level is a SyncVar with the HandleLevel hook, so clients rebuild the visual child
             // once the object has been created.
-            Level = Level + 1;
+            NetworkLevel = Level + 1;
             var decleration = GameScenario.GetObjectDecleration(Type, Team);
             // Capacity and InteractionTime are read at the new Level, so the declaration must have
             // an Upgrades entry for Level + 1; otherwise the index throws after Level has already
@@ -434,7 +435,7 @@ public class CastleObject : NetworkBehaviour
         // clears the busy flags.
         if (HasProcess)
         {
-            IsWorking = false;
+            NetworkIsWorking = false;
             IsBusy = false;
             StopCoroutine(nameof(ProcessRoutine));
             StopCoroutine(nameof(BurnItemRoutine));
@@ -450,7 +451,7 @@ public class CastleObject : NetworkBehaviour
         if (HasProcess)
         {
             StoredObjects.ClearStorage(this);
-            IsWorking = false;
+            NetworkIsWorking = false;
             IsBusy = false;
             StopCoroutine(nameof(ProcessRoutine));
             StopCoroutine(nameof(BurnItemRoutine));
@@ -463,7 +464,7 @@ public class CastleObject : NetworkBehaviour
     /// </summary>
     public IEnumerator ProcessRoutine()
     {
-        IsWorking = true;
+        NetworkIsWorking = true;
         IsBusy = true;
       
         var declaration = GameScenario.GetObjectDecleration(Type, Team);
@@ -499,7 +500,7 @@ public class CastleObject : NetworkBehaviour
         }
         else
         {
-            IsWorking = false;
+            NetworkIsWorking = false;
         }
         IsBusy = false;
         ActivateEndProcess(AssetId, CurrentPlayer, Team);
@@ -543,7 +544,7 @@ public class CastleObject : NetworkBehaviour
             return;
         }
 
-        IsWorking = false;
+        NetworkIsWorking = false;
         IsBusy = false;
         if (Interactor != null)
         {
@@ -570,13 +571,13 @@ public class CastleObject : NetworkBehaviour
 
     IEnumerator StartInteractRoutine()
     {
-        IsWorking = true;
+        NetworkIsWorking = true;
         IsBusy = true;
         yield return new WaitForSeconds(InteractionTime);
 
         if (IsNonfunctional)
         {
-            IsWorking = false;
+            NetworkIsWorking = false;
             IsBusy = false;
         }
         else
@@ -630,7 +631,7 @@ public class CastleObject : NetworkBehaviour
             var firstItem = StoredObjects.FirstOrDefault().Value;
             firstItem.UpdateState(ProductionGoodState.Broken, this, firstItem.Level);
         }
-        IsWorking = false;
+        NetworkIsWorking = false;
         IsBusy = false;
     }
 

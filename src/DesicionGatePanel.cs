@@ -1,3 +1,4 @@
+using TMPro;
 using UnityEngine;
 
 /// <summary>
@@ -8,4 +9,13 @@ public class DesicionGatePanel : MonoBehaviour
 {
     public int Option;
     public GameObject highlight;
+    public TextMeshProUGUI description;
+
+    /// <summary>
+    /// Shows what the option changes and, for a timed one, for how many minutes.
+    /// </summary>
+    public void SetGate(DesicionGate gate)
+    {
+        description.text = gate.OBJECT + " " + gate.OBJECT_VARIABLE + ": " + gate.VALUE + (gate.TIME > 0 ? ", " + gate.TIME + " min" : "");
+    }
 }

@@ -8,6 +8,33 @@ public class DesicionGatePanelUi : MonoBehaviour
 {
     public bool SelectedGate;
 
+    /// <summary>
+    /// While the panel is shown and nothing is chosen yet, FirstChoice (F1) takes option 0 and
+    /// SecondChoice (F2) option 1, the names the Twitch poll gives the options.
+    /// </summary>
+    private void Update()
+    {
+        if (SelectedGate)
+        {
+            return;
+        }
+
+        if (Input.GetButtonUp("FirstChoice"))
+        {
+            Choose(0);
+        }
+        else if (Input.GetButtonUp("SecondChoice"))
+        {
+            Choose(1);
+        }
+    }
+
+    public void Choose(int option)
+    {
+        SelectedGate = true;
+        CPlayerHelper.Instance.Player.PlayerServerObject.ChooseDesicionGate(option);
+    }
+
     public void CloseHighlights()
     {
         foreach (var panel in GetComponentsInChildren<DesicionGatePanel>(true))

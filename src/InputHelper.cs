@@ -75,6 +75,7 @@ public class InputHelper : Singleton<InputHelper>
         ListenInteract();
         ListenAssign();
         ListenRotate();
+        ListenEggs();
     }
 
     public void SetPlayerType(PlayerType type)

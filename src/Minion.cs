@@ -271,7 +271,7 @@ public class Minion : Unit
 
             }
         }
-        else
+        if (isServer)
         {
             NetworkIsGhost = false;
         }

@@ -588,6 +588,15 @@ public class Player : NetworkBehaviour
     }
 
     /// <summary>
+    /// The team's choice on the decision-gate panel: option 0 or 1 of the pair on show.
+    /// </summary>
+    [Command]
+    public void ChooseDesicionGate(int option)
+    {
+        Singleton<DesicionGatesHelper>.Instance.ChooseDesicionGate(Team, option, null, e => ActivateError(connectionToClient, e));
+    }
+
+    /// <summary>
     /// A client that has built its player asks for everything already in the match.
     /// </summary>
     [Command]
@@ -950,7 +959,7 @@ public class Player : NetworkBehaviour
     }
 
     /// <summary>
-    /// The streamer's channel is connected; from now on Twitch chat orders the units.
+    /// The streamer's channel is connected; from now on chat names the team's units.
     /// </summary>
     [TargetRpc]
     public void ActivateTwitch(GameResponse response)

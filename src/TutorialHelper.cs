@@ -279,13 +279,25 @@ public class TutorialHelper : Singleton<TutorialHelper>
         }
         case TutorialActions.HackAction.DamageWalls: {
           var castle = CTeamHelper.GetTeamCastle(player.Team);
+          // One wall-break phase (5% of MaxHealth) breaks a wall to repair.
+          castle.TakeDamage(castle.MaxHealth * 0.05f, false);
           break;
         }
         case TutorialActions.HackAction.BreakItem: {
+          var co   = COHelper.Get(action.CastleObjectId);
+          var good = co.StoredObjects.FirstOrDefault().Value;
+          good.UpdateState(ProductionGoodState.Broken, co, good.Level);
           break;
         }
 
         case TutorialActions.HackAction.SendEnemyMinion: {
+          // The enemy sends a fully equipped infantry, as the CPU team does.
+          int enemy = 1 - player.Team;
+          Singleton<UnitManager>.Instance.AssignType(UnitTypes.Infantry, enemy, TeamHelper.GetCastle(enemy).Waypoints);
+          var unit = TeamHelper.GetCastle(enemy).Waypoints.FirstOrDefault(x => x.Type == WaypointType.Wear).Unit.GetComponent<Unit>();
+          foreach (var type in Singleton<GameScenario>.Instance.Game.Infantry.RequiredEquipments) {
+            unit.Helper.Wear(type, 0, null);
+          }
           break;
         }
       }

@@ -164,7 +164,20 @@ public class UIManager : Singleton<UIManager>
         if (DesicionGatesPanel == null || gates == null || gates.Count == 0) return;
 
         DesicionGatesPanel.SetActive(true);
+        foreach (var card in DesicionGatesPanel.GetComponentsInChildren<DesicionGatePanel>(true))
+        {
+            card.SetGate(gates[card.Option]);
+        }
+
         DesicionGatesPanel.GetComponent<DesicionGatePanelUi>()?.RefreshContent();
+    }
+
+    /// <summary>
+    /// The surrender button: asks the server to start the team's surrender vote.
+    /// </summary>
+    public void OnSurrender()
+    {
+        CPlayerHelper.Instance.Player.PlayerServerObject.SendRequest(RequestType.SurrenderAttempt, null, null, null);
     }
 
     /// <summary>

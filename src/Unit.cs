@@ -267,7 +267,7 @@ public class Unit : NetworkBehaviour
 
         // A server unit without an agent (static, or not yet ready) reports a fixed dummy speed
         // instead of the agent's velocity.
-        if (!isClient && _agent == null)
+        if (isServer && _agent == null)
         {
             NetworkVelocity = State == UnitState.Idle ? 0 : DummyMoveSpeed;
             _prevPos = transform.position;
@@ -284,7 +284,7 @@ public class Unit : NetworkBehaviour
 
         // Movement and targeting run only on the server after SetAsReady; dead units also drop
         // their attack timer here.
-        if (isClient || !_isReady || _agent == null || State == UnitState.Dead || State == UnitState.ExplodeDead)
+        if (!isServer || !_isReady || _agent == null || State == UnitState.Dead || State == UnitState.ExplodeDead)
         {
             if (State == UnitState.Dead || State == UnitState.ExplodeDead)
                 CancelInvoke(nameof(GiveDamageRoutine));

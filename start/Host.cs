@@ -51,6 +51,7 @@ namespace Start
         public void Stop()
         {
             Backend.Stop();
+            TwitchSetup.Server?.Stop();
             Engine.Reset();
         }
 

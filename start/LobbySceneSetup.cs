@@ -212,6 +212,7 @@ namespace Start
             TwitchSetup.Lobby(parent);
             Set(ui, "_runeWindow", RuneWindow(parent));
             Set(ui, "_marketWindow", MarketWindow(scripts.GetComponent<CShopHelper>(), parent));
+            GameTestSetup.Build(parent);
         }
 
         /// <summary>

@@ -69,7 +69,20 @@ namespace Backend
             { "english", new Dictionary<string, string> { { "PLAY", "Play" }, { "READY", "Ready" }, { "SETTINGS", "Settings" }, { "QUIT", "Quit" },
                 { "key_179", "Commander" }, { "key_180", "Engineer" }, { "key_181", "Blacksmith" }, { "key_182", "Armorer" },
                 { "key_183", "Viking" }, { "key_184", "Egypt" }, { "key_185", "Default" },
-                { "key_468", "Preparing your game" }, { "key_469", "Looking for an opponent" } } },
+                { "key_468", "Preparing your game" }, { "key_469", "Looking for an opponent" },
+                { "key_425", "Press" }, { "key_426", "Hold" }, { "key_436", "Hint" },
+                { "tutorial_welcome", "Welcome to your castle" }, { "tutorial_move", "Walk around" }, { "tutorial_climb", "Climb the ladder" },
+                { "tutorial_info", "Open the tent's info panel" }, { "tutorial_tent", "Enter the tent" }, { "tutorial_soldier", "Order an infantry" },
+                { "tutorial_minion", "Your soldier waits for equipment" }, { "tutorial_pick_ore", "Take ore from the mine" },
+                { "tutorial_put_oven", "Melt the ore in the oven" }, { "tutorial_pick_oven", "Take the molten ore" },
+                { "tutorial_put_mold", "Pour it into the sword mold" }, { "tutorial_pick_mold", "Take the cast sword" },
+                { "tutorial_put_anvil", "Put the sword on the anvil" }, { "tutorial_forge", "Forge the sword" },
+                { "tutorial_pick_sword", "Take the finished sword" }, { "tutorial_wear", "Give the sword to your soldier" },
+                { "tutorial_ballista", "Man the ballista" }, { "tutorial_map", "Switch to the map" }, { "tutorial_fire", "Fire the ballista" },
+                { "tutorial_walls", "Your walls are damaged" }, { "tutorial_upgrade", "Upgrade the shield rack" },
+                { "tutorial_move_rack", "Move the armor rack" }, { "tutorial_sell", "Sell the arbalet rack" },
+                { "tutorial_buy", "Buy an arbalet rack and place it" }, { "tutorial_done", "You are ready for battle" },
+                { "tutorial_burned", "The ore burned: throw it in the trash" }, { "tutorial_broken", "The sword broke: throw it in the trash" } } },
             { "turkish", new Dictionary<string, string> { { "PLAY", "Oyna" }, { "READY", "Hazır" }, { "SETTINGS", "Ayarlar" }, { "QUIT", "Çık" },
                 { "key_179", "Komutan" }, { "key_180", "Mühendis" }, { "key_181", "Demirci" }, { "key_182", "Zırhçı" },
                 { "key_183", "Viking" }, { "key_184", "Mısır" }, { "key_185", "Varsayılan" },
@@ -104,12 +117,28 @@ namespace Backend
         };
 
         /// <summary>
-        /// The decision gates: four rows a level, the first two team 0's options and the last two team 1's, each
-        /// changing one XModifier member of a category of the team's things (for TIME minutes, 0: for good).
+        /// What a decision gate can change: one XModifier member (VARIABLE) of a category of the team's things, by
+        /// VALUE, for TIME minutes (0: for good).
         /// </summary>
-        public readonly List<object> DesicionGates = Enumerable.Range(1, 5).SelectMany(level => new[] { 1, 2, 3, 4 }.Select(row => row % 2 == 1
-            ? (object)new { ID = level * 10 + row, LEVEL = "LEVEL_" + level, OBJECT = "Castle", OBJECT_VARIABLE = "Health", CATEGORY = "Castle", VALUE = 1.2f, TIME = 0f }
-            : new { ID = level * 10 + row, LEVEL = "LEVEL_" + level, OBJECT = "Players", OBJECT_VARIABLE = "MoveSpeed", CATEGORY = "Players", VALUE = 1.1f, TIME = 1f })).ToList();
+        private static readonly (string Object, string Variable, string Category, float Value, float Time)[] GateKinds =
+        {
+            ("Castle", "Health", "Castle", 1.2f, 0f),
+            ("Players", "MoveSpeed", "Players", 1.1f, 1f),
+            ("Commander", "Health", "Commander", 1.5f, 2f),
+            ("PassiveIncome", "PassiveIncome", "Other", 1.5f, 1f),
+            ("Oven", "InteractionTime", "CastleObject", 0.8f, 2f),
+            ("RepairHammer", "InteractionTime", "Other", 1.5f, 1f)
+        };
+
+        /// <summary>
+        /// The decision gates: four rows a level, the first two team 0's options and the last two team 1's, the
+        /// kinds above in turn.
+        /// </summary>
+        public readonly List<object> DesicionGates = Enumerable.Range(0, 20).Select(i => (object)new
+        {
+            ID = i + 1, LEVEL = "LEVEL_" + (i / 4 + 1), OBJECT = GateKinds[i % 6].Object, OBJECT_VARIABLE = GateKinds[i % 6].Variable,
+            CATEGORY = GateKinds[i % 6].Category, VALUE = GateKinds[i % 6].Value, TIME = GateKinds[i % 6].Time
+        }).ToList();
 
         /// <summary>The costume catalogue of the market: id, title, price in gems and the icon key.</summary>
         public readonly List<(int Id, string Title, float Price, string ImageKey)> Products = new List<(int, string, float, string)>
@@ -230,6 +259,7 @@ namespace Backend
                 case 27: throw new InvalidOperationException("Purchase of product " + (int)data["PRODUCT_ID"] + " not paid");
                 case 25: return CompleteOrder((ulong)data["ORDER_ID"]);
                 case 29: throw new InvalidOperationException("No demo or licence check passes here");
+                case 18: return GetCpuGame((string)data["GAME_TYPE"], (int)data["DIFFICULTY"]);
                 case 24:
                     return new { response = new { @params = new { currency = Players[(string)data["STEAM_ID"]].Currency } } };
                 default: return null;
@@ -340,6 +370,18 @@ namespace Backend
             var record = (JObject)data.DeepClone();
             record.Remove("API_KEY");
             record.Remove("GAME_ID");
+            // An achievement reached is claimed: the next match's game server does not unlock it again.
+            foreach (var (counter, threshold, claimed) in new[]
+            {
+                ("MINION_KILL_COUNT", 500, "MINION_500_KILL_CLAIMED"), ("MINION_KILL_COUNT", 1000, "MINION_1000_KILL_CLAIMED"),
+                ("DIAMOND_MINION_KILL_COUNT", 100, "DIAMOND_MINION_KILL_CLAIMED"), ("MINION_KILL_BALISTA_COUNT", 100, "MINION_KILL_BALISTA_CLAIMED"),
+                ("MINION_PRODUCTION", 500, "MINION_PRODUCTION_CLAIMED"), ("WIN_COMPETITIVE_COUNT", 25, "WIN_COMPETITIVE_25_CLAIMED"),
+                ("WIN_COMPETITIVE_COUNT", 100, "WIN_COMPETITIVE_100_CLAIMED")
+            })
+            {
+                record[claimed] = (int)record[counter] >= threshold;
+            }
+
             Achievements[steamId] = record;
             if (Players.TryGetValue(steamId, out var player))
             {
@@ -388,6 +430,37 @@ namespace Backend
         {
             var game = Games.First(x => x.GameId == gameId);
             return new { GAME_ID = game.GameId, GAME_GUID = game.Guid, STATUS = game.Status };
+        }
+
+        /// <summary>
+        /// The CPU scripts of "1VSCPU" games by difficulty (the disguised fallback games use -3 and -2): at SECOND
+        /// the CPU sends a unit of TYPE dressed in items of ITEM_LEVEL, or builds a SIEGE_WEAPON at that level.
+        /// A harder script sends a unit more often, in better items; every fourth is a siege weapon.
+        /// </summary>
+        public readonly Dictionary<int, List<(int Second, string Type, int ItemLevel)>> CpuScripts = new[] { -3, -2, 0, 1, 2 }
+            .ToDictionary(d => d, d => Enumerable.Range(0, 12)
+                .Select(i => (5 + i * (40 - 5 * d), new[] { "INFANTRY", "ARCHER", "CAVALRY", "SIEGE_WEAPON" }[i % 4], Math.Clamp(d, 0, 2)))
+                .ToList());
+
+        /// <summary>The CPU script of a PVE game as rows: each step with the items its unit wears (-1: none).</summary>
+        private object GetCpuGame(string gameType, int difficulty)
+        {
+            if (gameType != "1VSCPU" || !CpuScripts.TryGetValue(difficulty, out var script))
+            {
+                throw new InvalidOperationException("No CPU script for " + gameType + " at difficulty " + difficulty);
+            }
+
+            return script.Select(x =>
+            {
+                // The level of an item the unit wears, -1 for one it does not.
+                int Item(params string[] wearers) => wearers.Contains(x.Type) ? x.ItemLevel : -1;
+                return new
+                {
+                    TYPE = x.Type, DIFFICULTY = difficulty, SECOND = x.Second, SWORD = Item("INFANTRY", "CAVALRY"),
+                    ARMOR = Item("INFANTRY", "ARCHER", "CAVALRY"), SHIELD = Item("INFANTRY"), ARBALET = Item("ARCHER"),
+                    VEHICLE = Item("CAVALRY"), LEVEL = Item("SIEGE_WEAPON")
+                };
+            }).ToList();
         }
 
         /// <summary>The costume catalogue, each product marked BOUGHT when the player owns it.</summary>

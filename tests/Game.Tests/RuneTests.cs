@@ -15,7 +15,7 @@ namespace Game.Tests
         [Fact]
         public void ChosenRunesAreSavedSentWithThePlayersAndMultiplyTheMatchStats()
         {
-            using var world = LobbyTests.SignIntoLobby();
+            using var world = LobbyTests.SignIntoLobby(backend => backend.GamePort = World.FreePort());
             world.Host.Click("CRune.OnSelect", null);
             world.Host.Click("Pointer.Rune", "1");
             world.Host.Click("Pointer.Rune", "6");

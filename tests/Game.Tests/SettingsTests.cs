@@ -70,22 +70,43 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void VolumesAndQualityAreAppliedSavedAndReadBackAfterARestart()
+        public void VolumesAreSavedAndReadBackAfterARestart()
         {
             using var world = LobbyTests.SignIntoLobby();
-            Assert.Equal(144, Application.targetFrameRate);
             world.Host.Click("Pointer.Click", "SettingsButton");
             world.Host.Click("Pointer.Click", "Audio");
             Assert.False(LobbyUIManager.Instance._settingsWindow.GeneralSettings.gameObject.activeSelf);
             world.Host.Click("Pointer.Set", "MusicSlider 0.25");
             world.Host.Click("Pointer.Set", "SfxSlider 0.5");
             world.Host.Click("Pointer.Set", "UiSlider 0.75");
-            world.Host.Click("Pointer.Click", "Video");
-            world.Host.Click("Pointer.Click", "LowQ");
 
             Assert.Equal(0.25f, PlayerPrefs.GetFloat("MusicMixerKey"));
             Assert.Equal(0.5f, PlayerPrefs.GetFloat("WarSceneSFXMixerKey"));
             Assert.Equal(0.75f, PlayerPrefs.GetFloat("UIMixerKey"));
+
+            var host = Restart(world);
+            try
+            {
+                host.Click("Pointer.Click", "SettingsButton");
+                host.Click("Pointer.Click", "Audio");
+                Assert.Equal(0.25f, GameObject.Find("MusicSlider").GetComponent<Slider>().value);
+                Assert.Equal(0.5f, GameObject.Find("SfxSlider").GetComponent<Slider>().value);
+                Assert.Equal(0.75f, GameObject.Find("UiSlider").GetComponent<Slider>().value);
+            }
+            finally
+            {
+                host.Stop();
+            }
+        }
+
+        [Fact]
+        public void QualitySetsTheFrameCapAtTheNextStart()
+        {
+            using var world = LobbyTests.SignIntoLobby();
+            Assert.Equal(144, Application.targetFrameRate);
+            world.Host.Click("Pointer.Click", "SettingsButton");
+            world.Host.Click("Pointer.Click", "Video");
+            world.Host.Click("Pointer.Click", "LowQ");
             Assert.Equal(0, PlayerPrefs.GetInt("Quality"));
 
             var host = Restart(world);
@@ -96,9 +117,6 @@ namespace Game.Tests
                 host.Click("Pointer.Click", "Video");
                 Assert.True(GameObject.Find("LowQ").GetComponent<Toggle>().isOn);
                 Assert.False(GameObject.Find("MedQ").GetComponent<Toggle>().isOn);
-                host.Click("Pointer.Click", "Audio");
-                Assert.Equal(0.25f, GameObject.Find("MusicSlider").GetComponent<Slider>().value);
-                Assert.Equal(0.5f, GameObject.Find("SfxSlider").GetComponent<Slider>().value);
             }
             finally
             {

@@ -30,10 +30,10 @@ namespace Game.Tests
             world.Host.Click("LobbyUIManager.OnDisplayMarketWindow", null);
             world.Host.Wait(0.5f);
 
-            var items = Object.FindObjectsOfType<CostumeItem>();
+            var items = Object.FindObjectOfType<MarketPanel>().GetComponentsInChildren<CostumeItem>(true);
             Assert.Equal(world.Host.Backend.Products.Select(x => x.Title), items.Select(x => x.NameText.text));
             Assert.Equal(new[] { "150", "OWNED", "200" }, items.Take(3).Select(x => x.transform.Find("Price").GetComponent<TMPro.TextMeshProUGUI>().text));
-            Assert.All(items, x => Assert.False(x.GetComponentInChildren<UnityEngine.UI.Button>().interactable));
+            Assert.All(items, x => Assert.False(x.transform.Find("BuyButton").GetComponent<UnityEngine.UI.Button>().interactable));
 
             // Three shown at a time; the arrows scroll by one.
             world.Host.Click("LobbyUIManager.OnNextCostume", null);

@@ -123,8 +123,9 @@ namespace Game.Tests
             using var world = new World();
             StreamMatch(world);
             var gates = Singleton<DesicionGatesHelper>.Instance;
-            gates.GateLevels = new System.Collections.Generic.List<int> { 1, 30 };
+            gates.GateLevels = new System.Collections.Generic.List<int> { 1, 20 };
             Assert.True(world.Host.WaitFor(() => TwitchSetup.Server.Polls.Count == 1, 30f));
+            var options = gates.CurrentGates[0].Select(x => x.ID).ToList();
 
             TwitchSetup.Chat("streamer", "viewer1", "F2");
             TwitchSetup.Chat("streamer", "viewer2", "F2");
@@ -132,13 +133,14 @@ namespace Game.Tests
             TwitchSetup.Chat("streamer", "viewer3", "F1");
 
             Assert.True(world.Host.WaitFor(() => gates.SelectedGates.Any(x => x.Team == 0), 20f));
-            Assert.Equal(12, gates.SelectedGates.Single(x => x.Team == 0).Id);
+            Assert.Equal(options[1], gates.SelectedGates.Single(x => x.Team == 0).Id);
             Assert.Equal("TERMINATED", TwitchSetup.Server.Polls[0].Status);
 
             // The next level's poll ends in a tie (no votes): one of its two gates at random.
-            Assert.True(world.Host.WaitFor(() => gates.SelectedGates.Count(x => x.Team == 0) == 2, 40f));
-            Assert.Equal(2, TwitchSetup.Server.Polls.Count);
-            Assert.Contains(gates.SelectedGates.Last(x => x.Team == 0).Id, new[] { 21, 22 });
+            Assert.True(world.Host.WaitFor(() => TwitchSetup.Server.Polls.Count == 2, 40f));
+            options = gates.CurrentGates[0].Select(x => x.ID).ToList();
+            Assert.True(world.Host.WaitFor(() => gates.SelectedGates.Count(x => x.Team == 0) == 2, 20f));
+            Assert.Contains(gates.SelectedGates.Last(x => x.Team == 0).Id, options);
         }
     }
 }

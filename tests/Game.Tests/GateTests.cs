@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Backend;
+using Newtonsoft.Json;
+using Start;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class GateTests
+    {
+        /// <summary>
+        /// Signs in, boots a PVP match's server (the player the Commander of team 0, "200" the absent Commander
+        /// of team 1), lets the test set the server's inspector values, and joins the match from the lobby.
+        /// </summary>
+        internal static BackendGame JoinMatch(World world, Action server = null)
+        {
+            var me = Steamworks.SteamUser.GetSteamID().m_SteamID.ToString();
+            world.Host.Backend.Players[me] = new BackendPlayer { SteamId = me, PlayedTutorial = 1 };
+            world.Host.Boot();
+            Assert.True(world.Host.WaitFor(() => SceneManager.GetActiveScene().name == "LobbyScene", 10f));
+            var game = new BackendGame
+            {
+                GameId = 41, Guid = Guid.NewGuid().ToString(), Type = "PVP", Port = World.FreePort(),
+                Players = JsonConvert.SerializeObject(new[] { (me, 0), ("200", 1) }.Select(x => new
+                {
+                    SteamId = x.Item1, NickName = "P" + x.Item1, Team = x.Item2, Role = PlayerType.Commander, Runes = new[] { 1 }
+                }))
+            };
+            world.Host.Backend.Games.Add(game);
+            GameServerSetup.Start(world.Host, game.GameId);
+            server?.Invoke();
+            Assert.True(world.Host.WaitFor(() => game.Status == "OPENED", 10f));
+
+            var helper = CPlayerHelper.Instance;
+            helper.Game.SERVER_ADDRESS = game.Address;
+            helper.Game.SERVER_PORT = game.Port;
+            helper.Game.GameType = GameTypes.PVP;
+            helper.Player.Type = PlayerType.Commander;
+            ScreenManager.Instance.Open(Screens.GAME);
+            Assert.True(world.Host.WaitFor(() => CPlayerHelper.GameIsLoadad(), 20f));
+            return game;
+        }
+
+        private static string Shown(string name)
+        {
+            return GameObject.Find(name).GetComponent<TextMeshProUGUI>().text;
+        }
+
+        private static BackendGame JoinWithGateAtTwoSeconds(World world)
+        {
+            var game = JoinMatch(world, () => Singleton<DesicionGatesHelper>.Instance.GateLevels = new List<int> { 2 });
+            Assert.True(world.Host.WaitFor(() => Singleton<UIManager>.Instance.DesicionGatesPanel.activeSelf, 20f));
+            return game;
+        }
+
+        [Fact]
+        public void GateIsOfferedChosenOnThePanelAndExpires()
+        {
+            using var world = new World();
+            JoinWithGateAtTwoSeconds(world);
+            Assert.Equal("Castle Health: 1.2", Shown("DesicionGate0"));
+            Assert.Equal("Players MoveSpeed: 1.1, 1 min", Shown("DesicionGate1"));
+            var player = CPlayerHelper.Instance.Player.PlayerServerObject;
+            var speed = player.MoveSpeed;
+
+            world.Host.Press("SecondChoice", 0f);
+
+            Assert.Equal(speed * 1.1f, player.MoveSpeed, 3);
+            Assert.Equal(2, Singleton<DesicionGatesHelper>.Instance.SelectedGates.Single(x => x.Team == 0).Id);
+            world.Host.Wait(2.5f);
+            Assert.False(Singleton<UIManager>.Instance.DesicionGatesPanel.activeSelf);
+            world.Host.Wait(60f);
+            Assert.Equal(speed, player.MoveSpeed, 3);
+            Assert.DoesNotContain(Singleton<DesicionGatesHelper>.Instance.SelectedGates, x => x.Team == 0);
+        }
+
+        [Fact]
+        public void AStageIsChosenOnceAndAnUnchosenOneAtRandomAfterTwentySeconds()
+        {
+            using var world = new World();
+            JoinWithGateAtTwoSeconds(world);
+            var player = CPlayerHelper.Instance.Player.PlayerServerObject;
+            var gates = Singleton<DesicionGatesHelper>.Instance;
+
+            player.ChooseDesicionGate(0);
+            player.ChooseDesicionGate(1);
+
+            Assert.Equal(1, gates.SelectedGates.Single(x => x.Team == 0).Id);
+            Assert.Equal(1200f, TeamHelper.GetCastle(0).MaxHealth, 3);
+            Assert.DoesNotContain(gates.SelectedGates, x => x.Team == 1);
+            world.Host.Wait(20.5f);
+            Assert.Contains(gates.SelectedGates.Single(x => x.Team == 1).Id, new[] { 3, 4 });
+            Assert.Single(gates.SelectedGates, x => x.Team == 0);
+        }
+    }
+}
