@@ -25,9 +25,8 @@ public class Damageable : MonoBehaviour
             player = GetComponent<Player>();
            
         }
-        // Overrides the player handler set above, so TakeDamageAction always points at the unit
-        // path.
-        TakeDamageAction = TakeDamage;
+        else
+            TakeDamageAction = TakeDamage;
         unit = GetComponent<Unit>();
     }
 

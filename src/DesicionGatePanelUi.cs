@@ -1,8 +1,9 @@
 using UnityEngine;
 
 /// <summary>
-/// The two-option decision-gate panel. SelectedGate is set while a choice is shown; after a choice
-/// the highlights are reset, and a language change re-translates the panel's texts.
+/// The two-option decision-gate panel. SelectedGate is set once the player has chosen, until the
+/// team's choice has been shown; then the highlights are reset. A language change re-translates the
+/// panel's texts.
 /// </summary>
 public class DesicionGatePanelUi : MonoBehaviour
 {

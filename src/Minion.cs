@@ -311,7 +311,7 @@ public class Minion : Unit
     
     public void MinionCreated(UnitTypes type)
     {
-        if (isServer)
+        if (!isClient)
             return;
 
         // Moves the unit to its team's layer before the model is spawned.

@@ -108,7 +108,8 @@ namespace Start
                     Click(words[1], words.Length > 2 ? string.Join(" ", words.Skip(2)) : null);
                     break;
                 case "press":
-                    Press(words[1], words.Length > 2 ? float.Parse(words[2], CultureInfo.InvariantCulture) : 0f);
+                    Press(words[1], words.Length > 2 ? float.Parse(words[2], CultureInfo.InvariantCulture) : 0f,
+                        words.Length > 3 ? float.Parse(words[3], CultureInfo.InvariantCulture) : 1f);
                     break;
                 case "wait":
                     Wait(float.Parse(words[1], CultureInfo.InvariantCulture));
@@ -126,7 +127,8 @@ namespace Start
         }
 
         /// <summary>
-        /// A click on a button wired to a public method of the scene's component of that type.
+        /// A click on a button wired to a public method of the scene's component of that type, or
+        /// on an item of that component's context menu.
         /// </summary>
         public void Click(string target, string argument)
         {
@@ -141,11 +143,13 @@ namespace Start
                 return;
             }
 
-            var method = component.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
-                .First(x => x.Name == methodName && x.GetParameters().Length == (argument == null ? 0 : 1));
-            var args = argument == null
-                ? new object[0]
-                : new[] { Convert(argument, method.GetParameters()[0].ParameterType) };
+            // A public method wired to a button, or an item of the component's context menu.
+            var given = argument == null ? 0 : 1;
+            var method = component.GetType().GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
+                .First(x => x.Name == methodName && (x.IsPublic || x.IsDefined(typeof(ContextMenu), true)) &&
+                            x.GetParameters().Count(p => !p.IsOptional) <= given && x.GetParameters().Length >= given);
+            var args = method.GetParameters()
+                .Select((p, i) => i < given ? Convert(argument, p.ParameterType) : p.DefaultValue).ToArray();
             try
             {
                 method.Invoke(component, args);
@@ -170,12 +174,13 @@ namespace Start
         }
 
         /// <summary>
-        /// A key, button or axis held for a span of game time (one frame by default).
+        /// A key, button or axis held for a span of game time (one frame by default); an axis at
+        /// the given value (1 by default, -1 the other way).
         /// </summary>
-        public void Press(string name, float seconds)
+        public void Press(string name, float seconds, float value = 1f)
         {
-            Input.SetKey(name, true);
-            Input.SetAxis(name, 1f);
+            Input.SetKey(name, value > 0);
+            Input.SetAxis(name, value);
             Wait(Math.Max(seconds, Engine.FrameTime));
             Input.SetKey(name, false);
             Input.SetAxis(name, 0f);

@@ -355,6 +355,18 @@ namespace Backend
         {
             var game = Games.First(x => x.Guid == guid);
             game.Ended = true;
+            // A tutorial's players have played it: the next sign-in is not sent to it again.
+            if (game.Type == "Tutorial" && game.Players != null)
+            {
+                foreach (var entry in JArray.Parse(game.Players))
+                {
+                    if (Players.TryGetValue((string)entry["SteamId"], out var player))
+                    {
+                        player.PlayedTutorial = 1;
+                    }
+                }
+            }
+
             return new { GAME_ID = game.GameId, GAME_GUID = game.Guid };
         }
 

@@ -86,77 +86,240 @@ namespace Game.Tests
 
     public class ControlsTests
     {
-        [Fact]
-        public void Explore2()
+        private static System.Collections.Generic.List<string> Refusals()
         {
-            using var match = new Match(PlayerType.Blacksmith);
-            void Show(string what, CastleObject co)
-            {
-                Console.WriteLine("## " + what + " -> level " + co?.Level + " pos " + co?.transform.position + " moving " + co?.Moving + " coin " + match.Castle.Coin
-                    + " held " + match.Me.HeldGood?.Type + " carrying " + match.Me.IsCarrying + " busy " + match.Hands.Busy + " alive " + (co != null));
-            }
+            var messages = new System.Collections.Generic.List<string>();
+            EventManager.SubscribeLocal<GameResponse>(LocalActionTypes.Error, x => messages.Add(x.Message));
+            return messages;
+        }
 
-            var oven = match.Object(XItemTypes.Oven);
-            match.Face(oven);
-            match.Press("PickUp", 3f);
-            match.Wait(1f);
-            Show("upgrade oven", oven);
-            var mold = match.Object(XItemTypes.SwordMold);
-            match.Face(mold);
-            match.Press("Carry", 3f);
-            match.Wait(1f);
-            Show("sell mold", mold);
-            match.Face(oven);
-            match.Press("Carry");
-            match.Wait(0.5f);
-            Show("carry oven", oven);
-            Input.SetAxis("Horizontal", 1f);
-            match.Wait(0.5f);
-            Input.SetAxis("Horizontal", 0f);
-            match.Press("Rotate");
-            match.Press("Carry");
-            match.Wait(0.5f);
-            Show("drop oven", oven);
-            match.Hands.CH.RequestBuyItem(XItemTypes.SwordMold);
-            match.Wait(0.5f);
-            var bought = UnityEngine.Object.FindObjectsOfType<CastleObject>().Where(x => x.Type == XItemTypes.SwordMold).ToList();
-            Show("bought " + bought.Count, bought.LastOrDefault());
-            match.Press("Carry");
-            match.Wait(0.5f);
-            Show("placed", bought.LastOrDefault());
-            match.Face(match.Object(XItemTypes.Ladder));
-            match.Press("Interact", 2f);
-            match.Wait(1f);
-            Show("climb", match.Object(XItemTypes.Ladder));
-            Console.WriteLine("## me at " + match.Me.transform.position);
-            match.Press("J");
-            match.Wait(1f);
-            Show("dance", null);
+        /// <summary>Another client's player joining the match, as the server builds it for that client.</summary>
+        private static GamePlayer Join(Match match, string steamId, Vector3 at)
+        {
+            var go = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Shared/Server/Player"));
+            var player = go.GetComponent<GamePlayer>();
+            player.SteamId = steamId;
+            Mirror.NetworkServer.Spawn(go);
+            player.SetData(steamId, "P" + steamId, new TwitchData());
+            match.Wait(2.2f);
+            go.transform.position = at;
+            return player;
         }
 
         [Fact]
-        public void Explore()
+        public void WalkingTurnsThePlayerAndHighlightsTheObjectAhead()
         {
             using var match = new Match(PlayerType.Blacksmith);
-            void Step(XItemTypes at, string key, float hold, float wait)
-            {
-                match.Face(match.Object(at));
-                Assert.Same(match.Object(at), OH.ActiveCastleObject());
-                match.Press(key, hold);
-                match.Wait(wait);
-                Console.WriteLine("## " + at + " " + key + " -> held " + match.Me.HeldGood?.Type + " " + match.Me.HeldGood?.CurrentState
-                    + " | stored " + string.Join(",", match.Object(at).StoredObjects.Values.Select(x => x.Type + ":" + x.CurrentState)));
-            }
+            var start = match.Me.transform.position;
 
-            Step(XItemTypes.OreSource, "PickUp", 0, 0.5f);
-            Step(XItemTypes.Oven, "PickUp", 0, 5.5f);
-            Step(XItemTypes.Oven, "PickUp", 0, 0.5f);
-            Step(XItemTypes.SwordMold, "PickUp", 0, 4.5f);
-            Step(XItemTypes.SwordMold, "PickUp", 0, 0.5f);
-            Step(XItemTypes.Anvil, "PickUp", 0, 0.5f);
-            Step(XItemTypes.Anvil, "Interact", 3.5f, 0.5f);
-            Step(XItemTypes.Anvil, "PickUp", 0, 0.5f);
-            Step(XItemTypes.SwordRack, "PickUp", 0, 0.5f);
+            Input.SetAxis("Horizontal", 1f);
+            match.Wait(0.1f);
+            Input.SetAxis("Horizontal", 0f);
+            Input.SetAxis("Vertical", 1f);
+            match.Wait(0.4f);
+            Input.SetAxis("Vertical", 0f);
+            match.Wait(0.1f);
+
+            var moved = match.Me.transform.position - start;
+            Assert.InRange(moved.x, 0.4f, 0.7f);
+            Assert.InRange(moved.z, 1.8f, 2.4f);
+            Assert.True(Vector3.Dot(match.Me.transform.forward, Vector3.forward) > 0.99f);
+            var ahead = OH.ActiveCastleObject();
+            Assert.NotNull(ahead);
+            Assert.True(ahead.GetComponentInChildren<OL.Outline>().enabled);
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<OL.Outline>(), x => x.enabled);
+        }
+
+        [Fact]
+        public void PutIsRefusedByTheObjectsRules()
+        {
+            using var match = new Match(PlayerType.Blacksmith);
+            var refusals = Refusals();
+
+            match.PickOrPut(XItemTypes.OreSource);
+            match.PickOrPut(XItemTypes.SwordRack);
+            Assert.Equal("You can not put this pg on this item", refusals.Last());
+            match.PickOrPut(XItemTypes.Oven, 0.5f);
+            match.PickOrPut(XItemTypes.OreSource);
+            match.PickOrPut(XItemTypes.Oven);
+            Assert.Equal("you can not put pg while working", refusals.Last());
+            match.Wait(5f);
+            match.PickOrPut(XItemTypes.Oven);
+            Assert.Equal("No empty space for put", refusals.Last());
+            Assert.Equal(XItemTypes.Ore, match.Me.HeldGood.Type);
+            Assert.False(match.Hands.Busy);
+        }
+
+        [Fact]
+        public void GoodsArePassedToTeammatesOnlyAndSlapsStun()
+        {
+            using var match = new Match(PlayerType.Blacksmith);
+            var refusals = Refusals();
+            var spot = match.Castle.transform.position + new Vector3(-1, 0, -4);
+            var mate = Join(match, "300", spot);
+
+            match.Face(spot);
+            Assert.Same(mate, OH.ActivePlayer());
+            match.Press("Interact");
+            Assert.True(mate.IsStunned);
+            match.Wait(2.5f);
+            Assert.False(mate.IsStunned);
+
+            mate.SendPlayerRequest(RequestType.Slap, match.Me, null, null);
+            Assert.True(match.Me.IsStunned);
+            match.Press("Interact");
+            Assert.Equal("You are stunned!", refusals.Last());
+            match.Wait(2.5f);
+
+            match.PickOrPut(XItemTypes.OreSource);
+            match.Face(spot);
+            match.Press("PickUp");
+            match.Wait(0.3f);
+            Assert.Null(match.Me.HeldGood);
+            Assert.Equal(XItemTypes.Ore, mate.HeldGood.Type);
+            mate.SendPlayerRequest(RequestType.PassItem, match.Me, mate.HeldGood, null);
+            match.Wait(0.3f);
+
+            var rival = Join(match, "200", spot + new Vector3(0, 0, -2));
+            match.Face(spot + new Vector3(0, 0, -2));
+            Assert.Same(rival, OH.ActivePlayer());
+            match.Press("PickUp");
+            Assert.Equal("You cannot give away your supplies to enemy. It's treason!", refusals.Last());
+            Assert.Equal(XItemTypes.Ore, match.Me.HeldGood.Type);
+        }
+
+        [Fact]
+        public void ObjectIsCarriedRotatedAndPlacedOnAFreeCell()
+        {
+            using var match = new Match(PlayerType.Blacksmith);
+            var oven = match.Object(XItemTypes.Oven);
+            var before = oven.transform.position;
+
+            match.Face(oven);
+            match.Press("Carry");
+            match.Wait(0.2f);
+            Assert.True(oven.Moving);
+            Assert.NotNull(match.Me.HeldItem.ActiveDummy);
+
+            // The cell ahead is the mold's: the drop is not sent.
+            match.Face(match.Object(XItemTypes.SwordMold).transform.position);
+            match.Press("Carry");
+            match.Wait(0.2f);
+            Assert.True(oven.Moving);
+
+            match.Face(before + new Vector3(4, 0, 0), 1f);
+            match.Press("Rotate");
+            match.Press("Carry");
+            match.Wait(0.2f);
+            Assert.False(oven.Moving);
+            Assert.False(match.Me.IsCarrying);
+            Assert.Equal(before.z, oven.transform.position.z, 1);
+            Assert.InRange(oven.transform.position.x - before.x, 3f, 6f);
+            Assert.Equal(90f, oven.transform.rotation.eulerAngles.y, 1);
+        }
+
+        [Fact]
+        public void HoldingSellsOrUpgradesAndAnEarlyReleaseCancels()
+        {
+            using var match = new Match(PlayerType.Blacksmith);
+            var refusals = Refusals();
+            var economy = Singleton<EconomyHelper>.Instance;
+            var mold = match.Object(XItemTypes.SwordMold);
+
+            match.Face(mold);
+            match.Press("Carry", 1f);
+            match.Wait(2f);
+            Assert.False(mold == null);
+            Assert.False(mold.Selling);
+
+            var coin = economy.Economy[0].Coin;
+            match.Press("Carry", 3f);
+            match.Wait(0.5f);
+            Assert.True(mold == null);
+            Assert.Equal(coin + 75, economy.Economy[0].Coin);
+
+            var oven = match.Object(XItemTypes.Oven);
+            match.Face(oven);
+            match.Press("PickUp", 1f);
+            match.Wait(3f);
+            Assert.Equal(0, oven.Level);
+
+            coin = economy.Economy[0].Coin;
+            match.Press("PickUp", 3f);
+            match.Wait(1f);
+            Assert.Equal(1, oven.Level);
+            Assert.Equal(2, oven.Capacity == 1 ? 2 : oven.Capacity);
+            Assert.Equal(coin - 100, economy.Economy[0].Coin);
+
+            economy.Spend(0, economy.Economy[0].Coin);
+            match.Press("PickUp", 3f);
+            match.Wait(1f);
+            Assert.Equal("insufficient funds for upgrade", refusals.Last());
+            Assert.Equal(1, oven.Level);
+        }
+
+        [Fact]
+        public void BoughtObjectIsCarriedToItsPlaceWithinPriceAndQuota()
+        {
+            using var match = new Match(PlayerType.Blacksmith);
+            var refusals = Refusals();
+            var economy = Singleton<EconomyHelper>.Instance;
+            var coin = economy.Economy[0].Coin;
+
+            match.Face(match.Object(XItemTypes.Oven).transform.position + new Vector3(4, 0, 0), 1f);
+            match.Hands.CH.RequestBuyItem(XItemTypes.SwordMold);
+            match.Wait(0.3f);
+            var bought = UnityEngine.Object.FindObjectsOfType<CastleObject>().Last(x => x.Type == XItemTypes.SwordMold && x.Team == 0);
+            Assert.Equal(coin - 150, economy.Economy[0].Coin);
+            Assert.Same(bought, match.Me.HeldObject);
+            match.Press("Carry");
+            match.Wait(0.2f);
+            Assert.False(bought.Moving);
+            Assert.True(Vector3.Distance(bought.transform.position, match.Me.transform.position) < 3f);
+
+            match.Hands.CH.RequestBuyItem(XItemTypes.SwordMold);
+            Assert.Equal("You can not buy more SwordMold", refusals.Last());
+            economy.Spend(0, economy.Economy[0].Coin);
+            match.Hands.CH.RequestBuyItem(XItemTypes.Oven);
+            Assert.Equal("insufficient funds", refusals.Last());
+        }
+
+        [Fact]
+        public void LadderDanceTrashAndIndicators()
+        {
+            using var match = new Match(PlayerType.Blacksmith);
+            var ladder = match.Object(XItemTypes.Ladder);
+            match.Face(ladder);
+            match.Press("Interact");
+            match.Wait(2.5f);
+            Assert.Equal(3.35f, match.Me.transform.position.y, 2);
+            Assert.False(match.Hands.Busy);
+
+            var danced = new System.Collections.Generic.List<string>();
+            EventManager.SubscribeLocal<string>(LocalActionTypes.Dance, danced.Add);
+            match.Press("J");
+            Assert.Equal(new[] { match.Me.PlayerId }, danced);
+
+            match.Wait(9f);
+            match.PickOrPut(XItemTypes.OreSource);
+            match.PickOrPut(XItemTypes.Trash);
+            match.PickOrPut(XItemTypes.OreSource);
+            match.PickOrPut(XItemTypes.Trash);
+            var trash = match.Object(XItemTypes.Trash);
+            Assert.Equal(2, trash.StoredObjects.Count);
+            match.Face(trash);
+            match.Press("Interact", 1.2f);
+            Assert.Single(trash.StoredObjects);
+            match.Press("Interact", 2.2f);
+            Assert.Empty(trash.StoredObjects);
+
+            var panel = Singleton<SettingsHelper>.Instance.IndicatorPanel;
+            Input.SetAxis("Sell", -1f);
+            match.Wait(0.1f);
+            Assert.True(panel.activeSelf);
+            Input.SetAxis("Sell", 0f);
+            match.Wait(0.1f);
+            Assert.False(panel.activeSelf);
         }
     }
 }

@@ -46,6 +46,21 @@ namespace Game.Tests
             return game;
         }
 
+        /// <summary>A long span of game time, passed in quarter-second frames.</summary>
+        internal static void WaitLong(World world, float seconds)
+        {
+            var frame = Engine.FrameTime;
+            Engine.FrameTime = 0.25f;
+            try
+            {
+                world.Host.Wait(seconds);
+            }
+            finally
+            {
+                Engine.FrameTime = frame;
+            }
+        }
+
         private static string Shown(string name)
         {
             return GameObject.Find(name).GetComponent<TextMeshProUGUI>().text;
@@ -74,7 +89,7 @@ namespace Game.Tests
             Assert.Equal(2, Singleton<DesicionGatesHelper>.Instance.SelectedGates.Single(x => x.Team == 0).Id);
             world.Host.Wait(2.5f);
             Assert.False(Singleton<UIManager>.Instance.DesicionGatesPanel.activeSelf);
-            world.Host.Wait(60f);
+            WaitLong(world, 60f);
             Assert.Equal(speed, player.MoveSpeed, 3);
             Assert.DoesNotContain(Singleton<DesicionGatesHelper>.Instance.SelectedGates, x => x.Team == 0);
         }
@@ -93,7 +108,7 @@ namespace Game.Tests
             Assert.Equal(1, gates.SelectedGates.Single(x => x.Team == 0).Id);
             Assert.Equal(1200f, TeamHelper.GetCastle(0).MaxHealth, 3);
             Assert.DoesNotContain(gates.SelectedGates, x => x.Team == 1);
-            world.Host.Wait(20.5f);
+            WaitLong(world, 20.5f);
             Assert.Contains(gates.SelectedGates.Single(x => x.Team == 1).Id, new[] { 3, 4 });
             Assert.Single(gates.SelectedGates, x => x.Team == 0);
         }

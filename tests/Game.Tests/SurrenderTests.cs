@@ -53,7 +53,7 @@ namespace Game.Tests
 
             world.Host.Click("UIManager.OnSurrender", null);
             mate.SendVote(0);
-            world.Host.Wait(20.5f);
+            GateTests.WaitLong(world, 20.5f);
 
             var ui = Singleton<UIManager>.Instance;
             Assert.False(ui.VoteIsActive);
