@@ -53,6 +53,7 @@ namespace Start
             Backend.Stop();
             TwitchSetup.Server?.Stop();
             Engine.Reset();
+            DG.Tweening.DOTween.KillAll();
         }
 
         /// <summary>

@@ -303,6 +303,12 @@ namespace DG.Tweening
         }
 
         /// <summary>Kills the tweens whose target or id is the given object (a tween passed in is killed itself).</summary>
+        /// <summary>Kills every tween (the host's reset between worlds).</summary>
+        public static void KillAll()
+        {
+            TweenManager.KillAll();
+        }
+
         public static int Kill(object targetOrId, bool complete = false)
         {
             return TweenManager.KillMatching(targetOrId, complete);
@@ -779,7 +785,24 @@ namespace DG.Tweening
                     tween.Elapsed += Time.deltaTime;
                 }
 
-                tween.Render(tween.Elapsed);
+                try
+                {
+                    tween.Render(tween.Elapsed);
+                }
+                catch (Exception e)
+                {
+                    // As DOTween's safe mode: the broken tween is killed and the others go on.
+                    Debug.LogWarning("DOTween: a tween that failed was killed: " + e.Message);
+                    tween.Kill(false);
+                }
+            }
+        }
+
+        internal static void KillAll()
+        {
+            foreach (var tween in Snapshot())
+            {
+                tween.Kill(false);
             }
         }
     }

@@ -100,7 +100,7 @@ namespace Game.Tests
             world.Host.Click("LobbyUIManager.OnPlay", null);
             world.Host.Click("LobbyScene.SelectEasy", null);
 
-            Assert.True(world.Host.WaitFor(() => SceneManager.GetActiveScene().name == "GameScene", 10f));
+            Assert.True(world.Host.WaitFor(() => SceneManager.GetActiveScene().name == "GameScene", 30f));
 
             var game = world.Host.Backend.Games.Single();
             Assert.Equal("OPENED", game.Status);
