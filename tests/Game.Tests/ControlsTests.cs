@@ -32,16 +32,7 @@ namespace Game.Tests
                     new { SteamId = "200", NickName = "Rival", Team = 1, Role = PlayerType.Commander, Runes = new int[0] }
                 })
             };
-            World.Host.Backend.Games.Add(game);
-            GameServerSetup.Start(World.Host, game.GameId);
-            Assert.True(World.Host.WaitFor(() => game.Status == "OPENED", 10f));
-            var helper = CPlayerHelper.Instance;
-            helper.Game.SERVER_ADDRESS = game.Address;
-            helper.Game.SERVER_PORT = game.Port;
-            helper.Game.GameType = GameTypes.PVP;
-            helper.Player.Type = role;
-            ScreenManager.Instance.Open(Screens.GAME);
-            Assert.True(World.Host.WaitFor(() => CPlayerHelper.GameIsLoadad(), 20f));
+            World.JoinMatch(game, role);
             Assert.True(World.Host.WaitFor(() => Castle.CoolDownIsEnded && !Hands.Busy, 15f));
         }
 

@@ -61,17 +61,6 @@ namespace Game.Tests
             Assert.True(world.Host.WaitFor(() => TeamHelper.GetCastle(0).CoolDownIsEnded, 3.5f));
         }
 
-        /// <summary>The lobby's hand-off: the client is told the match's address and goes to the game screen.</summary>
-        private static void JoinFromLobby(BackendGame game, PlayerType role)
-        {
-            var helper = CPlayerHelper.Instance;
-            helper.Game.SERVER_ADDRESS = game.Address;
-            helper.Game.SERVER_PORT = game.Port;
-            helper.Game.GameType = (GameTypes)Enum.Parse(typeof(GameTypes), game.Type);
-            helper.Player.Type = role;
-            ScreenManager.Instance.Open(Screens.GAME);
-        }
-
         /// <summary>Signs in, boots the match's server for the roster and joins it as the given role of team 0.</summary>
         private static BackendGame JoinMatch(World world, string type, PlayerType role, params (string steamId, int team, PlayerType role)[] others)
         {
@@ -79,13 +68,12 @@ namespace Game.Tests
             world.Host.Backend.Players[me] = new BackendPlayer { SteamId = me, PlayedTutorial = 1 };
             world.Host.Boot();
             Assert.True(world.Host.WaitFor(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "LobbyScene", 10f));
-            var game = AddGame(world, type, Roster(new[] { (me, 0, role) }.Concat(others).ToArray()));
-            GameServerSetup.Start(world.Host, game.GameId);
-            Assert.True(world.Host.WaitFor(() => game.Status == "OPENED", 10f));
-
-            JoinFromLobby(game, role);
-
-            Assert.True(world.Host.WaitFor(() => CPlayerHelper.GameIsLoadad(), 20f));
+            var game = new BackendGame
+            {
+                GameId = 41, Guid = Guid.NewGuid().ToString(), Type = type, Port = World.FreePort(),
+                Players = Roster(new[] { (me, 0, role) }.Concat(others).ToArray())
+            };
+            world.JoinMatch(game, role);
             return game;
         }
 

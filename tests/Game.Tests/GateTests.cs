@@ -31,18 +31,7 @@ namespace Game.Tests
                     SteamId = x.Item1, NickName = "P" + x.Item1, Team = x.Item2, Role = PlayerType.Commander, Runes = new[] { 1 }
                 }))
             };
-            world.Host.Backend.Games.Add(game);
-            GameServerSetup.Start(world.Host, game.GameId);
-            server?.Invoke();
-            Assert.True(world.Host.WaitFor(() => game.Status == "OPENED", 10f));
-
-            var helper = CPlayerHelper.Instance;
-            helper.Game.SERVER_ADDRESS = game.Address;
-            helper.Game.SERVER_PORT = game.Port;
-            helper.Game.GameType = GameTypes.PVP;
-            helper.Player.Type = PlayerType.Commander;
-            ScreenManager.Instance.Open(Screens.GAME);
-            Assert.True(world.Host.WaitFor(() => CPlayerHelper.GameIsLoadad(), 20f));
+            world.JoinMatch(game, PlayerType.Commander, server);
             return game;
         }
 

@@ -54,16 +54,7 @@ namespace Game.Tests
                 Players = "[{\"SteamId\":\"" + me + "\",\"NickName\":\"Me\",\"Team\":0,\"Role\":4,\"Runes\":[1]},"
                     + "{\"SteamId\":\"200\",\"NickName\":\"Other\",\"Team\":1,\"Role\":4,\"Runes\":[1]}]"
             };
-            world.Host.Backend.Games.Add(game);
-            GameServerSetup.Start(world.Host, game.GameId);
-            Assert.True(world.Host.WaitFor(() => game.Status == "OPENED", 10f));
-            var helper = CPlayerHelper.Instance;
-            helper.Game.SERVER_ADDRESS = game.Address;
-            helper.Game.SERVER_PORT = game.Port;
-            helper.Game.GameType = (GameTypes)Enum.Parse(typeof(GameTypes), type);
-            helper.Player.Type = PlayerType.Commander;
-            ScreenManager.Instance.Open(Screens.GAME);
-            Assert.True(world.Host.WaitFor(() => CPlayerHelper.GameIsLoadad(), 20f));
+            world.JoinMatch(game, PlayerType.Commander);
             return game;
         }
 

@@ -32,17 +32,7 @@ namespace Game.Tests
                     new { SteamId = "0", NickName = "Bot_1", Team = 1, Role = PlayerType.Commander, Runes = new int[0] }
                 })
             };
-            world.Host.Backend.Games.Add(game);
-            GameServerSetup.Start(world.Host, game.GameId);
-            Assert.True(world.Host.WaitFor(() => game.Status == "OPENED", 10f));
-
-            var helper = CPlayerHelper.Instance;
-            helper.Game.SERVER_ADDRESS = game.Address;
-            helper.Game.SERVER_PORT = game.Port;
-            helper.Game.GameType = (GameTypes)Enum.Parse(typeof(GameTypes), type);
-            helper.Player.Type = PlayerType.Commander;
-            ScreenManager.Instance.Open(Screens.GAME);
-            Assert.True(world.Host.WaitFor(() => CPlayerHelper.GameIsLoadad(), 20f));
+            world.JoinMatch(game, PlayerType.Commander);
             Assert.True(world.Host.WaitFor(() => TeamHelper.GetCastle(0).CoolDownIsEnded, 15f));
             return world;
         }
