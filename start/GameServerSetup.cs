@@ -159,9 +159,7 @@ namespace Start
     }
 
     /// <summary>
-    /// The game server's world in this process. The objects its server spawns are made while the
-    /// client's scene is the active one; in a process of their own no scene load of the client
-    /// would reach them, so each frame they are kept from the client's scene loads. The server's
+    /// The game server's world in this process (its spawned objects are kept by ServerObjects). The server's
     /// GameNetworkManager stays the process's GameNetworkManager.Instance, as the one manager of
     /// Mirror's host mode (the client's manager, started later in the client's GameScene, would
     /// otherwise take the static), and the client's reconnect retries are left to the client's manager.
@@ -206,7 +204,18 @@ namespace Start
             // server's manager too, which a dedicated server never hears: its client retry is
             // left to the client's manager.
             _manager.CancelInvoke("RetryConnection");
+        }
+    }
 
+    /// <summary>
+    /// The objects that this process's servers (the lobby's, a match's) spawn are made while the
+    /// client's scene is the active one; in processes of their own no scene load of the client would
+    /// reach them, so each frame they are kept from the client's scene loads.
+    /// </summary>
+    public class ServerObjects : MonoBehaviour
+    {
+        private void LateUpdate()
+        {
             foreach (var identity in FindObjectsOfType<NetworkIdentity>())
             {
                 if (identity.isServer && identity.transform.parent == null)

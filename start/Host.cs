@@ -18,10 +18,12 @@ namespace Start
     {
         public readonly Settings Settings;
         public readonly BackendServer Backend = new BackendServer();
+        public readonly RemotePlayers Remotes;
 
         public Host(Settings settings)
         {
             Settings = settings;
+            Remotes = new RemotePlayers(this);
         }
 
         public bool QuitRequested => Engine.QuitRequested;
@@ -118,6 +120,15 @@ namespace Start
                 case "chat":
                     TwitchSetup.Chat(words[1], words[2], string.Join(" ", words.Skip(3)));
                     break;
+                case "join":
+                    Remotes.Join(words[1], words.Length > 2 && words[2] == "own");
+                    break;
+                case "as":
+                    Remotes.As(words[1], words[2], words.Skip(3).ToArray());
+                    break;
+                case "leave":
+                    Remotes.Leave(words[1]);
+                    break;
                 case "quit":
                     Application.Quit();
                     break;
@@ -164,7 +175,7 @@ namespace Start
             Wait(Engine.FrameTime);
         }
 
-        private static object Convert(string text, Type type)
+        internal static object Convert(string text, Type type)
         {
             if (type.IsEnum)
             {

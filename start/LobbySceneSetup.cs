@@ -100,6 +100,8 @@ namespace Start
             UnityEngine.Object.DontDestroyOnLoad(root);
             var manager = root.AddComponent<LobbyNetworkManager>();
             manager.IsClient = false;
+            root.AddComponent<Mirror.TeamInterestManagement>();
+            root.AddComponent<ServerObjects>();
             manager.TestLobbyRooms = new List<LobbyRoom>();
             manager.TestGameRooms = new List<GameRoom>();
             root.AddComponent<LobbyHelper>();
@@ -142,6 +144,7 @@ namespace Start
                 panel.NickNameText = Scenes.Ui<TextMeshProUGUI>("NickName" + i, panel.transform);
                 panel.LeaderImage = Scenes.Ui<Image>("Leader" + i, panel.transform);
                 panel.KickButton = Scenes.Ui<Button>("Kick" + i, panel.transform).gameObject;
+                panel.KickButton.GetComponent<Button>().onClick.AddPersistentListener(panel.OnKickClick);
 
                 scene.ReadyImages.Add(Scenes.Ui<RectTransform>("Ready" + i, parent));
                 var invite = Scenes.Ui<RectTransform>("Invite" + i, parent);

@@ -3,8 +3,11 @@
 // NetworkManager listens at its address and its TelepathyTransport's port; a client started at an address and port is
 // connected, on the next frame, to the server listening there (or is told it was disconnected when none listens).
 // Messages sent with NetworkClient.Send reach the handler that the client's server registered; Spawn, Destroy and
-// AddPlayerForConnection act on the objects directly. [Command], [ClientRpc] and [TargetRpc] methods are plain direct
-// calls and a [SyncVar] is its field: the attributes do nothing.
+// AddPlayerForConnection act on the objects directly. [Command] methods are plain direct calls and a [SyncVar] is its
+// field. Another machine's client (RemoteClient, the stand-in's own) connects through a connection of its own: a
+// [TargetRpc] addressed to it, and a [ClientRpc] on an object that it observes, reach it instead of running here
+// (Harmony patches the Rpc methods as Mirror's weaver rewrites them). With TeamInterestManagement on a server's
+// manager, a client observes only the objects of its player's team (NetworkTeam), those shown to all and its own.
 //
 // Several servers may listen at once (the lobby server and a match's game server). NetworkServer's static calls act
 // on the server whose code is running (its start, its message handlers, its connect and disconnect callbacks);
@@ -13,6 +16,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using HarmonyLib;
+using Newtonsoft.Json;
 using UnityEngine;
 
 namespace Mirror
@@ -96,6 +102,19 @@ namespace Mirror
 
         /// <summary>The server-side connection of this process's client while it is connected here.</summary>
         public NetworkConnectionToClient LocalClient;
+
+        /// <summary>Mirror's team interest management: a connection observes the objects of its player's team.</summary>
+        public bool Observes(NetworkConnectionToClient conn, NetworkIdentity identity)
+        {
+            var team = identity.GetComponent<NetworkTeam>();
+            if (Manager == null || Manager.GetComponent<TeamInterestManagement>() == null || team == null || team.forceShown ||
+                string.IsNullOrEmpty(team.teamId) || identity.connectionToClient == conn)
+            {
+                return true;
+            }
+
+            return conn.identity != null && conn.identity.GetComponent<NetworkTeam>()?.teamId == team.teamId;
+        }
     }
 
     public class NetworkConnectionToClient
@@ -106,6 +125,7 @@ namespace Mirror
 
         internal readonly HostServer Server;
         internal ClientSession Session;
+        internal RemoteClient Remote;
 
         internal NetworkConnectionToClient(HostServer server, int connectionId)
         {
@@ -119,6 +139,7 @@ namespace Mirror
         /// <summary>The server drops this client; both sides hear of it on the next frame.</summary>
         internal void Disconnect()
         {
+            Remote?.Disconnect();
             if (Session != null)
             {
                 NetworkClient.BeginDisconnect(Session);
@@ -312,6 +333,7 @@ namespace Mirror
             }
 
             var server = identity.Server;
+            identity._wasClient = identity.isClient;
             if (server.LocalClient != null)
             {
                 identity.StopClientSide();
@@ -348,6 +370,7 @@ namespace Mirror
 
         internal static HostServer Listen(NetworkManager manager, string address, ushort port, int maxConnections)
         {
+            RpcRouting.Patch();
             if (Servers.Any(s => s.Listening && s.Port == port))
             {
                 Debug.LogError("Server could not start: port " + port + " is already in use.");
@@ -581,6 +604,156 @@ namespace Mirror
         }
     }
 
+    /// <summary>
+    /// Another machine's client, connected to a server of this process through a connection of its own (the
+    /// stand-in's own): it sends messages and calls its player's Commands, and prints each Rpc that reaches it, as
+    /// its screen is on that machine.
+    /// </summary>
+    public sealed class RemoteClient
+    {
+        public readonly string Name;
+        public readonly List<string> Received = new List<string>();
+        internal NetworkConnectionToClient Connection;
+
+        private RemoteClient(string name)
+        {
+            Name = name;
+        }
+
+        public bool Connected => Connection != null;
+        public GameObject Player => Connection?.identity != null ? Connection.identity.gameObject : null;
+
+        public static RemoteClient Connect(string name, string address, ushort port)
+        {
+            var client = new RemoteClient(name);
+            var server = NetworkServer.ListeningAt(address, port);
+            if (server == null || server.Connections.Count >= server.MaxConnections)
+            {
+                Debug.LogWarning(name + ": could not connect to " + address + ":" + port + ".");
+                return client;
+            }
+
+            client.Connection = new NetworkConnectionToClient(server, server.NextConnectionId++) { Remote = client };
+            server.Connections[client.Connection.connectionId] = client.Connection;
+            if (server.Manager != null)
+            {
+                NetworkServer.Run(server, () => server.Manager.OnServerConnect(client.Connection));
+            }
+
+            return client;
+        }
+
+        public void Send<T>(T message) where T : struct, NetworkMessage
+        {
+            if (Connection != null)
+            {
+                NetworkServer.Deliver(Connection.Server, Connection, message);
+            }
+        }
+
+        public void Disconnect()
+        {
+            var conn = Connection;
+            Connection = null;
+            if (conn != null && conn.Server.Connections.Remove(conn.connectionId))
+            {
+                if (conn.Server.Manager != null)
+                {
+                    NetworkServer.Run(conn.Server, () => conn.Server.Manager.OnServerDisconnect(conn));
+                }
+                else
+                {
+                    NetworkServer.DestroyPlayerForConnection(conn);
+                }
+            }
+        }
+
+        internal void Receive(MethodBase rpc, object[] args)
+        {
+            if (Connection == null)
+            {
+                return;
+            }
+
+            var shown = args.Where(x => !(x is NetworkConnectionToClient)).Select(x =>
+            {
+                var text = x is UnityEngine.Object o ? o.name : x is string || x == null || x.GetType().IsPrimitive || x.GetType().IsEnum
+                    ? x?.ToString() : JsonConvert.SerializeObject(x);
+                return text != null && text.Length > 120 ? text.Substring(0, 120) + "…" : text;
+            });
+            var line = (rpc.Name + " " + string.Join(" ", shown)).Trim();
+            Received.Add(line);
+            Console.WriteLine("[" + Name + "] " + line);
+        }
+    }
+
+    /// <summary>
+    /// What Mirror's weaver does to Rpc methods, done when the first server starts: a TargetRpc runs here only when
+    /// it is addressed to this process's client, else it reaches the remote client it is addressed to; a ClientRpc
+    /// reaches every remote client that observes the object, and runs here unless this process's client is
+    /// connected and does not observe it.
+    /// </summary>
+    internal static class RpcRouting
+    {
+        private static bool _patched;
+
+        internal static void Patch()
+        {
+            if (_patched)
+            {
+                return;
+            }
+
+            _patched = true;
+            var harmony = new Harmony("stand-in.mirror.rpc");
+            var methods = AppDomain.CurrentDomain.GetAssemblies()
+                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
+                .Where(t => typeof(NetworkBehaviour).IsAssignableFrom(t) && !t.ContainsGenericParameters)
+                .SelectMany(t => t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly));
+            foreach (var method in methods.Where(m => !m.IsAbstract && !m.IsGenericMethod))
+            {
+                var prefix = method.IsDefined(typeof(TargetRpcAttribute)) ? nameof(TargetRpc)
+                    : method.IsDefined(typeof(ClientRpcAttribute)) ? nameof(ClientRpc) : null;
+                if (prefix != null)
+                {
+                    harmony.Patch(method, prefix: new HarmonyMethod(typeof(RpcRouting).GetMethod(prefix, BindingFlags.Static | BindingFlags.NonPublic)));
+                }
+            }
+        }
+
+        private static bool TargetRpc(object __instance, object[] __args, MethodBase __originalMethod)
+        {
+            var parameters = __originalMethod.GetParameters();
+            var conn = parameters.Length > 0 && typeof(NetworkConnectionToClient).IsAssignableFrom(parameters[0].ParameterType)
+                ? __args[0] as NetworkConnectionToClient : null;
+            conn = conn ?? ((NetworkBehaviour)__instance).connectionToClient;
+            if (conn?.Remote == null)
+            {
+                return true;
+            }
+
+            conn.Remote.Receive(__originalMethod, __args);
+            return false;
+        }
+
+        private static bool ClientRpc(object __instance, object[] __args, MethodBase __originalMethod)
+        {
+            var identity = ((NetworkBehaviour)__instance).netIdentity;
+            if (identity == null || !identity.IsSpawned)
+            {
+                return true;
+            }
+
+            var server = identity.Server;
+            foreach (var conn in server.Connections.Values.Where(c => c.Remote != null && server.Observes(c, identity)).ToList())
+            {
+                conn.Remote.Receive(__originalMethod, __args);
+            }
+
+            return server.LocalClient == null || server.Observes(server.LocalClient, identity);
+        }
+    }
+
     public sealed class NetworkIdentity : MonoBehaviour
     {
         public uint netId { get; internal set; }
@@ -591,7 +764,10 @@ namespace Mirror
         internal bool IsSpawned => Server != null && Server.Spawned.TryGetValue(netId, out var spawned) && spawned == this;
 
         public bool isServer => IsSpawned && Server.Listening;
-        public bool isClient => IsSpawned && Server.LocalClient != null;
+        public bool isClient => IsSpawned ? Server.LocalClient != null && Server.Observes(Server.LocalClient, this) : _wasClient;
+
+        /// <summary>An object taken off its server is destroyed with it: its OnDestroy still knows it was on the client.</summary>
+        internal bool _wasClient;
         public bool isOwned => isClient && connectionToClient != null && connectionToClient.IsLocal;
         public bool isLocalPlayer => isOwned && connectionToClient.identity == this;
 
@@ -721,15 +897,15 @@ namespace Mirror
         public SyncMode syncMode = SyncMode.Observers;
         public SyncDirection syncDirection = SyncDirection.ServerToClient;
 
-        /// <summary>The NetworkIdentity on this object or the nearest parent, as Mirror assigns it.</summary>
+        /// <summary>The NetworkIdentity on this object or the nearest parent, as Mirror assigns it (still there in OnDestroy).</summary>
         public NetworkIdentity netIdentity
         {
             get
             {
-                for (var t = transform; t != null; t = t.parent)
+                for (var t = transform; !ReferenceEquals(t, null); t = t.parent)
                 {
                     var identity = t.GetComponent<NetworkIdentity>();
-                    if (identity != null)
+                    if (!ReferenceEquals(identity, null))
                     {
                         return identity;
                     }
@@ -739,12 +915,12 @@ namespace Mirror
             }
         }
 
-        public uint netId => netIdentity != null ? netIdentity.netId : 0;
-        public bool isServer => netIdentity != null && netIdentity.isServer;
-        public bool isClient => netIdentity != null && netIdentity.isClient;
-        public bool isOwned => netIdentity != null && netIdentity.isOwned;
-        public bool isLocalPlayer => netIdentity != null && netIdentity.isLocalPlayer;
-        public NetworkConnectionToClient connectionToClient => netIdentity != null ? netIdentity.connectionToClient : null;
+        public uint netId => netIdentity?.netId ?? 0;
+        public bool isServer => netIdentity?.isServer ?? false;
+        public bool isClient => netIdentity?.isClient ?? false;
+        public bool isOwned => netIdentity?.isOwned ?? false;
+        public bool isLocalPlayer => netIdentity?.isLocalPlayer ?? false;
+        public NetworkConnectionToClient connectionToClient => netIdentity?.connectionToClient;
 
         public virtual void OnStartServer()
         {
@@ -780,11 +956,16 @@ namespace Mirror
     {
     }
 
-    /// <summary>Names the team an object belongs to, for Mirror's team interest management (not modelled: everyone sees all).</summary>
+    /// <summary>Names the team an object belongs to, for Mirror's team interest management.</summary>
     public class NetworkTeam : NetworkBehaviour
     {
         public string teamId = string.Empty;
         public bool forceShown;
+    }
+
+    /// <summary>On a server's manager: each client observes only its team's objects (HostServer.Observes).</summary>
+    public class TeamInterestManagement : MonoBehaviour
+    {
     }
 
     /// <summary>Mirror's on-screen round-trip time display; nothing to measure in one process.</summary>

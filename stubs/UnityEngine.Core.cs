@@ -839,8 +839,10 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object
         {
-            foreach (GameObject go in Engine.Objects)
+            // As Unity orders objects made at run time (by instance id): the newest first.
+            for (int i = Engine.Objects.Count - 1; i >= 0; i--)
             {
+                GameObject go = Engine.Objects[i];
                 if (go.m_Destroyed || !go.activeInHierarchy)
                 {
                     continue;
@@ -867,8 +869,9 @@ namespace UnityEngine
         private static List<Object> FindAll(Type type)
         {
             var result = new List<Object>();
-            foreach (GameObject go in Engine.Objects)
+            for (int i = Engine.Objects.Count - 1; i >= 0; i--)
             {
+                GameObject go = Engine.Objects[i];
                 if (go.m_Destroyed || !go.activeInHierarchy)
                 {
                     continue;

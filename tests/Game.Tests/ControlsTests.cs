@@ -260,7 +260,7 @@ namespace Game.Tests
             match.Face(match.Object(XItemTypes.Oven).transform.position + new Vector3(4, 0, 0), 1f);
             match.Hands.CH.RequestBuyItem(XItemTypes.SwordMold);
             match.Wait(0.3f);
-            var bought = UnityEngine.Object.FindObjectsOfType<CastleObject>().Last(x => x.Type == XItemTypes.SwordMold && x.Team == 0);
+            var bought = UnityEngine.Object.FindObjectsOfType<CastleObject>().First(x => x.Type == XItemTypes.SwordMold && x.Team == 0);
             Assert.Equal(coin - 150, economy.Economy[0].Coin);
             Assert.Same(bought, match.Me.HeldObject);
             match.Press("Carry");

@@ -126,16 +126,42 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void KickedPlayerGoesBackToSplash()
+        public void TeammateSeesTheLeadersModeAndTheLeaderKicksIt()
         {
             using var world = SignIntoLobby();
+            var bob = world.Host.Remotes.Join("Bob", false);
 
-            // The leader's kick reaches the kicked member's client (here the one client of the process).
-            UnityEngine.Object.FindObjectsOfType<PlayerNickNamePanel>().Single(x => x.Index == 0).OnKickClick();
+            var nickName = UnityEngine.Object.FindObjectsOfType<PlayerNickNamePanel>().Single(x => x.Index == 1).NickNameText;
+            Assert.Equal("Bob", nickName.text);
+            Assert.Equal(PlayerType.Engineer, bob.Player.GetComponent<LobbyPlayer>().Type);
+            world.Host.Click("LobbyUIManager.OnSelectGameMode", "1");
+            Assert.Contains("ActivateGameMode PVE", bob.Received);
+
+            // Two Commanders: the party may not get ready.
+            world.Host.Remotes.As("Bob", "ChangeType", new[] { "Commander" });
+            Assert.False(LobbyScene.Instance.ReadyButton.interactable);
+
+            world.Host.Click("Pointer.Click", "Kick1");
+            Assert.Equal("DisconnectMe", bob.Received.Last());
+            world.Host.Remotes.Leave("Bob");
+            Assert.Equal("", nickName.text);
+            Assert.Single(LobbyHelper.Instance.Lobby.Players);
+        }
+
+        [Fact]
+        public void KickedMemberGoesBackToSplash()
+        {
+            using var world = SignIntoLobby();
+            var eve = world.Host.Remotes.Join("Eve", true);
+            var eveTeam = eve.Player.GetComponent<LobbyPlayer>().TeamId;
+            SteamStandIn.Raise(new GameRichPresenceJoinRequested_t { m_rgchConnect = "-invite:" + eveTeam });
+            Assert.True(world.Host.WaitFor(() => CPlayerHelper.Instance.Player.PlayerLobbyObject?.TeamId == eveTeam, 5f));
+
+            world.Host.Remotes.As("Eve", "RequestKick", new[] { CPlayerHelper.Instance.Player.PlayerLobbyObject.PlayerId });
             world.Host.Wait(0.2f);
 
             Assert.Equal("SplashScene", SceneManager.GetActiveScene().name);
-            Assert.Empty(LobbyHelper.Instance.Lobby.Players);
+            Assert.Single(LobbyHelper.Instance.Lobby.Players);
         }
 
         [Fact]

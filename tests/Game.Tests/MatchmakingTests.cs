@@ -40,6 +40,39 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void PartiesArePairedByTheirCodeOrElseBySize()
+        {
+            using var world = LobbyTests.SignIntoLobby();
+            var eve = world.Host.Remotes.Join("Eve", true);
+            var bob = world.Host.Remotes.Join("Bob", true);
+            foreach (var name in new[] { "Eve", "Bob" })
+            {
+                world.Host.Remotes.As(name, "SetReadyStatus", new[] { "true" });
+            }
+
+            // Eve's party and this one give the same code: the parties merge and only they are paired.
+            world.Host.Remotes.As("Bob", "FindMatch", new[] { "PVP", "0" });
+            world.Host.Remotes.As("Eve", "SetRoomCode", new[] { "654321" });
+            world.Host.Remotes.As("Eve", "FindMatch", new[] { "Private", "0" });
+            world.Host.Click("LobbyUIManager.OnReady", null);
+            world.Host.Click("LobbyScene.SetCode", "654321");
+            Assert.Equal("Eve (Commander)", GameObject.Find("PartyMembers").GetComponent<TMPro.TextMeshProUGUI>().text);
+            Assert.Contains(eve.Received, x => x.StartsWith("MergeLobby"));
+
+            Assert.True(world.Host.WaitFor(() => world.Host.Backend.Games.Count == 1, 10f));
+            Assert.Equal(new[] { "Player", "Eve" }, Players(world.Host.Backend.Games[0]).Select(x => x.NickName));
+
+            // With no code, a party of one finds another party of one.
+            var ann = world.Host.Remotes.Join("Ann", true);
+            world.Host.Remotes.As("Ann", "SetReadyStatus", new[] { "true" });
+            world.Host.Remotes.As("Ann", "FindMatch", new[] { "PVP", "0" });
+            Assert.True(world.Host.WaitFor(() => world.Host.Backend.Games.Count == 2, 10f));
+            Assert.Equal(new[] { "Bob", "Ann" }, Players(world.Host.Backend.Games[1]).Select(x => x.NickName).OrderByDescending(x => x));
+            Assert.Contains("ActivateMatchFound 0", ann.Received);
+            Assert.Contains("ActivateMatchFound 0", bob.Received);
+        }
+
+        [Fact]
         public void PlayWithNobodyReadyStartsNoSearch()
         {
             using var world = LobbyTests.SignIntoLobby();

@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Text;
+using Mirror;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+
+namespace Start
+{
+    /// <summary>
+    /// Other players' machines, for the jobs that need more players than this process's one: `join Name [own]`
+    /// signs a player in to the backend with a Steam id of its own (into the local player's party, as an
+    /// accepted invite would, or with `own` into a party of its own) and connects its client to the lobby
+    /// server, which it tells who it is as the game's client does; `as Name Method [args]` calls a method (a
+    /// Command) of its player object; `leave Name` disconnects it. What reaches its screen prints as `[Name] ...`.
+    /// </summary>
+    public class RemotePlayers
+    {
+        private readonly Host _host;
+        private readonly Dictionary<string, RemoteClient> _clients = new Dictionary<string, RemoteClient>();
+
+        public RemotePlayers(Host host)
+        {
+            _host = host;
+        }
+
+        public RemoteClient this[string name] => _clients[name];
+
+        public RemoteClient Join(string name, bool ownParty)
+        {
+            var steamId = (76561199000000001UL + (ulong)_clients.Count).ToString();
+            var local = CPlayerHelper.Instance.Player;
+            var data = new Dictionary<string, object>
+            {
+                { "STEAM_ID", steamId }, { "STEAM_NAME", name }, { "COUNTRY", local.Country }, { "GAME_LANGUAGE", "english" },
+                { "TEAM_ID", ownParty ? "" : local.PlayerLobbyObject?.TeamId ?? local.TeamId }
+            };
+            JObject login;
+            using (var http = new HttpClient())
+            {
+                var body = new StringContent(JsonConvert.SerializeObject(Request.Create(ActionTypes.Login, data, false)), Encoding.UTF8, "application/json");
+                login = (JObject)JObject.Parse(http.PostAsync(_host.Backend.Url + "api", body).Result.Content.ReadAsStringAsync().Result)["Data"];
+            }
+
+            var client = RemoteClient.Connect(name, _host.Backend.LobbyAddress, (ushort)_host.Settings.LobbyPort);
+            _clients[name] = client;
+            client.Send(new LobbyPlayerData
+            {
+                TeamId = (string)login["TEAM_ID"], SteamId = steamId, NickName = name, SessionId = (string)login["SESSION_ID"]
+            });
+            _host.Wait(Engine.FrameTime);
+            return client;
+        }
+
+        /// <summary>A call of the remote player's own client on its player object, with the typed arguments.</summary>
+        public void As(string name, string methodName, string[] words)
+        {
+            var player = _clients[name].Player;
+            var found = player.GetComponents<NetworkBehaviour>()
+                .SelectMany(b => b.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance).Select(m => (b, m)))
+                .First(x => x.m.Name == methodName && x.m.GetParameters().Length == words.Length);
+            try
+            {
+                found.m.Invoke(found.b, found.m.GetParameters().Select((p, i) => Host.Convert(words[i], p.ParameterType)).ToArray());
+            }
+            catch (TargetInvocationException e)
+            {
+                // As the server logs a Command that throws.
+                Debug.LogException(e.InnerException);
+            }
+
+            _host.Wait(Engine.FrameTime);
+        }
+
+        public void Leave(string name)
+        {
+            _clients[name].Disconnect();
+            _host.Wait(Engine.FrameTime);
+        }
+    }
+}
