@@ -16,7 +16,8 @@ namespace Start
     /// signs a player in to the backend with a Steam id of its own (into the local player's party, as an
     /// accepted invite would, or with `own` into a party of its own) and connects its client to the lobby
     /// server, which it tells who it is as the game's client does; `as Name Method [args]` calls a method (a
-    /// Command) of its player object; `leave Name` disconnects it. What reaches its screen prints as `[Name] ...`.
+    /// Command) of its player object; `play Name` moves it to the match its lobby found; `leave Name` disconnects it.
+    /// What reaches its screen prints as `[Name] ...`.
     /// </summary>
     public class RemotePlayers
     {
@@ -27,8 +28,6 @@ namespace Start
         {
             _host = host;
         }
-
-        public RemoteClient this[string name] => _clients[name];
 
         public RemoteClient Join(string name, bool ownParty)
         {
@@ -74,6 +73,32 @@ namespace Start
             }
 
             _host.Wait(Engine.FrameTime);
+        }
+
+        /// <summary>The remote player's client moves to the match that its lobby found for it.</summary>
+        public void Play(string name)
+        {
+            var lobby = _clients[name];
+            var response = (CreateGameResponse)lobby.LastReceived[nameof(LobbyPlayer.ActivateGameFound)][1];
+            var player = lobby.Player.GetComponent<LobbyPlayer>();
+            lobby.Disconnect();
+            EnterMatch(name, player.SteamId, player.Type, response.SERVER_ADDRESS, response.SERVER_PORT);
+        }
+
+        /// <summary>
+        /// As the game's client does: it connects to the game server and tells it who it is and its role, and its
+        /// player, once there, sends its data (GamePlayer.Start) and stands at its castle's spawn point (CharacterControl).
+        /// </summary>
+        public GamePlayer EnterMatch(string name, string steamId, PlayerType role, string address, int port)
+        {
+            var game = RemoteClient.Connect(name, address, (ushort)port);
+            _clients[name] = game;
+            game.Send(new PlayerTeamData { SteamId = steamId, Role = role });
+            var player = game.Player.GetComponent<GamePlayer>();
+            player.SetData(steamId, name, new TwitchData());
+            player.transform.position = CTeamHelper.GetTeamCastle(player.Team).PlayerSpawnPoints[0].position;
+            _host.Wait(Engine.FrameTime);
+            return player;
         }
 
         public void Leave(string name)

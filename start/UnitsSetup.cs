@@ -27,6 +27,7 @@ namespace Start
             models.Archer = Resources.Load<GameObject>(Minions + "Archer");
             models.Cavalary = Resources.Load<GameObject>(Minions + "Cavalry");
             models.Default = Resources.Load<GameObject>(Minions + "Default");
+            models.ExplodeBody = Resources.Load<GameObject>(Minions + "ExplodeBody");
             var siege = Resources.Load<GameObject>(Minions + "SiegeWeapon");
             models.SiegeWeapons = new List<GameObject> { siege, siege, siege, siege };
 

@@ -613,6 +613,8 @@ namespace Mirror
     {
         public readonly string Name;
         public readonly List<string> Received = new List<string>();
+        /// <summary>The arguments of the last call of each Rpc that reached it, as its client code reads them.</summary>
+        public readonly Dictionary<string, object[]> LastReceived = new Dictionary<string, object[]>();
         internal NetworkConnectionToClient Connection;
 
         private RemoteClient(string name)
@@ -681,6 +683,7 @@ namespace Mirror
                     ? x?.ToString() : JsonConvert.SerializeObject(x);
                 return text != null && text.Length > 120 ? text.Substring(0, 120) + "…" : text;
             });
+            LastReceived[rpc.Name] = args;
             var line = (rpc.Name + " " + string.Join(" ", shown)).Trim();
             Received.Add(line);
             Console.WriteLine("[" + Name + "] " + line);

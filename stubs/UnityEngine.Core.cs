@@ -1645,9 +1645,16 @@ namespace UnityEngine
 
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
+        public void LookAt(Transform target) => LookAt(target, Vector3.up);
 
-        public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
+        /// <summary>As the engine does, a missing target leaves the rotation as it is.</summary>
+        public void LookAt(Transform target, Vector3 worldUp)
+        {
+            if (target != null)
+            {
+                LookAt(target.position, worldUp);
+            }
+        }
 
         public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
 

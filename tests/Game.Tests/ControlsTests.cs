@@ -15,6 +15,7 @@ namespace Game.Tests
     public sealed class Match : IDisposable
     {
         public readonly World World = new World();
+        public readonly BackendGame Game;
 
         public Match(PlayerType role)
         {
@@ -22,7 +23,7 @@ namespace Game.Tests
             World.Host.Backend.Players[me] = new BackendPlayer { SteamId = me, PlayedTutorial = 1 };
             World.Host.Boot();
             Assert.True(World.Host.WaitFor(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "LobbyScene", 10f));
-            var game = new BackendGame
+            var game = Game = new BackendGame
             {
                 GameId = 51, Guid = Guid.NewGuid().ToString(), Type = "PVP", Port = World.FreePort(),
                 Players = Newtonsoft.Json.JsonConvert.SerializeObject(new[]
@@ -85,15 +86,12 @@ namespace Game.Tests
         }
 
         /// <summary>Another client's player joining the match, as the server builds it for that client.</summary>
-        private static GamePlayer Join(Match match, string steamId, Vector3 at)
+        /// <summary>Another player's client enters the match and its player is walked to a spot.</summary>
+        private static GamePlayer Join(Match match, string steamId, PlayerType role, Vector3 at)
         {
-            var go = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Shared/Server/Player"));
-            var player = go.GetComponent<GamePlayer>();
-            player.SteamId = steamId;
-            Mirror.NetworkServer.Spawn(go);
-            player.SetData(steamId, "P" + steamId, new TwitchData());
+            var player = match.World.Host.Remotes.EnterMatch("P" + steamId, steamId, role, "127.0.0.1", match.Game.Port);
             match.Wait(2.2f);
-            go.transform.position = at;
+            player.transform.position = at;
             return player;
         }
 
@@ -147,7 +145,7 @@ namespace Game.Tests
             using var match = new Match(PlayerType.Blacksmith);
             var refusals = Refusals();
             var spot = match.Castle.transform.position + new Vector3(-1, 0, -4);
-            var mate = Join(match, "300", spot);
+            var mate = Join(match, "300", PlayerType.Engineer, spot);
 
             match.Face(spot);
             Assert.Same(mate, OH.ActivePlayer());
@@ -171,7 +169,7 @@ namespace Game.Tests
             mate.SendPlayerRequest(RequestType.PassItem, match.Me, mate.HeldGood, null);
             match.Wait(0.3f);
 
-            var rival = Join(match, "200", spot + new Vector3(0, 0, -2));
+            var rival = Join(match, "200", PlayerType.Commander, spot + new Vector3(0, 0, -2));
             match.Face(spot + new Vector3(0, 0, -2));
             Assert.Same(rival, OH.ActivePlayer());
             match.Press("PickUp");
@@ -284,6 +282,14 @@ namespace Game.Tests
             match.Press("Interact");
             match.Wait(2.5f);
             Assert.Equal(3.35f, match.Me.transform.position.y, 2);
+            Assert.False(match.Hands.Busy);
+
+            // At the top the player turns back to the ladder, which is found ahead again, and climbs down.
+            match.World.Host.Press("Vertical", 0f, -1f);
+            Assert.Same(ladder, OH.ActiveCastleObject());
+            match.Press("Interact");
+            match.Wait(2.5f);
+            Assert.Equal(0f, match.Me.transform.position.y, 2);
             Assert.False(match.Hands.Busy);
 
             var danced = new System.Collections.Generic.List<string>();

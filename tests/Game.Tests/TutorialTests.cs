@@ -66,64 +66,48 @@ namespace Game.Tests
             Assert.Equal("Minion", Step);
         }
 
+        /// <summary>The README's typed lines after the tutorial starts, less the refused actions.</summary>
+        private static readonly string[] Playthrough =
+        {
+            "wait 6",
+            "press Horizontal 0.2",
+            "press AssignInfantry",
+            "wait 6.5",
+            "press Horizontal 1.6", "press Interact", "wait 2",
+            "press Horizontal 1.28 -1", "wait 13", "press Fire1", "wait 4", "press Fire1", "wait 4", "press Fire1", "wait 2",
+            "press Interact", "press Vertical 1.6 -1", "press Horizontal 2 -1", "press PickUp",
+            "press Vertical 0.5", "press Horizontal 0.03 -1", "press PickUp", "wait 5.5", "press PickUp",
+            "press Vertical 0.4", "press Horizontal 0.03 -1", "press PickUp", "wait 4.5", "press PickUp",
+            "press Vertical 1.6", "press Horizontal 0.03 -1", "press PickUp", "press Interact 3.5", "press PickUp",
+            "press Vertical 0.5 -1", "press Horizontal 1.9", "press PickUp",
+            "press Horizontal 0.5 -1", "press Vertical 1.1 -1", "press Horizontal 0.03 -1", "press PickUp 3", "wait 1",
+            "press Vertical 0.4", "press Horizontal 0.03 -1", "press Carry", "press Horizontal 0.2", "press Carry",
+            "press Vertical 0.4", "press Horizontal 0.3 -1", "press Carry 3.5", "wait 1",
+            "click CharacterHelper.RequestBuyItem ArbaletRack", "press Carry",
+            "press Vertical 1.7 -1", "press Horizontal 0.2", "wait 6",
+            "press Interact",
+        };
+
         [Fact]
-        public void EveryStepAdvancesOnTheEventTheGameFiresAndTheEndLoadsTheSplash()
+        public void TheTutorialIsPlayedThroughOnTheKeysAndItsEndLoadsTheSplash()
         {
             using var world = new World(s => s.PlayedTutorial = 0);
             StartForcedTutorial(world);
-            var castle = CTeamHelper.GetTeamCastle(0);
-            var me = CPlayerHelper.Instance.Player.PlayerServerObject;
-            world.Host.Wait(6.5f);
-            world.Host.Press("Horizontal", 0.2f);
+            var steps = new System.Collections.Generic.List<string>();
+            foreach (var line in Playthrough)
+            {
+                world.Host.Execute(line);
+                if (Helper != null && (steps.Count == 0 || steps.Last() != Step))
+                {
+                    steps.Add(Step);
+                }
+            }
 
-            Fire(InteractionType.AssignSoldier, XItemTypes.None, null, UnitTypes.Archer);
-            Assert.Equal("Soldier", Step);
-            Fire(InteractionType.AssignSoldier, XItemTypes.None, null, UnitTypes.Infantry);
-            Assert.Equal("Minion", Step);
-            world.Host.Wait(6.5f);
-
-            Fire(InteractionType.Interact, XItemTypes.Ballista);
-            Assert.Equal("Map", Step);
-            world.Host.Wait(1.5f);
-            Assert.Equal("Fire", Step);
-            Fire(InteractionType.FireBallista, XItemTypes.Ballista);
-            Assert.Equal("Walls", Step);
-            world.Host.Wait(6.5f);
-
-            Fire(InteractionType.Climb, XItemTypes.Ladder);
-            Assert.Equal("Info", Step);
-            Fire(InteractionType.InfoPanel, XItemTypes.Tent);
-            Fire(InteractionType.Interact, XItemTypes.Tent);
-            Assert.Equal("Ore", Step);
-            Fire(InteractionType.Pick, XItemTypes.OreSource, Good(XItemTypes.Ore, ProductionGoodState.Raw));
-            Fire(InteractionType.Put, XItemTypes.Oven, Good(XItemTypes.Ore, ProductionGoodState.Raw));
-            Fire(InteractionType.Pick, XItemTypes.Oven, Good(XItemTypes.Ore, ProductionGoodState.Unready));
-            Fire(InteractionType.Put, XItemTypes.SwordMold, Good(XItemTypes.Ore, ProductionGoodState.Unready));
-            Fire(InteractionType.Pick, XItemTypes.SwordMold, Good(XItemTypes.Sword, ProductionGoodState.Unready));
-            Fire(InteractionType.Put, XItemTypes.Anvil, Good(XItemTypes.Sword, ProductionGoodState.Unready));
-            Assert.Equal("Forge", Step);
-
-            // The forge step ends when the anvil's good comes out Unready or Ready.
-            var anvil = Object(XItemTypes.Anvil);
-            anvil.StoredObjects.AddMultipleToStorage(XItemTypes.Sword, ProductionGoodState.Ready, 1, anvil, 0);
-            world.Host.Wait(0.2f);
-            EventManager.FireLocal<PlayerAction>(LocalActionTypes.EndInteract, PlayerAction.Create(anvil.AssetId, null, me.PlayerId, 0));
-            Assert.Equal("Sword", Step);
-            Fire(InteractionType.Pick, XItemTypes.Anvil, Good(XItemTypes.Sword, ProductionGoodState.Ready));
-            castle.EquipMinion(0, Good(XItemTypes.Sword, ProductionGoodState.Ready));
-            Assert.Equal("Upgrade", Step);
-
-            Fire(InteractionType.Upgrade, XItemTypes.ShieldRack);
-            Fire(InteractionType.Move, XItemTypes.ArmorRack);
-            Assert.Equal("Sell", Step);
-            Fire(InteractionType.Sell, XItemTypes.ArbaletRack);
-            Assert.Equal("Buy", Step);
-            Fire(InteractionType.Buy, XItemTypes.SwordRack);
-            Fire(InteractionType.BuyPlace, XItemTypes.SwordRack);
-            Assert.Equal("Buy", Step);
-            Fire(InteractionType.Buy, XItemTypes.ArbaletRack);
-            Fire(InteractionType.BuyPlace, XItemTypes.ArbaletRack);
-            Assert.Equal("Done", Step);
+            Assert.Equal(Helper.Missions.TutorialOrder.Select(x => x.Title).Skip(1), steps);
+            // The ballista's three bolts killed the enemy's infantry before it could take the castle.
+            Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<Unit>(), x => x.Team == 1 && x.Type == UnitTypes.Infantry && x.Health > 0);
+            Assert.Equal(1, Object(XItemTypes.ShieldRack).Level);
+            Assert.True(CTeamHelper.GetTeamCastle(0).Health > 0);
 
             world.Host.Wait(7f);
             Assert.Equal("SplashScene", SceneManager.GetActiveScene().name);
@@ -134,24 +118,31 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void StepsRefuseOtherActionsAndBurnedOutputGoesToTheTrash()
+        public void AStepRefusesWhatItsCheckDoesNotAllow()
+        {
+            using var world = new World(s => s.PlayedTutorial = 0);
+            StartForcedTutorial(world);
+            var refusals = new System.Collections.Generic.List<string>();
+            EventManager.SubscribeLocal<GameResponse>(LocalActionTypes.Error, x => refusals.Add(x.Message));
+            var mold = OH.ActiveCastleObject();
+            var coin = Singleton<EconomyHelper>.Instance.GetTeamsCoin(0);
+
+            // The player starts facing the armor mold; holding PickUp asks to upgrade it, which the
+            // Welcome step does not allow.
+            world.Host.Press("PickUp", 3f);
+            Assert.Equal("You need to fulfill your tutorial task", refusals.Single());
+            Assert.Equal(XItemTypes.ArmorMold, mold.Type);
+            Assert.Equal(0, mold.Level);
+            Assert.Equal(coin, Singleton<EconomyHelper>.Instance.GetTeamsCoin(0));
+            Assert.Equal("Welcome", Step);
+        }
+
+        [Fact]
+        public void SkipAndGoPreviousStepAndBurnedOutputGoesToTheTrash()
         {
             using var world = new World(s => s.PlayedTutorial = 0);
             StartForcedTutorial(world);
             var me = CPlayerHelper.Instance.Player.PlayerServerObject;
-            Invoke("SkipToNext", true, false);
-            Invoke("SkipToNext", true, false);
-            Assert.Equal("Soldier", Step);
-
-            // CheckLimitation's allow-list: only the step's action passes.
-            var sent = false;
-            me.SendRequest(RequestType.Sell, Object(XItemTypes.ArbaletRack), null, () => sent = true);
-            Assert.False(sent);
-            Assert.Equal("You need to fulfill your tutorial task", Singleton<PgPermissionHelper>.Instance.Check(RequestType.Sell, me, Object(XItemTypes.ArbaletRack), null).Message);
-            Assert.Equal("You need to fulfill your tutorial task", Singleton<PgPermissionHelper>.Instance.Check(RequestType.Climb, me, Object(XItemTypes.Ladder), null).Message);
-            Assert.True(Helper.CheckLimitation(UnitTypes.Infantry));
-            Assert.False(Helper.CheckLimitation(UnitTypes.Archer));
-            Assert.False(Helper.CheckLimitationForBuy(XItemTypes.SwordRack));
 
             // Skip goes on; Go previous steps back by the step's GoToPreviousStep (2 from Melted).
             while (Step != "Melted")

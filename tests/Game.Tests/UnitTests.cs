@@ -49,7 +49,7 @@ namespace Game.Tests
 
         /// <summary>
         /// The team's rack of that good holds a finished (Ready) one, as the Anvil leaves it; the
-        /// Commander picks it up and puts it on the unit at the Wear slot, through the player's requests.
+        /// Commander picks it up, walks to the unit at the Wear slot and puts it on with PickUp.
         /// </summary>
         private static void Equip(World world, XItemTypes good, XItemTypes rackType)
         {
@@ -60,7 +60,11 @@ namespace Game.Tests
             Me.SendRequest(RequestType.Pick, rack, stored, null);
             world.Host.Wait(0.1f);
             Assert.Equal(good, Me.HeldGood.Type);
-            Me.SendRequest(RequestType.WearMinion, null, Me.HeldGood, null);
+            var wear = TeamHelper.GetCastle(0).Waypoints.First(x => x.Type == WaypointType.Wear).transform.position;
+            Me.transform.position = wear + new Vector3(-2.5f, 0, 0);
+            world.Host.Press("Horizontal", 0f);
+            Assert.Equal(ActiveObjectTypes.Minion, OH.ActiveType());
+            world.Host.Press("PickUp", 0f);
             world.Host.Wait(0.1f);
         }
 
@@ -195,13 +199,35 @@ namespace Game.Tests
             Assert.True(world.Host.WaitFor(() => (enemy = UnityEngine.Object.FindObjectsOfType<Unit>().FirstOrDefault(x => x.Team == 1 && x.State == UnitState.Attacking)) != null, 60f));
             var health = enemy.Health;
 
-            Me.RequestFireBallista(enemy.transform.position + new Vector3(20, 0, 0));
+            // Interact at the ballista starts aiming: the marker shows at the castle's default target (the middle).
+            var ballista = COHelper.Get(0, XItemTypes.Ballista);
+            Me.transform.position = ballista.transform.position + new Vector3(-2, 0, 0);
+            world.Host.Press("Horizontal", 0f);
+            Assert.Same(ballista, OH.ActiveCastleObject());
+            world.Host.Press("Interact", 0f);
+            var marker = UnityEngine.Object.FindObjectOfType<BallistaTarget>();
+            Assert.Equal(Vector3.zero, marker.transform.position);
+
+            // The axes steer the marker (20 a second); a shot 20 short of the unit misses it.
+            world.Host.Press("Horizontal", 1f, -1f);
+            Assert.Equal(-20f, marker.transform.position.x, 3);
+            world.Host.Press("Fire1", 0f);
             world.Host.Wait(2f);
             Assert.Equal(health, enemy.Health);
 
-            Me.RequestFireBallista(enemy.transform.position);
+            // Within the cooldown (3 s + 0.7 s) Fire1 does nothing; after it, a shot over the unit hits it.
+            world.Host.Press("Horizontal", 0.3f, -1f);
+            world.Host.Press("Fire1", 0f);
+            world.Host.Wait(2f);
+            Assert.Equal(health, enemy.Health);
+            world.Host.Wait(0.5f);
+            world.Host.Press("Fire1", 0f);
             world.Host.Wait(2f);
             Assert.Equal(health - 40f, enemy.Health, 3);
+
+            world.Host.Press("Interact", 0f);
+            Assert.True(marker == null);
+            Assert.False(Me.IsInteracting);
         }
 
         [Fact]
