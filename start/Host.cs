@@ -126,6 +126,9 @@ namespace Start
                 case "as":
                     Remotes.As(words[1], words[2], words.Skip(3).ToArray());
                     break;
+                case "accept":
+                    Remotes.Accept(words[1]);
+                    break;
                 case "play":
                     Remotes.Play(words[1]);
                     break;

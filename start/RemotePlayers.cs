@@ -16,7 +16,7 @@ namespace Start
     /// signs a player in to the backend with a Steam id of its own (into the local player's party, as an
     /// accepted invite would, or with `own` into a party of its own) and connects its client to the lobby
     /// server, which it tells who it is as the game's client does; `as Name Method [args]` calls a method (a
-    /// Command) of its player object; `play Name` moves it to the match its lobby found; `leave Name` disconnects it.
+    /// Command) of its player object; `accept Name` takes its invite in the Steam overlay; `play Name` moves it to the match its lobby found; `leave Name` disconnects it.
     /// What reaches its screen prints as `[Name] ...`.
     /// </summary>
     public class RemotePlayers
@@ -99,6 +99,14 @@ namespace Start
             player.transform.position = CTeamHelper.GetTeamCastle(player.Team).PlayerSpawnPoints[0].position;
             _host.Wait(Engine.FrameTime);
             return player;
+        }
+
+        /// <summary>This process's player accepts that player's invite in the Steam overlay (its party's team).</summary>
+        public void Accept(string name)
+        {
+            var team = _clients[name].Player.GetComponent<LobbyPlayer>().TeamId;
+            Steamworks.SteamStandIn.Raise(new Steamworks.GameRichPresenceJoinRequested_t { m_rgchConnect = "-invite:" + team });
+            _host.Wait(Engine.FrameTime);
         }
 
         public void Leave(string name)

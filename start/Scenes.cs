@@ -1,4 +1,7 @@
 using System;
+using System.Collections;
+using System.Linq;
+using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -58,9 +61,32 @@ namespace Start
 
         private void BuildSplash()
         {
+            ForgetDestroyedSubscribers();
             var login = new GameObject("Login").AddComponent<LoginHelper>();
             login.ProgressBar = Ui<Image>("ProgressBar");
             login.LoadingText = Ui<TextMeshProUGUI>("LoadingText");
+        }
+
+        /// <summary>
+        /// The game comes back to SplashScene after destroying its "Scripts" objects, so the client's events
+        /// start anew with a new EventManager. Here the process's one EventManager is the lobby server's too
+        /// and stays: the client's objects that are gone lose their subscriptions instead.
+        /// </summary>
+        private static void ForgetDestroyedSubscribers()
+        {
+            foreach (var field in typeof(EventManager).GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
+                         .Where(x => typeof(IDictionary).IsAssignableFrom(x.FieldType)))
+            {
+                var table = (IDictionary)field.GetValue(EventManager.Instance);
+                foreach (var key in table.Keys.Cast<object>().ToList())
+                {
+                    var subscriptions = ((IDictionary)table[key]).Values.Cast<object>();
+                    if (subscriptions.Any(x => x.GetType().GetProperty("Action").GetValue(x) is Delegate d && d.Target is UnityEngine.Object o && o == null))
+                    {
+                        table.Remove(key);
+                    }
+                }
+            }
         }
 
         public static T Ui<T>(string name, Transform parent = null) where T : Component

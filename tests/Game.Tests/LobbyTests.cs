@@ -154,7 +154,7 @@ namespace Game.Tests
             using var world = SignIntoLobby();
             var eve = world.Host.Remotes.Join("Eve", true);
             var eveTeam = eve.Player.GetComponent<LobbyPlayer>().TeamId;
-            SteamStandIn.Raise(new GameRichPresenceJoinRequested_t { m_rgchConnect = "-invite:" + eveTeam });
+            world.Host.Remotes.Accept("Eve");
             Assert.True(world.Host.WaitFor(() => CPlayerHelper.Instance.Player.PlayerLobbyObject?.TeamId == eveTeam, 5f));
 
             world.Host.Remotes.As("Eve", "RequestKick", new[] { CPlayerHelper.Instance.Player.PlayerLobbyObject.PlayerId });
