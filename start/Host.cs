@@ -168,13 +168,21 @@ namespace Start
                             x.GetParameters().Count(p => !p.IsOptional) <= given && x.GetParameters().Length >= given);
             var args = method.GetParameters()
                 .Select((p, i) => i < given ? Convert(argument, p.ParameterType) : p.DefaultValue).ToArray();
+            Call(method, component, args);
+        }
+
+        /// <summary>
+        /// Calls a handler of the game and lets a frame pass; as the engine does for a button's handler (and a
+        /// server for a Command), an error is logged and the game goes on.
+        /// </summary>
+        internal void Call(MethodInfo method, object target, object[] args)
+        {
             try
             {
-                method.Invoke(component, args);
+                method.Invoke(target, args);
             }
             catch (TargetInvocationException e)
             {
-                // As the engine does for a button's handler: the error is logged and the game goes on.
                 Debug.LogException(e.InnerException);
             }
 

@@ -368,6 +368,38 @@ namespace Mirror
             conn.identity = null;
         }
 
+        /// <summary>A client's connection arrives (set up by the client's side first); the server's manager hears of it.</summary>
+        internal static NetworkConnectionToClient AddConnection(HostServer server, Action<NetworkConnectionToClient> client)
+        {
+            var conn = new NetworkConnectionToClient(server, server.NextConnectionId++);
+            client(conn);
+            server.Connections[conn.connectionId] = conn;
+            if (server.Manager != null)
+            {
+                Run(server, () => server.Manager.OnServerConnect(conn));
+            }
+
+            return conn;
+        }
+
+        /// <summary>A client's connection is gone; the server's manager hears of it (without one, what it owned is destroyed).</summary>
+        internal static void RemoveConnection(NetworkConnectionToClient conn)
+        {
+            if (!conn.Server.Connections.Remove(conn.connectionId))
+            {
+                return;
+            }
+
+            if (conn.Server.Manager != null)
+            {
+                Run(conn.Server, () => conn.Server.Manager.OnServerDisconnect(conn));
+            }
+            else
+            {
+                DestroyPlayerForConnection(conn);
+            }
+        }
+
         internal static HostServer Listen(NetworkManager manager, string address, ushort port, int maxConnections)
         {
             RpcRouting.Patch();
@@ -501,16 +533,9 @@ namespace Mirror
                 return;
             }
 
-            var conn = new NetworkConnectionToClient(server, server.NextConnectionId++);
-            conn.Session = session;
+            var conn = NetworkServer.AddConnection(server, c => c.Session = session);
             session.ServerConnection = conn;
             session.State = ClientSession.States.Connected;
-            server.Connections[conn.connectionId] = conn;
-
-            if (server.Manager != null)
-            {
-                NetworkServer.Run(server, () => server.Manager.OnServerConnect(conn));
-            }
 
             // The client is ready: the server's objects now have their client side here too.
             server.LocalClient = conn;
@@ -528,24 +553,15 @@ namespace Mirror
         private static void FinishDisconnect(ClientSession session)
         {
             var conn = session.ServerConnection;
-            if (conn != null && conn.Server.Connections.Remove(conn.connectionId))
+            if (conn != null && conn.Server.Connections.ContainsKey(conn.connectionId))
             {
-                var server = conn.Server;
-                foreach (var identity in server.Spawned.Values.ToList())
+                foreach (var identity in conn.Server.Spawned.Values.ToList())
                 {
                     identity.StopClientSide();
                 }
 
-                server.LocalClient = null;
-
-                if (server.Manager != null)
-                {
-                    NetworkServer.Run(server, () => server.Manager.OnServerDisconnect(conn));
-                }
-                else
-                {
-                    NetworkServer.DestroyPlayerForConnection(conn);
-                }
+                conn.Server.LocalClient = null;
+                NetworkServer.RemoveConnection(conn);
             }
 
             End(session);
@@ -635,13 +651,7 @@ namespace Mirror
                 return client;
             }
 
-            client.Connection = new NetworkConnectionToClient(server, server.NextConnectionId++) { Remote = client };
-            server.Connections[client.Connection.connectionId] = client.Connection;
-            if (server.Manager != null)
-            {
-                NetworkServer.Run(server, () => server.Manager.OnServerConnect(client.Connection));
-            }
-
+            client.Connection = NetworkServer.AddConnection(server, c => c.Remote = client);
             return client;
         }
 
@@ -657,16 +667,9 @@ namespace Mirror
         {
             var conn = Connection;
             Connection = null;
-            if (conn != null && conn.Server.Connections.Remove(conn.connectionId))
+            if (conn != null)
             {
-                if (conn.Server.Manager != null)
-                {
-                    NetworkServer.Run(conn.Server, () => conn.Server.Manager.OnServerDisconnect(conn));
-                }
-                else
-                {
-                    NetworkServer.DestroyPlayerForConnection(conn);
-                }
+                NetworkServer.RemoveConnection(conn);
             }
         }
 
