@@ -414,6 +414,7 @@ public class LobbyPlayer : NetworkBehaviour
         _activateTeamId = teamId;
         _activeGameType = type;
         _activedifficulty = difficulty;
+        _currentFindStep = 0;
         InvokeRepeating(nameof(LookForPVPRoutine), 0, 2); // Cpu oyunu için 2 sekunda bir dönüyor rutin 
     }
 
@@ -458,6 +459,11 @@ public class LobbyPlayer : NetworkBehaviour
     private void LookForPVPRoutine()
     {
         var team = LobbyRoomHelper.Get(_activateTeamId);
+        if (team.Status != RoomStatus.LOOKING_FOR_GAME) // Our team is playing or cancelled the search
+        {
+            CancelInvoke(nameof(LookForPVPRoutine));
+            return;
+        }
         team.GameType = _activeGameType;
         _currentFindStep++;
         if (_currentFindStep == RepeatCount)
@@ -466,11 +472,6 @@ public class LobbyPlayer : NetworkBehaviour
             team.GameType = _activeGameType;
             var room = Random.Range(-3, -1);
             Singleton<MatchHelper>.Instance.SetCpuGame(this, team, team.GameType,room);
-            CancelInvoke(nameof(LookForPVPRoutine));
-            return;
-        }
-        if (team.Status == RoomStatus.PLAYING) // Our team is playing but something happened
-        {
             CancelInvoke(nameof(LookForPVPRoutine));
             return;
         }
