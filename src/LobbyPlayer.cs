@@ -185,8 +185,7 @@ public class LobbyPlayer : NetworkBehaviour
     public void CancelMatch()
     {
         var team = LobbyRoomHelper.Get(TeamId);
-        var commander = team.PlayerList.FirstOrDefault(x => x.Type == PlayerType.Commander);
-        commander.StopFindMatch();
+        team.PlayerList.ForEach(x => x.StopFindMatch()); // the search runs on the member who started it
         team.Status = RoomStatus.WAITING;
         var roomTeam = LobbyRoomHelper.Get(TeamId);
         if (roomTeam != null)

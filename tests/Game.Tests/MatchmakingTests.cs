@@ -87,19 +87,27 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void CancelledSearchPutsTheTeamBackToWaiting()
+        public void CancelledSearchStopsAndASecondSearchCountsItsTriesAfresh()
         {
+            // The leader searches as Armorer beside another machine's Commander, and cancels.
             using var world = LobbyTests.SignIntoLobby();
+            world.Host.Remotes.Join("Bob", false);
+            world.Host.Click("LobbyUIManager.OnChangeCharacter", "false");
+            world.Host.Remotes.As("Bob", "ChangeType", new[] { "Commander" });
+            world.Host.Remotes.As("Bob", "SetReadyStatus", new[] { "true" });
             world.Host.Click("LobbyUIManager.OnReady", null);
             world.Host.Click("LobbyUIManager.OnPlay", null);
-            world.Host.Wait(4f);
+            world.Host.Wait(10f);
 
             world.Host.Click("LoadingPrefab.OnCancelClick", null);
-            world.Host.Wait(32f);
-
             Assert.Equal(RoomStatus.WAITING, Team.Status);
             Assert.True(LoadingHelper.Instance.CurrentLoading == null);
+
+            // Searching again falls back to a CPU game only after all its tries.
+            world.Host.Click("LobbyUIManager.OnPlay", null);
+            world.Host.Wait(24f);
             Assert.Empty(world.Host.Backend.Games);
+            Assert.True(world.Host.WaitFor(() => world.Host.Backend.Games.Count == 1, 8f));
         }
 
         [Fact]
