@@ -132,6 +132,12 @@ public class BottomPanel : UIWindow
         Singleton<LobbyScene>.Instance.SetPlayerRunes();
     }
 
+    public void SetCharacter(PlayerType type)
+    {
+        _selectedCharacter = type;
+        SetDisplay();
+    }
+
     public void SetAsTutorial()
     {
         var localPlayer = FindObjectsOfType<LobbyPlayer>().FirstOrDefault(x => x.isLocalPlayer);

@@ -99,6 +99,7 @@ public class LobbyHelper : Singleton<LobbyHelper>
             key.Add("STEAM_ID", data.SteamId);
             key.Add("TEAM_ID", data.TeamId);
             Singleton<WebApi>.Instance.Send(Request.Create(ActionTypes.UpdateTeamId, key, true));
+            team = LobbyRoomHelper.Get(data.TeamId);
         }
 
 

@@ -163,6 +163,7 @@ public class LobbyPlayer : NetworkBehaviour
     public void DisconnectMe(NetworkConnectionToClient cnn)
     {
         NetworkClient.Disconnect();
+        Singleton<CPlayerHelper>.Instance.Player.TeamId = null; // signs in again into a party of its own
         var cnns = GameObject.FindGameObjectsWithTag("Scripts").ToList();
         foreach (var o in cnns)
         {
@@ -277,6 +278,7 @@ public class LobbyPlayer : NetworkBehaviour
         if (isLocalPlayer)
         {
             Singleton<CPlayerHelper>.Instance.Player.Type = type;
+            Singleton<LobbyUIManager>.Instance._mainMenu._bottomPanel.SetCharacter(type);
         }
 
         CheckGameStatus(playerName);
@@ -335,7 +337,7 @@ public class LobbyPlayer : NetworkBehaviour
 
     public void CheckGameStatus(string playerName)
     {
-        var lobbyPlayers = FindObjectsOfType<LobbyPlayer>();
+        var lobbyPlayers = FindObjectsOfType<LobbyPlayer>().Where(x => x.isClient);
         var any = lobbyPlayers.GroupBy(x => x.Type).Any(g => g.Count() > 1);
         var count = lobbyPlayers.Count(x => x.Type == PlayerType.Commander);
 

@@ -167,8 +167,8 @@ public class LobbyScene : Singleton<LobbyScene>
     public void CheckGameStatus()
     {
 
-        var duplicateTypes = FindObjectsOfType<LobbyPlayer>().GroupBy(x => x.Type).Any(g => g.Count() > 1);
-        var commanderCount = FindObjectsOfType<LobbyPlayer>().Count(x => x.Type == PlayerType.Commander);
+        var duplicateTypes = FindObjectsOfType<LobbyPlayer>().Where(x => x.isClient).GroupBy(x => x.Type).Any(g => g.Count() > 1);
+        var commanderCount = FindObjectsOfType<LobbyPlayer>().Where(x => x.isClient).Count(x => x.Type == PlayerType.Commander);
         bool isAvailablePlay = true;
         if (duplicateTypes || commanderCount != 1)
         {

@@ -53,6 +53,7 @@ namespace Game.Tests
         {
             using var world = SignIntoLobby(_ => PlayerPrefs.SetString("rune_engineer", "{\"Type\":1,\"Rune1\":2,\"Rune2\":-1}"));
             var lobbyPlayer = CPlayerHelper.Instance.Player.PlayerLobbyObject;
+            world.Host.Remotes.Join("Eve", true); // another party's Commander does not count
 
             // Alone in the party and not the Commander: the party may not get ready.
             world.Host.Click("LobbyUIManager.OnChangeCharacter", "true");
@@ -114,15 +115,18 @@ namespace Game.Tests
         {
             using var world = SignIntoLobby();
             var steamId = CPlayerHelper.Instance.Player.SteamId.ToString();
-            LobbyRoomHelper.AddOrUpdate(new LobbyRoom { TeamId = "busy-team", Status = RoomStatus.PLAYING });
+            var eve = world.Host.Remotes.Join("Eve", true);
+            var busy = LobbyRoomHelper.Get(eve.Player.GetComponent<LobbyPlayer>().TeamId);
+            busy.Status = RoomStatus.PLAYING;
 
-            SteamStandIn.Raise(new GameRichPresenceJoinRequested_t { m_rgchConnect = "-invite:busy-team" });
+            world.Host.Remotes.Accept("Eve");
             world.Host.Wait(3f);
 
-            var teamId = CPlayerHelper.Instance.Player.PlayerLobbyObject.TeamId;
-            Assert.NotEqual("busy-team", teamId);
-            Assert.Equal(teamId, world.Host.Backend.Players[steamId].TeamId);
-            Assert.Empty(LobbyRoomHelper.Get("busy-team").PlayerList);
+            var lobbyPlayer = CPlayerHelper.Instance.Player.PlayerLobbyObject;
+            Assert.NotEqual(busy.TeamId, lobbyPlayer.TeamId);
+            Assert.Equal(lobbyPlayer.TeamId, world.Host.Backend.Players[steamId].TeamId);
+            Assert.Single(busy.PlayerList);
+            Assert.Equal(PlayerType.Commander, lobbyPlayer.Type);
         }
 
         [Fact]
@@ -156,12 +160,18 @@ namespace Game.Tests
             var eveTeam = eve.Player.GetComponent<LobbyPlayer>().TeamId;
             world.Host.Remotes.Accept("Eve");
             Assert.True(world.Host.WaitFor(() => CPlayerHelper.Instance.Player.PlayerLobbyObject?.TeamId == eveTeam, 5f));
+            Assert.Equal("Engineer", GameObject.Find("CharacterText").GetComponent<TMPro.TextMeshProUGUI>().text);
 
             world.Host.Remotes.As("Eve", "RequestKick", new[] { CPlayerHelper.Instance.Player.PlayerLobbyObject.PlayerId });
             world.Host.Wait(0.2f);
 
             Assert.Equal("SplashScene", SceneManager.GetActiveScene().name);
             Assert.Single(LobbyHelper.Instance.Lobby.Players);
+
+            // Signed in again, it is seated in a party of its own.
+            Assert.True(world.Host.WaitFor(() => CPlayerHelper.Instance.Player.PlayerLobbyObject != null, 15f));
+            Assert.NotEqual(eveTeam, CPlayerHelper.Instance.Player.PlayerLobbyObject.TeamId);
+            Assert.Single(LobbyRoomHelper.Get(eveTeam).PlayerList);
         }
 
         [Fact]
