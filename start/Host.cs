@@ -135,6 +135,12 @@ namespace Start
                 case "leave":
                     Remotes.Leave(words[1]);
                     break;
+                case "steam":
+                    // Steam sends a callback, e.g. `steam IPCFailure` (IPCFailure_t).
+                    var callback = typeof(Steamworks.SteamStandIn).Assembly.GetType("Steamworks." + words[1] + "_t");
+                    typeof(Steamworks.SteamStandIn).GetMethod("Raise").MakeGenericMethod(callback).Invoke(null, new[] { Activator.CreateInstance(callback) });
+                    Wait(Engine.FrameTime);
+                    break;
                 case "quit":
                     Application.Quit();
                     break;
