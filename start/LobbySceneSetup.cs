@@ -58,9 +58,13 @@ namespace Start
             {
                 dropdown.value = int.Parse(words[1]);
             }
+            else if (target != null && target.TryGetComponent(out TMP_InputField field))
+            {
+                field.text = words[1];
+            }
             else
             {
-                Console.WriteLine("pointer: no slider or dropdown " + words[0] + " shown");
+                Console.WriteLine("pointer: no slider, dropdown or input field " + words[0] + " shown");
             }
         }
 
@@ -206,6 +210,14 @@ namespace Start
             ui._displayButtons = new List<LobbyButton>();
             Set(ui, "_exitPanel", exit);
             Set(ui, "_readyButton", scene.ReadyButton);
+            scene.ReadyButton.onClick.AddPersistentListener(ui.OnReady);
+            scene.PlayButton.onClick.AddPersistentListener(ui.OnPlay);
+            foreach (var button in difficulty.GetComponentsInChildren<Button>(true))
+            {
+                button.onClick.AddPersistentListener(() => ui.OnSelectDifficulty(button));
+            }
+
+            Scenes.Ui<Button>("BattleButton", privateGame.transform).onClick.AddPersistentListener(ui.OnBattle);
 
             scripts.AddComponent<AudioManager>();
             scripts.AddComponent<Pointer>();

@@ -2204,6 +2204,12 @@ namespace UnityEngine
                             SetMember(comp, p.Name, p.Value, root, late);
                         }
                     }
+                    if (c.Value<string>("onClick") is string call && comp is UI.Button button)
+                    {
+                        // "Type.Method": the button calls that method of the prefab's component of that type.
+                        string[] parts = call.Split('.');
+                        late.Add(() => button.onClick.AddPersistentListener(root.GetComponentsInChildren<Component>(true).First(x => x.GetType() == FindType(parts[0])), parts[1]));
+                    }
                 }
             }
             if (d["children"] is JArray children)
