@@ -6,6 +6,8 @@ using System.Reflection;
 using Newtonsoft.Json.Linq;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
 
 namespace Start
@@ -221,6 +223,11 @@ namespace Start
 
             scripts.AddComponent<AudioManager>();
             scripts.AddComponent<Pointer>();
+            // Escape, the ChooseGameMode axis and a gamepad's UI actions (Navigate, Click, Cancel).
+            scripts.AddComponent<EventSystem>();
+            scripts.AddComponent<PlayerInput>().actions = new InputActionAsset(new InputAction("Navigate", InputActionType.Value),
+                new InputAction("Click", InputActionType.PassThrough), new InputAction("Cancel", InputActionType.Button));
+            scripts.AddComponent<InputDeviceManager>().ReadyButton = scene.ReadyButton.gameObject.AddComponent<UISelectable>();
             Label("PlayLabel", scene.PlayButton.transform, "PLAY");
             Label("ReadyLabel", scene.ReadyButton.transform, "READY");
             ui._settingsWindow = SettingsWindow(ui, parent);
