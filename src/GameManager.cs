@@ -21,9 +21,11 @@ public class GameManager : Singleton<GameManager> {
 
 
     private void OnError(GameResponse response) {
+        Singleton<NotificationHelper>.Instance.ShowMessage(MessageType.Error, response.Message);
     }
 
     private void OnSuccess(GameResponse response) {
+        Singleton<NotificationHelper>.Instance.ShowMessage(MessageType.Success, response.Message);
     }
     
     private void OnAchievementUnlocked(Achievements data) {

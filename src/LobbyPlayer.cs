@@ -301,6 +301,7 @@ public class LobbyPlayer : NetworkBehaviour
             {
                 Singleton<LocalizationHelper>.Instance.RefreshScreen();
                 Singleton<LobbyScene>.Instance.SelectGameType(GameTypes.Tutorial);
+                Singleton<LobbyUIManager>.Instance._mainMenu._bottomPanel.SetAsTutorial();
                 SetReadyStatus(true);
                 DOVirtual.DelayedCall(2, delegate
                 {

@@ -183,7 +183,7 @@ public class Player : NetworkBehaviour
 
     /// <summary>
     /// Once the server marks the local player's game loaded, the loading screen closes and the
-    /// input that GameNetworkManager switched off at start is switched on.
+    /// input that GameNetworkManager switched off at start is switched on; a tutorial starts.
     /// </summary>
     void HandleGameLoaded(bool o, bool n)
     {
@@ -202,6 +202,9 @@ public class Player : NetworkBehaviour
         {
             Singleton<InputHelper>.Instance.enabled = true;
         }
+
+        // A tutorial game's steps start once it is loaded (TutorialHelper is gone from other games).
+        Singleton<TutorialHelper>.Instance?.StartTutorial();
     }
 
     #endregion

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The game scene's HUD: castle health, coins, cooldowns, the surrender vote, decision gates,
-/// the opponent list and the minion panels. It also tracks the current window for pad navigation
+/// the opponent list, the minion panels and the Commander's buy menu. It also tracks the current window for pad navigation
 /// and opens the settings with Escape, as LobbyUIManager does in the lobby.
 /// </summary>
 public class UIManager : Singleton<UIManager>
@@ -34,6 +34,7 @@ public class UIManager : Singleton<UIManager>
     [SerializeField] private SettingsWindow _settingsWindow;
     [SerializeField] private SurrenderPanel _surrenderPanel;
     [SerializeField] private LoadingPanel _loadingPanel;
+    [SerializeField] private GameObject _buyMenu;
     /// <summary>
     /// Health bar and text of each castle, indexed by team.
     /// </summary>
@@ -181,11 +182,31 @@ public class UIManager : Singleton<UIManager>
     }
 
     /// <summary>
-    /// A decision gate interrupts buying: the commander leaves the buy mode and can move again.
+    /// The Commander's buy menu: while it is open the commander stands still (CharacterControl).
+    /// </summary>
+    public void OpenBuyMenu()
+    {
+        isBuying = true;
+        _buyMenu.SetActive(true);
+    }
+
+    /// <summary>
+    /// An item's button in the buy menu: the menu closes and the local player buys the item, to
+    /// carry it to its place.
+    /// </summary>
+    public void BuyItem(XItemTypes type)
+    {
+        CloseBuyMenu();
+        Singleton<InputHelper>.Instance.CharacterControl.CH.RequestBuyItem(type);
+    }
+
+    /// <summary>
+    /// Closes the buy menu; a decision gate also interrupts buying. The commander can move again.
     /// </summary>
     public void CloseBuyMenu()
     {
         isBuying = false;
+        _buyMenu.SetActive(false);
     }
 
     /// <summary>

@@ -145,31 +145,44 @@ namespace Start
         }
 
         /// <summary>
-        /// A click on a button wired to a public method of the scene's component of that type, or
-        /// on an item of that component's context menu.
+        /// A click on a button wired to a public method of the scene's component of that type (or a subclass), or
+        /// on an item of that component's context menu; `Name/Type.Method` reaches the one on the object whose path
+        /// (as GameObject.Find takes it, e.g. `Castle1/Walls/Wall0`) starts with Name.
         /// </summary>
         public void Click(string target, string argument)
         {
             var dot = target.LastIndexOf('.');
-            var typeName = target.Substring(0, dot);
+            var slash = target.LastIndexOf('/', dot);
+            var objectName = target.Substring(0, Math.Max(slash, 0));
+            var typeName = target.Substring(slash + 1, dot - slash - 1);
             var methodName = target.Substring(dot + 1);
             var component = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
-                .FirstOrDefault(x => x.GetType().Name == typeName);
+                .FirstOrDefault(x => PathOf(x.transform).StartsWith(objectName) && Is(x.GetType(), typeName));
             if (component == null)
             {
-                Console.WriteLine("no " + typeName + " in the scene");
+                Console.WriteLine("no " + target.Substring(0, dot) + " in the scene");
                 return;
             }
 
             // A public method wired to a button, or an item of the component's context menu.
             var given = argument == null ? 0 : 1;
             var method = component.GetType().GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
-                .First(x => x.Name == methodName && (x.IsPublic || x.IsDefined(typeof(ContextMenu), true)) &&
-                            x.GetParameters().Count(p => !p.IsOptional) <= given && x.GetParameters().Length >= given);
+                .FirstOrDefault(x => x.Name == methodName && (x.IsPublic || x.IsDefined(typeof(ContextMenu), true)) &&
+                                     x.GetParameters().Count(p => !p.IsOptional) <= given && x.GetParameters().Length >= given);
+            if (method == null)
+            {
+                Console.WriteLine("no " + target + " on " + component.name);
+                return;
+            }
+
             var args = method.GetParameters()
                 .Select((p, i) => i < given ? Convert(argument, p.ParameterType) : p.DefaultValue).ToArray();
             Call(method, component, args);
         }
+
+        private static bool Is(Type type, string name) => type != null && (type.Name == name || Is(type.BaseType, name));
+
+        private static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 
         /// <summary>
         /// Calls a handler of the game and lets a frame pass; as the engine does for a button's handler (and a
