@@ -186,13 +186,21 @@ namespace Start
 
         /// <summary>
         /// Calls a handler of the game and lets a frame pass; as the engine does for a button's handler (and a
-        /// server for a Command), an error is logged and the game goes on.
+        /// server for a Command), an error is logged and the game goes on. A remote client's call sends its Commands
+        /// through its own connection.
         /// </summary>
-        internal void Call(MethodInfo method, object target, object[] args)
+        internal void Call(MethodInfo method, object target, object[] args, Mirror.RemoteClient caller = null)
         {
             try
             {
-                method.Invoke(target, args);
+                if (caller != null)
+                {
+                    caller.Call(() => method.Invoke(target, args));
+                }
+                else
+                {
+                    method.Invoke(target, args);
+                }
             }
             catch (TargetInvocationException e)
             {

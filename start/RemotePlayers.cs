@@ -62,7 +62,7 @@ namespace Start
             var found = player.GetComponents<NetworkBehaviour>()
                 .SelectMany(b => b.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance).Select(m => (b, m)))
                 .First(x => x.m.Name == methodName && x.m.GetParameters().Length == words.Length);
-            _host.Call(found.m, found.b, found.m.GetParameters().Select((p, i) => Host.Convert(words[i], p.ParameterType)).ToArray());
+            _host.Call(found.m, found.b, found.m.GetParameters().Select((p, i) => Host.Convert(words[i], p.ParameterType)).ToArray(), _clients[name]);
         }
 
         /// <summary>The remote player's client moves to the match that its lobby found for it.</summary>

@@ -631,7 +631,7 @@ namespace Mirror
         public readonly List<string> Received = new List<string>();
         /// <summary>The arguments of the last call of each Rpc that reached it, as its client code reads them.</summary>
         public readonly Dictionary<string, object[]> LastReceived = new Dictionary<string, object[]>();
-        internal NetworkConnectionToClient Connection;
+        public NetworkConnectionToClient Connection { get; internal set; }
 
         private RemoteClient(string name)
         {
@@ -653,6 +653,24 @@ namespace Mirror
 
             client.Connection = NetworkServer.AddConnection(server, c => c.Remote = client);
             return client;
+        }
+
+        /// <summary>The remote client whose call (Call) is running: its Commands are sent through its connection.</summary>
+        internal static RemoteClient Calling;
+
+        /// <summary>A call of this client's code, e.g. a Command of its player.</summary>
+        public void Call(Action call)
+        {
+            var outer = Calling;
+            Calling = this;
+            try
+            {
+                call();
+            }
+            finally
+            {
+                Calling = outer;
+            }
         }
 
         public void Send<T>(T message) where T : struct, NetworkMessage
@@ -719,10 +737,12 @@ namespace Mirror
             foreach (var method in methods.Where(m => !m.IsAbstract && !m.IsGenericMethod))
             {
                 var prefix = method.IsDefined(typeof(TargetRpcAttribute)) ? nameof(TargetRpc)
-                    : method.IsDefined(typeof(ClientRpcAttribute)) ? nameof(ClientRpc) : null;
+                    : method.IsDefined(typeof(ClientRpcAttribute)) ? nameof(ClientRpc)
+                    : method.IsDefined(typeof(CommandAttribute)) ? nameof(Command) : null;
                 if (prefix != null)
                 {
-                    harmony.Patch(method, prefix: new HarmonyMethod(typeof(RpcRouting).GetMethod(prefix, BindingFlags.Static | BindingFlags.NonPublic)));
+                    harmony.Patch(method, prefix: new HarmonyMethod(typeof(RpcRouting).GetMethod(prefix, BindingFlags.Static | BindingFlags.NonPublic)),
+                        finalizer: prefix == nameof(ClientRpc) ? new HarmonyMethod(typeof(RpcRouting).GetMethod(nameof(ClientRpcEnded), BindingFlags.Static | BindingFlags.NonPublic)) : null);
                 }
             }
         }
@@ -742,10 +762,14 @@ namespace Mirror
             return false;
         }
 
-        private static bool ClientRpc(object __instance, object[] __args, MethodBase __originalMethod)
+        /// <summary>The ClientRpcs whose bodies run here, by object and name: an override's base call runs only the base's body.</summary>
+        private static readonly HashSet<(object, string)> RunningRpcs = new HashSet<(object, string)>();
+
+        private static bool ClientRpc(object __instance, object[] __args, MethodBase __originalMethod, out bool __state)
         {
+            __state = false;
             var identity = ((NetworkBehaviour)__instance).netIdentity;
-            if (identity == null || !identity.IsSpawned)
+            if (identity == null || !identity.IsSpawned || RunningRpcs.Contains((__instance, __originalMethod.Name)))
             {
                 return true;
             }
@@ -756,7 +780,43 @@ namespace Mirror
                 conn.Remote.Receive(__originalMethod, __args);
             }
 
-            return server.LocalClient == null || server.Observes(server.LocalClient, identity);
+            __state = server.LocalClient == null || server.Observes(server.LocalClient, identity);
+            if (__state)
+            {
+                RunningRpcs.Add((__instance, __originalMethod.Name));
+            }
+
+            return __state;
+        }
+
+        private static void ClientRpcEnded(object __instance, MethodBase __originalMethod, bool __state)
+        {
+            if (__state)
+            {
+                RunningRpcs.Remove((__instance, __originalMethod.Name));
+            }
+        }
+
+        /// <summary>
+        /// A Command that requires authority runs only when the calling client (a remote client calling, else this
+        /// process's) owns the object; else it is refused with Mirror's warning.
+        /// </summary>
+        private static bool Command(object __instance, MethodBase __originalMethod)
+        {
+            var identity = ((NetworkBehaviour)__instance).netIdentity;
+            if (identity == null || !identity.IsSpawned || !__originalMethod.GetCustomAttribute<CommandAttribute>().requiresAuthority)
+            {
+                return true;
+            }
+
+            var caller = RemoteClient.Calling != null ? RemoteClient.Calling.Connection : identity.Server.LocalClient;
+            if (caller != null && identity.connectionToClient == caller)
+            {
+                return true;
+            }
+
+            Debug.LogWarning("Command " + __originalMethod.DeclaringType.Name + "." + __originalMethod.Name + " called on " + identity.name + " without authority.");
+            return false;
         }
     }
 

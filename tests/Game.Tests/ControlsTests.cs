@@ -255,8 +255,13 @@ namespace Game.Tests
             var economy = Singleton<EconomyHelper>.Instance;
             var coin = economy.Economy[0].Coin;
 
+            var ui = Singleton<UIManager>.Instance;
+
             match.Face(match.Object(XItemTypes.Oven).transform.position + new Vector3(4, 0, 0), 1f);
-            match.Hands.CH.RequestBuyItem(XItemTypes.SwordMold);
+            match.World.Host.Click("UIManager.OpenBuyMenu", null);
+            Assert.True(ui.isBuying);
+            match.World.Host.Click("UIManager.BuyItem", "SwordMold");
+            Assert.False(ui.isBuying);
             match.Wait(0.3f);
             var bought = UnityEngine.Object.FindObjectsOfType<CastleObject>().First(x => x.Type == XItemTypes.SwordMold && x.Team == 0);
             Assert.Equal(coin - 150, economy.Economy[0].Coin);
@@ -266,11 +271,13 @@ namespace Game.Tests
             Assert.False(bought.Moving);
             Assert.True(Vector3.Distance(bought.transform.position, match.Me.transform.position) < 3f);
 
-            match.Hands.CH.RequestBuyItem(XItemTypes.SwordMold);
+            match.World.Host.Click("UIManager.BuyItem", "SwordMold");
             Assert.Equal("You can not buy more SwordMold", refusals.Last());
             economy.Spend(0, economy.Economy[0].Coin);
-            match.Hands.CH.RequestBuyItem(XItemTypes.Oven);
+            match.World.Host.Click("UIManager.BuyItem", "Oven");
             Assert.Equal("insufficient funds", refusals.Last());
+            // The refusal shows on screen.
+            Assert.Contains(UnityEngine.Object.FindObjectsOfType<TMPro.TextMeshProUGUI>(), x => x.name == "Message" && x.text == "insufficient funds");
         }
 
         [Fact]

@@ -45,14 +45,15 @@ namespace Game.Tests
         public void TeammateVotingNoFailsTheVoteAndStartsTheCooldown()
         {
             using var world = new World();
-            JoinMatch(world);
+            var game = JoinMatch(world);
             var errors = Errors();
             var mate = Object.Instantiate(Resources.Load<GameObject>("Shared/Server/Player")).GetComponent<Player>();
-            NetworkServer.Spawn(mate.gameObject);
+            var client = RemoteClient.Connect("Mate", "127.0.0.1", (ushort)game.Port);
+            NetworkServer.Spawn(mate.gameObject, client.Connection);
             world.Host.Wait(0.1f);
 
             world.Host.Click("UIManager.OnSurrender", null);
-            mate.SendVote(0);
+            client.Call(() => mate.SendVote(0));
             GateTests.WaitLong(world, 20.5f);
 
             var ui = Singleton<UIManager>.Instance;

@@ -9,12 +9,21 @@ namespace Game.Tests
 {
     public class TutorialTests
     {
-        /// <summary>A player who has not played the tutorial signs in; the lobby forces it and the match loads.</summary>
-        private static void StartForcedTutorial(World world)
+        /// <summary>
+        /// A player who has not played the tutorial signs in (and picks another role first); the lobby forces the
+        /// tutorial, the match loads and the tutorial starts by itself.
+        /// </summary>
+        private static void StartForcedTutorial(World world, bool changeRole = false)
         {
             world.Host.Boot();
+            Assert.True(world.Host.WaitFor(() => CPlayerHelper.Instance.Player.PlayerLobbyObject != null, 15f));
+            if (changeRole)
+            {
+                world.Host.Click("LobbyUIManager.OnChangeCharacter", "true");
+                Assert.Equal(PlayerType.Engineer, CPlayerHelper.Instance.Player.PlayerLobbyObject.Type);
+            }
+
             Assert.True(world.Host.WaitFor(() => CPlayerHelper.GameIsLoadad(), 60f));
-            world.Host.Click("TutorialHelper.StartTutorial", null);
             world.Host.Wait(2.5f);
         }
 
@@ -45,7 +54,7 @@ namespace Game.Tests
         public void NewPlayerIsForcedIntoTheTutorialAndItsFirstStepsRun()
         {
             using var world = new World(s => s.PlayedTutorial = 0);
-            StartForcedTutorial(world);
+            StartForcedTutorial(world, true);
 
             Assert.Equal(GameTypes.Tutorial, CPlayerHelper.Instance.Game.GameType);
             Assert.Equal(PlayerType.Commander, CPlayerHelper.Instance.Player.PlayerServerObject.Type);
@@ -83,7 +92,7 @@ namespace Game.Tests
             "press Horizontal 0.5 -1", "press Vertical 1.1 -1", "press Horizontal 0.03 -1", "press PickUp 3", "wait 1",
             "press Vertical 0.4", "press Horizontal 0.03 -1", "press Carry", "press Horizontal 0.2", "press Carry",
             "press Vertical 0.4", "press Horizontal 0.3 -1", "press Carry 3.5", "wait 1",
-            "click CharacterHelper.RequestBuyItem ArbaletRack", "press Carry",
+            "click UIManager.OpenBuyMenu", "click UIManager.BuyItem ArbaletRack", "press Carry",
             "press Vertical 1.7 -1", "press Horizontal 0.2", "wait 6",
             "press Interact",
         };
