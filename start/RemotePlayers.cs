@@ -29,6 +29,9 @@ namespace Start
             _host = host;
         }
 
+        /// <summary>That player's client, e.g. to make a call of its own (RemoteClient.Call).</summary>
+        public RemoteClient this[string name] => _clients[name];
+
         public RemoteClient Join(string name, bool ownParty)
         {
             var steamId = (76561199000000001UL + (ulong)_clients.Count).ToString();

@@ -154,7 +154,8 @@ namespace Game.Tests
             match.Wait(2.5f);
             Assert.False(mate.IsStunned);
 
-            mate.SendPlayerRequest(RequestType.Slap, match.Me, null, null);
+            var client = match.World.Host.Remotes["P300"];
+            client.Call(() => mate.SendPlayerRequest(RequestType.Slap, match.Me, null, null));
             Assert.True(match.Me.IsStunned);
             match.Press("Interact");
             Assert.Equal("You are stunned!", refusals.Last());
@@ -166,7 +167,7 @@ namespace Game.Tests
             match.Wait(0.3f);
             Assert.Null(match.Me.HeldGood);
             Assert.Equal(XItemTypes.Ore, mate.HeldGood.Type);
-            mate.SendPlayerRequest(RequestType.PassItem, match.Me, mate.HeldGood, null);
+            client.Call(() => mate.SendPlayerRequest(RequestType.PassItem, match.Me, mate.HeldGood, null));
             match.Wait(0.3f);
 
             var rival = Join(match, "200", PlayerType.Commander, spot + new Vector3(0, 0, -2));
