@@ -154,6 +154,9 @@ namespace Game.Tests
             match.Wait(2.5f);
             Assert.False(mate.IsStunned);
 
+            // The mate's Command from this player's client is refused (no authority); from its own, it slaps.
+            mate.SendPlayerRequest(RequestType.Slap, match.Me, null, null);
+            Assert.False(match.Me.IsStunned);
             var client = match.World.Host.Remotes["P300"];
             client.Call(() => mate.SendPlayerRequest(RequestType.Slap, match.Me, null, null));
             Assert.True(match.Me.IsStunned);
