@@ -29,6 +29,9 @@ namespace Start
             _host = host;
         }
 
+        /// <summary>That player's client, e.g. to make a call of its own (RemoteClient.Call).</summary>
+        public RemoteClient this[string name] => _clients[name];
+
         public RemoteClient Join(string name, bool ownParty)
         {
             var steamId = (76561199000000001UL + (ulong)_clients.Count).ToString();
@@ -62,7 +65,7 @@ namespace Start
             var found = player.GetComponents<NetworkBehaviour>()
                 .SelectMany(b => b.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance).Select(m => (b, m)))
                 .First(x => x.m.Name == methodName && x.m.GetParameters().Length == words.Length);
-            _host.Call(found.m, found.b, found.m.GetParameters().Select((p, i) => Host.Convert(words[i], p.ParameterType)).ToArray());
+            _host.Call(found.m, found.b, found.m.GetParameters().Select((p, i) => Host.Convert(words[i], p.ParameterType)).ToArray(), _clients[name]);
         }
 
         /// <summary>The remote player's client moves to the match that its lobby found for it.</summary>

@@ -154,7 +154,11 @@ namespace Game.Tests
             match.Wait(2.5f);
             Assert.False(mate.IsStunned);
 
+            // The mate's Command from this player's client is refused (no authority); from its own, it slaps.
             mate.SendPlayerRequest(RequestType.Slap, match.Me, null, null);
+            Assert.False(match.Me.IsStunned);
+            var client = match.World.Host.Remotes["P300"];
+            client.Call(() => mate.SendPlayerRequest(RequestType.Slap, match.Me, null, null));
             Assert.True(match.Me.IsStunned);
             match.Press("Interact");
             Assert.Equal("You are stunned!", refusals.Last());
@@ -166,7 +170,7 @@ namespace Game.Tests
             match.Wait(0.3f);
             Assert.Null(match.Me.HeldGood);
             Assert.Equal(XItemTypes.Ore, mate.HeldGood.Type);
-            mate.SendPlayerRequest(RequestType.PassItem, match.Me, mate.HeldGood, null);
+            client.Call(() => mate.SendPlayerRequest(RequestType.PassItem, match.Me, mate.HeldGood, null));
             match.Wait(0.3f);
 
             var rival = Join(match, "200", PlayerType.Commander, spot + new Vector3(0, 0, -2));
@@ -255,8 +259,13 @@ namespace Game.Tests
             var economy = Singleton<EconomyHelper>.Instance;
             var coin = economy.Economy[0].Coin;
 
+            var ui = Singleton<UIManager>.Instance;
+
             match.Face(match.Object(XItemTypes.Oven).transform.position + new Vector3(4, 0, 0), 1f);
-            match.Hands.CH.RequestBuyItem(XItemTypes.SwordMold);
+            match.World.Host.Click("UIManager.OpenBuyMenu", null);
+            Assert.True(ui.isBuying);
+            match.World.Host.Click("UIManager.BuyItem", "SwordMold");
+            Assert.False(ui.isBuying);
             match.Wait(0.3f);
             var bought = UnityEngine.Object.FindObjectsOfType<CastleObject>().First(x => x.Type == XItemTypes.SwordMold && x.Team == 0);
             Assert.Equal(coin - 150, economy.Economy[0].Coin);
@@ -266,11 +275,13 @@ namespace Game.Tests
             Assert.False(bought.Moving);
             Assert.True(Vector3.Distance(bought.transform.position, match.Me.transform.position) < 3f);
 
-            match.Hands.CH.RequestBuyItem(XItemTypes.SwordMold);
+            match.World.Host.Click("UIManager.BuyItem", "SwordMold");
             Assert.Equal("You can not buy more SwordMold", refusals.Last());
             economy.Spend(0, economy.Economy[0].Coin);
-            match.Hands.CH.RequestBuyItem(XItemTypes.Oven);
+            match.World.Host.Click("UIManager.BuyItem", "Oven");
             Assert.Equal("insufficient funds", refusals.Last());
+            // The refusal shows on screen.
+            Assert.Contains(UnityEngine.Object.FindObjectsOfType<TMPro.TextMeshProUGUI>(), x => x.name == "Message" && x.text == "insufficient funds");
         }
 
         [Fact]
