@@ -29,7 +29,7 @@ public class GamePlayer : Player
 
         if (isLocalPlayer)
         {
-            Singleton<CPlayerHelper>.Instance.Twitch.IsActivated = true;
+            Singleton<CPlayerHelper>.Instance.Twitch.IsActivated = PlayerPrefs.HasKey("access_token");
             Singleton<CPlayerHelper>.Instance.Twitch.AccessToken = PlayerPrefs.GetString("access_token");
             Singleton<CPlayerHelper>.Instance.Twitch.RefreshToken = PlayerPrefs.GetString("refresh_token");
             SetData(Singleton<CPlayerHelper>.Instance.Player.SteamId.ToString(),

@@ -83,6 +83,7 @@ public class TwitchConnector : Singleton<TwitchConnector>
 
     private void StartLocalWebserver()
     {
+        StopListener();
         httpListener = new HttpListener();
         httpListener.Prefixes.Add(twitchRedirectUrl);
         httpListener.Start();

@@ -151,11 +151,11 @@ namespace Twitch
                             break;
                         case "POST /helix/polls":
                             (status, reply) = Authorized(bearer, request.Headers["Client-Id"], "channel:manage:polls", out token)
-                                ?? CreatePoll(token.User, JObject.Parse(body));
+                                ?? (Body(body) is JObject created ? CreatePoll(token.User, created) : Error(400, "Invalid request body"));
                             break;
                         case "PATCH /helix/polls":
                             (status, reply) = Authorized(bearer, request.Headers["Client-Id"], "channel:manage:polls", out token)
-                                ?? EndPoll(token.User, JObject.Parse(body));
+                                ?? (Body(body) is JObject ended ? EndPoll(token.User, ended) : Error(400, "Invalid request body"));
                             break;
                         default:
                             (status, reply) = Error(404, "Not Found");
@@ -177,6 +177,19 @@ namespace Twitch
                 }
 
                 response.Close();
+            }
+        }
+
+        /// <summary>The request's JSON object; null for a body that is none (e.g. `null`) or not JSON.</summary>
+        private static JObject Body(string body)
+        {
+            try
+            {
+                return JToken.Parse(body) as JObject;
+            }
+            catch (JsonReaderException)
+            {
+                return null;
             }
         }
 
