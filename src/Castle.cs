@@ -500,7 +500,8 @@ public class Castle : NetworkBehaviour
     {
         // Heals once per second and caps at MaxHealth. The phase logic then restores walls as
         // health climbs back.
-        NetworkHealth = this.Health + Singleton<GameScenario>.Instance.Game.Castle.RepairAmountPerSecond;
+        NetworkHealth = this.Health + Singleton<GameScenario>.Instance.Game.Castle.RepairAmountPerSecond *
+            Singleton<DesicionGatesHelper>.Instance.GetTotalForPlayers(Team, ObjectProperty.InteractionTime, "RepairHammer", true);
         if (Health > MaxHealth)
             NetworkHealth = MaxHealth;
 

@@ -384,19 +384,6 @@ public class DesicionGatesHelper : Singleton<DesicionGatesHelper>
                 p.NetworkPowerUp = p.PowerUp * (gate.Modifier.PowerUp == 0 ? 1 : gate.Modifier.PowerUp);
             }
         }
-        else if( gate.Category == "Other")
-        {
-            if(gate.Object == "PassiveIncome")
-            {
-                // The same zero-means-1 rule holds here; DeactivateDesicionGate divides by that
-                // same factor to reverse it.
-                Singleton<GameScenario>.Instance.Game.PassiveIncome *= (gate.Modifier.PassiveIncome == 0 ? 1 : gate.Modifier.PassiveIncome);
-            }
-            else if(gate.Object == "RepairHammer")
-            {
-                Singleton<GameScenario>.Instance.Game.Castle.RepairAmountPerSecond *= (gate.Modifier.InteractionTime == 0 ? 1 : gate.Modifier.InteractionTime);
-            }
-        }
     }
 
     /// <summary>
@@ -445,17 +432,6 @@ public class DesicionGatesHelper : Singleton<DesicionGatesHelper>
             {
                 p.NetworkHealth = p.Health / (gate.Modifier.Health == 0 ? 1 : gate.Modifier.Health);
                 p.NetworkPowerUp = p.PowerUp / (gate.Modifier.PowerUp == 0 ? 1 : gate.Modifier.PowerUp);
-            }
-        }
-        else if (gate.Category == "Other")
-        {
-            if (gate.Object == "PassiveIncome")
-            {
-                Singleton<GameScenario>.Instance.Game.PassiveIncome /= (gate.Modifier.PassiveIncome == 0 ? 1 : gate.Modifier.PassiveIncome);
-            }
-            else if (gate.Object == "RepairHammer")
-            {
-                Singleton<GameScenario>.Instance.Game.Castle.RepairAmountPerSecond /= (gate.Modifier.InteractionTime == 0 ? 1 : gate.Modifier.InteractionTime);
             }
         }
 

@@ -14,6 +14,7 @@ public class SettingsItem : MonoBehaviour
     public Button Button;
 
     private bool isClicked;
+    private System.Collections.Generic.List<UIItem> _controls;
     public float textSize;
     public void SetDefaults()
     {
@@ -42,6 +43,10 @@ public class SettingsItem : MonoBehaviour
             Button.image.color = Button.colors.pressedColor;
             isClicked = true;
             Panel.Display();
+            // The Controls page lists the game's keys, once, from the controls file.
+            if (Type == ItemType.Controls)
+                _controls ??= JSONParser.ParseDataToPrefab(System.IO.Path.Combine(Application.streamingAssetsPath, "Data/Controls.json"),
+                    Resources.Load<GameObject>("Shared/Ui/MainMenu/ControlItem"), Panel.transform);
         }
     }
 

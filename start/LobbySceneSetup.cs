@@ -207,7 +207,7 @@ namespace Start
             Set(ui, "_exitPanel", exit);
             Set(ui, "_readyButton", scene.ReadyButton);
 
-            scripts.AddComponent<AudioManager>();
+            Set(scripts.AddComponent<AudioManager>(), "_mixer", new UnityEngine.Audio.AudioMixer());
             scripts.AddComponent<Pointer>();
             Label("PlayLabel", scene.PlayButton.transform, "PLAY");
             Label("ReadyLabel", scene.ReadyButton.transform, "READY");

@@ -2459,6 +2459,9 @@ namespace UnityEngine
         public static string version
             => (Assembly.GetEntryAssembly() ?? typeof(Application).Assembly).GetName().Version?.ToString(3) ?? "1.0.0";
 
+        /// <summary>The data files shipped with the program, read as plain files: the Resources folder of its output.</summary>
+        public static string streamingAssetsPath => Resources.Root;
+
         /// <summary>Asks the host to end: sets Engine.QuitRequested.</summary>
         public static void Quit()
         {

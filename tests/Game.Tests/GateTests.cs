@@ -73,14 +73,19 @@ namespace Game.Tests
             var speed = player.MoveSpeed;
 
             world.Host.Press("SecondChoice", 0f);
+            // Team 1 takes the income gate (x1.5): only its own income follows it.
+            Singleton<DesicionGatesHelper>.Instance.ChooseDesicionGate(1, 1);
 
             Assert.Equal(speed * 1.1f, player.MoveSpeed, 3);
             Assert.Equal(2, Singleton<DesicionGatesHelper>.Instance.SelectedGates.Single(x => x.Team == 0).Id);
+            Assert.Equal(50, GameScenario.GetIncome(0));
+            Assert.Equal(75, GameScenario.GetIncome(1));
             world.Host.Wait(2.5f);
             Assert.False(Singleton<UIManager>.Instance.DesicionGatesPanel.activeSelf);
             WaitLong(world, 60f);
             Assert.Equal(speed, player.MoveSpeed, 3);
-            Assert.DoesNotContain(Singleton<DesicionGatesHelper>.Instance.SelectedGates, x => x.Team == 0);
+            Assert.Empty(Singleton<DesicionGatesHelper>.Instance.SelectedGates);
+            Assert.Equal(50, GameScenario.GetIncome(1));
         }
 
         [Fact]

@@ -83,6 +83,10 @@ namespace Game.Tests
             Assert.Equal(0.25f, PlayerPrefs.GetFloat("MusicMixerKey"));
             Assert.Equal(0.5f, PlayerPrefs.GetFloat("WarSceneSFXMixerKey"));
             Assert.Equal(0.75f, PlayerPrefs.GetFloat("UIMixerKey"));
+            // The scene's mixer takes the slider's value in decibels.
+            var mixer = (UnityEngine.Audio.AudioMixer)typeof(AudioManager).GetField("_mixer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(AudioManager.Instance);
+            Assert.True(mixer.GetFloat("MusicMixerKey", out var music));
+            Assert.Equal(-12.04f, music, 2);
 
             var host = Restart(world);
             try
@@ -97,6 +101,21 @@ namespace Game.Tests
             {
                 host.Stop();
             }
+        }
+
+        [Fact]
+        public void ControlsPageListsEachKeyOnce()
+        {
+            using var world = LobbyTests.SignIntoLobby();
+            world.Host.Click("Pointer.Click", "SettingsButton");
+            world.Host.Click("Pointer.Click", "Controls");
+            world.Host.Click("Pointer.Click", "Audio");
+            world.Host.Click("Pointer.Click", "Controls");
+
+            var rows = GameObject.Find("ControlsPanel").GetComponentsInChildren<UIItem>();
+            Assert.Equal(18, rows.Length);
+            Assert.Equal("Pick up", rows[1].transform.Find("ControlName").GetComponent<TextMeshProUGUI>().text);
+            Assert.Equal("PickUp", rows[1].transform.Find("ControlKey").GetComponent<TextMeshProUGUI>().text);
         }
 
         [Fact]

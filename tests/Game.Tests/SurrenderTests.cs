@@ -42,7 +42,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TeammateVotingNoFailsTheVoteAndStartsTheCooldown()
+        public void ASilentTeammateFailsTheVoteAndStartsTheCooldown()
         {
             using var world = new World();
             JoinMatch(world);
@@ -52,7 +52,6 @@ namespace Game.Tests
             world.Host.Wait(0.1f);
 
             world.Host.Click("UIManager.OnSurrender", null);
-            mate.SendVote(0);
             GateTests.WaitLong(world, 20.5f);
 
             var ui = Singleton<UIManager>.Instance;
