@@ -144,6 +144,7 @@ public class BottomPanel : UIWindow
     public void ChangeTheme(bool isRight)
     {
         _selectedTheme = OnChange(isRight, _selectedTheme, _themes);
+        Singleton<CPlayerHelper>.Instance.Player.CurrentTheme = _selectedTheme.ToString();
         SetDisplay();
     }
 

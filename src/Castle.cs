@@ -120,7 +120,7 @@ public class Castle : NetworkBehaviour
             Singleton<UIManager>.Instance.SetCastleHealth(this.Team, Convert.ToInt32(this.MaxHealth), Convert.ToInt32(this.Health));
 
             var theme = Singleton<CPlayerHelper>.Instance.Player.CurrentTheme;
-            ChooseTheme("Default");
+            ChooseTheme(theme);
         }
         else
         {

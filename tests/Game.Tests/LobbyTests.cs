@@ -65,9 +65,10 @@ namespace Game.Tests
             Assert.Equal(PlayerType.Commander, lobbyPlayer.Type);
             Assert.True(LobbyScene.Instance.ReadyButton.interactable);
 
-            // The theme only changes its label.
+            // The chosen theme becomes the player's.
             world.Host.Click("LobbyUIManager.OnChangeTheme", "true");
-            Assert.Equal("Viking", CPlayerHelper.Instance.Player.CurrentTheme);
+            world.Host.Click("LobbyUIManager.OnChangeTheme", "true");
+            Assert.Equal("Egypt", CPlayerHelper.Instance.Player.CurrentTheme);
 
             world.Host.Click("LobbyUIManager.OnReady", null);
             Assert.True(lobbyPlayer.IsReady);
