@@ -120,7 +120,7 @@ public class Castle : NetworkBehaviour
             Singleton<UIManager>.Instance.SetCastleHealth(this.Team, Convert.ToInt32(this.MaxHealth), Convert.ToInt32(this.Health));
 
             var theme = Singleton<CPlayerHelper>.Instance.Player.CurrentTheme;
-            ChooseTheme("Default");
+            ChooseTheme(theme);
         }
         else
         {
@@ -500,7 +500,8 @@ public class Castle : NetworkBehaviour
     {
         // Heals once per second and caps at MaxHealth. The phase logic then restores walls as
         // health climbs back.
-        NetworkHealth = this.Health + Singleton<GameScenario>.Instance.Game.Castle.RepairAmountPerSecond;
+        NetworkHealth = this.Health + Singleton<GameScenario>.Instance.Game.Castle.RepairAmountPerSecond *
+            Singleton<DesicionGatesHelper>.Instance.GetTotalForPlayers(Team, ObjectProperty.InteractionTime, "RepairHammer", true);
         if (Health > MaxHealth)
             NetworkHealth = MaxHealth;
 

@@ -221,7 +221,7 @@ namespace Start
 
             Scenes.Ui<Button>("BattleButton", privateGame.transform).onClick.AddPersistentListener(ui.OnBattle);
 
-            scripts.AddComponent<AudioManager>();
+            Set(scripts.AddComponent<AudioManager>(), "_mixer", new UnityEngine.Audio.AudioMixer());
             scripts.AddComponent<Pointer>();
             // Escape, the ChooseGameMode axis and a gamepad's UI actions (Navigate, Click, Cancel).
             scripts.AddComponent<EventSystem>();
