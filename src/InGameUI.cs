@@ -30,7 +30,7 @@ public class InGameUI : MonoBehaviour
 
     private void Start()
     {
-        playerNames = BottomPanel.GetComponentsInChildren<PlayerPanel>();
+        playerNames = BottomPanel.GetComponentsInChildren<PlayerPanel>(true);
         EventManager.SubscribeLocal<PlayerMessage>(LocalActionTypes.CreatePlayer,OnPlayerJoinedGame);
     }
 

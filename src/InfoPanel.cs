@@ -29,7 +29,7 @@ public class InfoPanel : MonoBehaviour
 			EventManager.FireLocal<TutorialAction>(InteractionType.InfoPanel,TutorialAction.Create(InteractionType.InfoPanel, type.CastleObj.AssetId));
 		}
 		
-		textMesh = GetComponentInChildren<TMPro.TextMeshProUGUI>();
+		textMesh = GetComponentInChildren<TMPro.TextMeshProUGUI>(true);
 		item = type;
 		iconImage.enabled = false;
 		// Only the four rack types show the icon and the stored/capacity line, which trash also
