@@ -206,6 +206,7 @@ public class Castle : NetworkBehaviour
     [Client]
     private void SetFloor()
     {
+        if (GridFloor != null) return;
         // Grid floor is created only on the client whose player belongs to this team, scaled by
         // GridDimensions on both X and Z.
         var floorGO = new GameObject("floor");

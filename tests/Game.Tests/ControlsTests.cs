@@ -255,12 +255,18 @@ namespace Game.Tests
             var economy = Singleton<EconomyHelper>.Instance;
             var coin = economy.Economy[0].Coin;
 
-            match.Face(match.Object(XItemTypes.Oven).transform.position + new Vector3(4, 0, 0), 1f);
+            match.Face(match.Object(XItemTypes.Oven).transform.position);
             match.Hands.CH.RequestBuyItem(XItemTypes.SwordMold);
             match.Wait(0.3f);
             var bought = UnityEngine.Object.FindObjectsOfType<CastleObject>().First(x => x.Type == XItemTypes.SwordMold && x.Team == 0);
             Assert.Equal(coin - 150, economy.Economy[0].Coin);
             Assert.Same(bought, match.Me.HeldObject);
+            // The oven's cells are taken on the castle's one grid: the drop is not sent.
+            match.Press("Carry");
+            match.Wait(0.2f);
+            Assert.True(bought.Moving);
+
+            match.Face(match.Object(XItemTypes.Oven).transform.position + new Vector3(4, 0, 0), 1f);
             match.Press("Carry");
             match.Wait(0.2f);
             Assert.False(bought.Moving);
