@@ -54,6 +54,7 @@ public class UnitManager : Singleton<UnitManager>
         // below, before spawning.
         dummy.GetComponent<Unit>().Helper.Waypoint = waypoint;
         dummy.layer = JallaRia.Utils.ToLayer(SettingsHelper.Instance.TeamLayers[team]);
+        dummy.GetComponent<Unit>().TargetLayer = SettingsHelper.Instance.TeamLayers[team == 0 ? 1 : 0];
         dummy.name = "Dummy" + _dummyNo.ToString();
         dummy.GetComponent<Minion>().NetworkTeam = team;
         dummy.GetComponent<Minion>().NetworkType = UnitTypes.Dummy;
@@ -126,6 +127,7 @@ public class UnitManager : Singleton<UnitManager>
         var siegeWeaponSpawn = TeamHelper.GetCastleObject(XItemTypes.Tent, team).transform.position;
         siegeWeapon.GetComponent<Unit>().NetworkTeam = team;
         siegeWeapon.layer = JallaRia.Utils.ToLayer(SettingsHelper.Instance.TeamLayers[team]);
+        siegeWeapon.GetComponent<Unit>().TargetLayer = SettingsHelper.Instance.TeamLayers[team == 0 ? 1 : 0];
         siegeWeapon.transform.position = siegeWeaponSpawn;
         siegeWeapon.transform.LookAt(Vector3.forward);
         var siegeDecleration = GameScenario.GetMinionDecleration(UnitTypes.SiegeWeapon, team);

@@ -135,22 +135,26 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AKilledUnitPaysTheOtherTeamItsShare()
+        public void UnitsFightAndAKilledUnitPaysTheOtherTeamItsShare()
         {
-            using var world = Match();
+            using var world = Match("PVE");
             world.Host.Press("AssignInfantry", 0f);
             var unit = (Minion)WearUnit(0);
             Equip(world, XItemTypes.Sword, XItemTypes.SwordRack);
             Equip(world, XItemTypes.Armor, XItemTypes.ArmorRack);
             Equip(world, XItemTypes.Shield, XItemTypes.ShieldRack);
             Assert.True(world.Host.WaitFor(() => unit.State == UnitState.Marching, 5f));
-            var coin = Coin(1);
+            var coins = new float[2];
+            EventManager.SubscribeLocal<string>(LocalActionTypes.UnitDied, _ => { coins[0] = Coin(0); coins[1] = Coin(1); });
 
-            unit.Kill();
-
-            Assert.Equal(UnitState.Dead, unit.State);
+            // The CPU's first infantry and ours meet in the war zone and fight until one dies.
+            Unit enemy = null;
+            Assert.True(world.Host.WaitFor(() => (enemy = UnityEngine.Object.FindObjectsOfType<Unit>().FirstOrDefault(x => x.Team == 1 && x.InWarZone)) != null, 10f));
+            Assert.True(world.Host.WaitFor(() => unit.Target == enemy.transform, 40f));
+            Assert.True(world.Host.WaitFor(() => unit.State == UnitState.Dead || enemy.State == UnitState.Dead, 30f));
+            var dead = unit.State == UnitState.Dead ? unit : enemy;
             // ActiveIncomePercentage (50) of the infantry's price (100).
-            Assert.Equal(coin + 50f, Coin(1), 3);
+            Assert.Equal(coins[1 - dead.Team] + 50f, Coin(1 - dead.Team), 3);
         }
 
         [Fact]
