@@ -50,8 +50,9 @@ public class BallistaActivator : MonoBehaviour
     private void CheckEnemy(Transform t)
     {
         // Only colliders on the target layer count, and each object name is kept once, so a unit
-        // with several colliders is damaged only once.
-        List<Collider> allRes = Physics.OverlapSphere(t.position, Radius).Where(x => x.gameObject.layer == TargetLayer.ToLayer()).OrderBy(x => Vector3.Distance(x.transform.position, this.transform.position)).ToArray().OrderBy(x => x.gameObject.name).GroupBy(x => x.gameObject.name).Select(x => x.FirstOrDefault()).ToList();
+        // with several colliders is damaged only once. A player of the other team counts too: in one
+        // process the client's own copy of it (on its role layer) is the server's object.
+        List<Collider> allRes = Physics.OverlapSphere(t.position, Radius).Where(x => x.gameObject.layer == TargetLayer.ToLayer() || x.GetComponent<Player>()?.Team == (Team == 0 ? 1 : 0)).OrderBy(x => Vector3.Distance(x.transform.position, this.transform.position)).ToArray().OrderBy(x => x.gameObject.name).GroupBy(x => x.gameObject.name).Select(x => x.FirstOrDefault()).ToList();
         for (int i = 0; i < allRes.Count; i++)
         {
             var dmg = allRes[i].GetComponent<Damageable>();
@@ -61,7 +62,7 @@ public class BallistaActivator : MonoBehaviour
                 var ballCastleObj = FindObjectsOfType<CastleObject>().FirstOrDefault(x => x.Type == XItemTypes.Ballista && x.Team == Team);
                 // Damage comes from the upgrade entry for the ballista's current level.
                 dmg.TakeDamageAction(objectDecleration.Upgrades[ballCastleObj.Level].Damage, true);
-                if (dmg.unit.Health <= 0)
+                if (dmg.unit != null && dmg.unit.Health <= 0)
                 {
                     var player = TeamHelper.GetPlayer(Team, PlayerType.Commander);
                     // The commander gets credit for each kill that leaves the unit at zero health

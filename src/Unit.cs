@@ -522,8 +522,8 @@ public class Unit : NetworkBehaviour
     [Server]
     public void Die(bool explode = false)
     {
-        // Assumes an agent exists, so this would throw for static units.
-        _agent.enabled = false;
+        // A unit that never marched (a placeholder on the wear slot) has no agent.
+        if (_agent != null) _agent.enabled = false;
         SetState(explode ? UnitState.ExplodeDead : UnitState.Dead);
         // Moving to the dead layer and removing the collider takes the body out of other units'
         // target searches.

@@ -62,7 +62,15 @@ namespace Start
             var found = player.GetComponents<NetworkBehaviour>()
                 .SelectMany(b => b.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance).Select(m => (b, m)))
                 .First(x => x.m.Name == methodName && x.m.GetParameters().Length == words.Length);
-            _host.Call(found.m, found.b, found.m.GetParameters().Select((p, i) => Host.Convert(words[i], p.ParameterType)).ToArray());
+            _host.Call(found.m, found.b, found.m.GetParameters().Select((p, i) => p.ParameterType == typeof(Vector3)
+                ? Vector(words[i]) : Host.Convert(words[i], p.ParameterType)).ToArray());
+        }
+
+        /// <summary>A point typed as x,y,z.</summary>
+        private static Vector3 Vector(string text)
+        {
+            var xyz = text.Split(',').Select(x => float.Parse(x, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            return new Vector3(xyz[0], xyz[1], xyz[2]);
         }
 
         /// <summary>The remote player's client moves to the match that its lobby found for it.</summary>

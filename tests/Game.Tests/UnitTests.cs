@@ -229,6 +229,10 @@ namespace Game.Tests
             world.Host.Wait(2f);
             Assert.Equal(health - 40f, enemy.Health, 3);
 
+            // The marker stays within BallistaRange (60) of the ballista.
+            world.Host.Press("Horizontal", 5f);
+            Assert.Equal(60f, Vector3.Distance(marker.transform.position, ballista.transform.position), 2);
+
             world.Host.Press("Interact", 0f);
             Assert.True(marker == null);
             Assert.False(Me.IsInteracting);
@@ -262,8 +266,16 @@ namespace Game.Tests
             var ended = -1;
             EventManager.SubscribeLocal<int>(LocalActionTypes.GameEnded, team => ended = team);
 
-            Me.GetComponent<Damageable>().TakeDamageAction(Me.Health, false);
-            world.Host.Wait(0.5f);
+            // The enemy ballista's bolts (40 each) hit the Commander until it dies.
+            var ballista = UnityEngine.Object.FindObjectsOfType<BallistaActivator>().First(x => x.Team == 1);
+            ballista.Fire(Me.transform.position);
+            world.Host.Wait(1.7f);
+            Assert.Equal(160f, Me.Health, 3);
+            for (var i = 0; i < 6 && !Me.IsDead; i++)
+            {
+                ballista.Fire(Me.transform.position);
+                world.Host.Wait(1.7f);
+            }
 
             Assert.True(Me.IsDead);
             Assert.Equal(0, ended);
