@@ -542,6 +542,7 @@ namespace Mirror
             foreach (var identity in server.Spawned.Values.ToList())
             {
                 identity.StartClientSide();
+                identity.StartScriptsAsClient();
             }
 
             if (session.Manager != null)
@@ -862,6 +863,27 @@ namespace Mirror
             {
                 ForEachBehaviour(b => b.OnStartLocalPlayer());
             }
+        }
+
+        /// <summary>
+        /// The object spawns for this process's client after its scripts started on the server: on the client's
+        /// machine they start there, so a script whose Start asks isClient starts again (before its next Update).
+        /// </summary>
+        internal void StartScriptsAsClient()
+        {
+            var isClient = typeof(NetworkBehaviour).GetProperty(nameof(NetworkBehaviour.isClient)).GetMethod;
+            foreach (var behaviour in GetComponentsInChildren<NetworkBehaviour>(true).Where(x => x.m_Started && x.m_Life.Start != null))
+            {
+                var start = behaviour.m_Life.Start;
+                var il = start.GetMethodBody()?.GetILAsByteArray() ?? new byte[0];
+                behaviour.m_Started = !Enumerable.Range(0, Math.Max(0, il.Length - 4))
+                    .Any(i => (il[i] == 0x28 || il[i] == 0x6F) && Resolve(start.Module, BitConverter.ToInt32(il, i + 1)) == isClient);
+            }
+        }
+
+        private static MethodBase Resolve(Module module, int token)
+        {
+            try { return module.ResolveMethod(token); } catch (Exception) { return null; }
         }
 
         internal void StopClientSide()
