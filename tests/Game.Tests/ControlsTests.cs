@@ -261,7 +261,7 @@ namespace Game.Tests
 
             var ui = Singleton<UIManager>.Instance;
 
-            match.Face(match.Object(XItemTypes.Oven).transform.position + new Vector3(4, 0, 0), 1f);
+            match.Face(match.Object(XItemTypes.Oven).transform.position);
             match.World.Host.Click("UIManager.OpenBuyMenu", null);
             Assert.True(ui.isBuying);
             match.World.Host.Click("UIManager.BuyItem", "SwordMold");
@@ -270,6 +270,12 @@ namespace Game.Tests
             var bought = UnityEngine.Object.FindObjectsOfType<CastleObject>().First(x => x.Type == XItemTypes.SwordMold && x.Team == 0);
             Assert.Equal(coin - 150, economy.Economy[0].Coin);
             Assert.Same(bought, match.Me.HeldObject);
+            // The oven's cells are taken on the castle's one grid: the drop is not sent.
+            match.Press("Carry");
+            match.Wait(0.2f);
+            Assert.True(bought.Moving);
+
+            match.Face(match.Object(XItemTypes.Oven).transform.position + new Vector3(4, 0, 0), 1f);
             match.Press("Carry");
             match.Wait(0.2f);
             Assert.False(bought.Moving);

@@ -135,22 +135,26 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AKilledUnitPaysTheOtherTeamItsShare()
+        public void UnitsFightAndAKilledUnitPaysTheOtherTeamItsShare()
         {
-            using var world = Match();
+            using var world = Match("PVE");
             world.Host.Press("AssignInfantry", 0f);
             var unit = (Minion)WearUnit(0);
             Equip(world, XItemTypes.Sword, XItemTypes.SwordRack);
             Equip(world, XItemTypes.Armor, XItemTypes.ArmorRack);
             Equip(world, XItemTypes.Shield, XItemTypes.ShieldRack);
             Assert.True(world.Host.WaitFor(() => unit.State == UnitState.Marching, 5f));
-            var coin = Coin(1);
+            var coins = new float[2];
+            EventManager.SubscribeLocal<string>(LocalActionTypes.UnitDied, _ => { coins[0] = Coin(0); coins[1] = Coin(1); });
 
-            unit.Kill();
-
-            Assert.Equal(UnitState.Dead, unit.State);
+            // The CPU's first infantry and ours meet in the war zone and fight until one dies.
+            Unit enemy = null;
+            Assert.True(world.Host.WaitFor(() => (enemy = UnityEngine.Object.FindObjectsOfType<Unit>().FirstOrDefault(x => x.Team == 1 && x.InWarZone)) != null, 10f));
+            Assert.True(world.Host.WaitFor(() => unit.Target == enemy.transform, 40f));
+            Assert.True(world.Host.WaitFor(() => unit.State == UnitState.Dead || enemy.State == UnitState.Dead, 30f));
+            var dead = unit.State == UnitState.Dead ? unit : enemy;
             // ActiveIncomePercentage (50) of the infantry's price (100).
-            Assert.Equal(coin + 50f, Coin(1), 3);
+            Assert.Equal(coins[1 - dead.Team] + 50f, Coin(1 - dead.Team), 3);
         }
 
         [Fact]
@@ -225,6 +229,10 @@ namespace Game.Tests
             world.Host.Wait(2f);
             Assert.Equal(health - 40f, enemy.Health, 3);
 
+            // The marker stays within BallistaRange (60) of the ballista.
+            world.Host.Press("Horizontal", 5f);
+            Assert.Equal(60f, Vector3.Distance(marker.transform.position, ballista.transform.position), 2);
+
             world.Host.Press("Interact", 0f);
             Assert.True(marker == null);
             Assert.False(Me.IsInteracting);
@@ -258,8 +266,16 @@ namespace Game.Tests
             var ended = -1;
             EventManager.SubscribeLocal<int>(LocalActionTypes.GameEnded, team => ended = team);
 
-            Me.GetComponent<Damageable>().TakeDamageAction(Me.Health, false);
-            world.Host.Wait(0.5f);
+            // The enemy ballista's bolts (40 each) hit the Commander until it dies.
+            var ballista = UnityEngine.Object.FindObjectsOfType<BallistaActivator>().First(x => x.Team == 1);
+            ballista.Fire(Me.transform.position);
+            world.Host.Wait(1.7f);
+            Assert.Equal(160f, Me.Health, 3);
+            for (var i = 0; i < 6 && !Me.IsDead; i++)
+            {
+                ballista.Fire(Me.transform.position);
+                world.Host.Wait(1.7f);
+            }
 
             Assert.True(Me.IsDead);
             Assert.Equal(0, ended);
