@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Net.Http;
@@ -6,6 +7,8 @@ using System.Reflection;
 using System.Threading;
 using Backend;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 
 namespace Start
@@ -56,6 +59,12 @@ namespace Start
             TwitchSetup.Server?.Stop();
             Engine.Reset();
             DG.Tweening.DOTween.KillAll();
+            // A gamepad that a press connected goes with this machine.
+            var gamepad = InputSystem.GetDevice<Gamepad>();
+            if (gamepad != null)
+            {
+                InputSystem.RemoveDevice(gamepad);
+            }
         }
 
         /// <summary>
@@ -232,11 +241,61 @@ namespace Start
         /// </summary>
         public void Press(string name, float seconds, float value = 1f)
         {
+            if (name == "ButtonSouth" || Dpad.ContainsKey(name))
+            {
+                PressGamepad(name, seconds);
+                return;
+            }
+
             Input.SetKey(name, value > 0);
             Input.SetAxis(name, value);
             Wait(Math.Max(seconds, Engine.FrameTime));
             Input.SetKey(name, false);
             Input.SetAxis(name, 0f);
+            Wait(Engine.FrameTime);
+        }
+
+        /// <summary>The d-pad's directions, bound to the PlayerInput's Navigate action.</summary>
+        private static readonly Dictionary<string, Vector2> Dpad = new Dictionary<string, Vector2>
+        {
+            ["DpadUp"] = Vector2.up, ["DpadDown"] = Vector2.down, ["DpadLeft"] = Vector2.left, ["DpadRight"] = Vector2.right
+        };
+
+        /// <summary>
+        /// A gamepad's d-pad (Navigate) or south button (Click), the gamepad connected at its first press. As
+        /// the engine's UI input module does, the press moves the event system's selection or presses the
+        /// selected button; then the scene's PlayerInput action performs, and again when let go.
+        /// </summary>
+        private void PressGamepad(string name, float seconds)
+        {
+            if (InputSystem.GetDevice<Gamepad>() == null)
+            {
+                InputSystem.AddDevice<Gamepad>();
+            }
+
+            var isNavigate = Dpad.TryGetValue(name, out var direction);
+            var action = UnityEngine.Object.FindObjectOfType<PlayerInput>()?.actions.FindAction(isNavigate ? "Navigate" : "Click");
+            try
+            {
+                if (isNavigate)
+                {
+                    EventSystem.current?.Move(direction);
+                }
+                else
+                {
+                    EventSystem.current?.Submit();
+                }
+
+                action?.Press(isNavigate ? direction : null);
+            }
+            catch (Exception e)
+            {
+                // As the engine does, an error in a handler is logged and the game goes on.
+                Debug.LogException(e);
+            }
+
+            Wait(Math.Max(seconds, Engine.FrameTime));
+            action?.Release();
             Wait(Engine.FrameTime);
         }
     }

@@ -155,6 +155,7 @@ namespace Start
                 scene.ReadyImages.Add(Scenes.Ui<RectTransform>("Ready" + i, parent));
                 var invite = Scenes.Ui<RectTransform>("Invite" + i, parent);
                 invite.gameObject.AddComponent<Button>();
+                panel.transform.position = invite.position = new Vector3(i * 2f - 3f, 1f, 0f);
                 scene.InviteButtons.Add(invite);
             }
 
@@ -224,10 +225,11 @@ namespace Start
             Set(scripts.AddComponent<AudioManager>(), "_mixer", new UnityEngine.Audio.AudioMixer());
             scripts.AddComponent<Pointer>();
             // Escape, the ChooseGameMode axis and a gamepad's UI actions (Navigate, Click, Cancel).
-            scripts.AddComponent<EventSystem>();
+            // The Ready button is selected first and is the main menu's default button.
+            scripts.AddComponent<EventSystem>().firstSelectedGameObject = scene.ReadyButton.gameObject;
             scripts.AddComponent<PlayerInput>().actions = new InputActionAsset(new InputAction("Navigate", InputActionType.Value),
                 new InputAction("Click", InputActionType.PassThrough), new InputAction("Cancel", InputActionType.Button));
-            scripts.AddComponent<InputDeviceManager>().ReadyButton = scene.ReadyButton.gameObject.AddComponent<UISelectable>();
+            scripts.AddComponent<InputDeviceManager>().ReadyButton = mainMenu.DefaultButton = scene.ReadyButton.gameObject.AddComponent<UISelectable>();
             Label("PlayLabel", scene.PlayButton.transform, "PLAY");
             Label("ReadyLabel", scene.ReadyButton.transform, "READY");
             ui._settingsWindow = SettingsWindow(ui, parent);
@@ -235,6 +237,20 @@ namespace Start
             Set(ui, "_runeWindow", RuneWindow(parent));
             Set(ui, "_marketWindow", MarketWindow(scripts.GetComponent<CShopHelper>(), parent));
             GameTestSetup.Build(parent);
+
+            // Where the screen's buttons sit (a gamepad's navigation goes by position), and the main menu as the
+            // window of the buttons outside any window.
+            foreach (var (name, x, y) in new[] { ("PVPButton", -3, 4), ("PVEButton", -1, 4), ("TutorialButton", 1, 4), ("PrivateButton", 3, 4),
+                         ("SettingsButton", 6, 4), ("ArrowL", -4, -3), ("ArrowR", -2, -3), ("Rune1", 0, -3), ("Rune2", 1, -3),
+                         ("PrivateGameButton", 2, -4), ("ReadyButton", 4, -4), ("PlayButton", 6, -4), ("SteamTestPanel", -8, -4) })
+            {
+                GameObject.Find(name).transform.position = new Vector3(x, y, 0f);
+            }
+
+            foreach (var button in parent.GetComponentsInChildren<Button>(true).Where(x => x.GetComponentInParent<UIWindow>(true) == null))
+            {
+                (button.GetComponent<UISelectable>() ?? button.gameObject.AddComponent<UISelectable>()).Window = mainMenu;
+            }
         }
 
         /// <summary>

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 namespace UnityEngine
 {
@@ -75,6 +76,30 @@ namespace UnityEngine.EventSystems
         public void SetSelectedGameObject(GameObject selected)
         {
             _currentSelected = selected;
+        }
+
+        /// <summary>
+        /// The stand-in's own: what the UI input module does when a pad navigates: the selection moves to the
+        /// selectable found that way from the selected one, and the screen shows it (`selected: name`).
+        /// </summary>
+        public void Move(Vector2 direction)
+        {
+            var next = _currentSelected != null && _currentSelected.TryGetComponent(out Selectable selected) ? selected.FindSelectable(direction) : null;
+            if (next == null)
+            {
+                return;
+            }
+            SetSelectedGameObject(next.gameObject);
+            Console.WriteLine("selected: " + next.name);
+        }
+
+        /// <summary>The stand-in's own: what the UI input module does on a pad's submit: the selected button is pressed.</summary>
+        public void Submit()
+        {
+            if (_currentSelected != null && _currentSelected.TryGetComponent(out Button button))
+            {
+                button.OnSubmit(new BaseEventData(this));
+            }
         }
 
         protected virtual void OnEnable()
@@ -195,6 +220,33 @@ namespace UnityEngine.UI
         public virtual bool IsInteractable()
         {
             return m_Interactable;
+        }
+
+        /// <summary>
+        /// Automatic navigation, from positions: of the other shown, interactable selectables lying that way, the one
+        /// scored highest by the distance along the direction over the squared distance, as Unity scores them.
+        /// </summary>
+        public Selectable FindSelectable(Vector3 dir)
+        {
+            dir = dir.normalized;
+            Selectable best = null;
+            float bestScore = 0f;
+            foreach (var selectable in FindObjectsOfType<Selectable>())
+            {
+                Vector3 offset = selectable.transform.position - transform.position;
+                float dot = Vector3.Dot(dir, offset);
+                if (selectable == this || !selectable.IsActive() || !selectable.IsInteractable() || dot <= 0f)
+                {
+                    continue;
+                }
+                float score = dot / offset.sqrMagnitude;
+                if (score > bestScore)
+                {
+                    bestScore = score;
+                    best = selectable;
+                }
+            }
+            return best;
         }
 
         public virtual void Select()

@@ -82,6 +82,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void GamepadMovesTheSelectionAndPressesTheSelectedButton()
+        {
+            using var world = SignIntoLobby();
+            var errors = 0;
+            Application.LogCallback count = (_, _, type) => errors += type == LogType.Exception ? 1 : 0;
+            Application.logMessageReceived += count;
+
+            world.Host.Press("ButtonSouth", 0f); // Ready is selected first
+            Assert.True(LobbyScene.Instance.IsReady);
+            world.Host.Press("DpadRight", 0f);
+            Assert.Same(LobbyScene.Instance.PlayButton.gameObject, UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject);
+            world.Host.Press("ButtonSouth", 0f);
+            Application.logMessageReceived -= count;
+            Assert.True(LobbyScene.Instance.IsMatchmaking);
+            Assert.Equal(0, errors); // InputDeviceManager follows the selection without a fault
+        }
+
+        [Fact]
         public void InviteCarriesTheTeamAndAcceptingReconnectsIntoTheFriendsParty()
         {
             using var world = SignIntoLobby();
