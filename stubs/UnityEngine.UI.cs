@@ -1,6 +1,7 @@
 // Stand-in for Unity's uGUI package (UnityEngine.UI, UnityEngine.EventSystems) and the Canvas component:
 // plain components that keep their state and raise their events, written from the calls in src/.
 // Nothing is drawn; Button, Toggle and Slider run their listeners as Unity's do.
+// The event system's selection moves by position and presses the selected button, as the UI input module does.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
