@@ -200,9 +200,16 @@ namespace Backend
                 }
 
                 var bytes = Encoding.UTF8.GetBytes(reply);
-                context.Response.ContentType = "application/json";
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
+                try
+                {
+                    context.Response.ContentType = "application/json";
+                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    context.Response.Close();
+                }
+                catch (Exception)
+                {
+                    return; // stopped while answering
+                }
             }
         }
 
