@@ -24,7 +24,7 @@ namespace Start
 
             Button("CloseBuyButton", menu.transform, ui.CloseBuyMenu);
             menu.SetActive(false);
-            typeof(UIManager).GetField("_buyMenu", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(ui, menu);
+            GameSceneSetup.Set(ui, "_buyMenu", menu);
 
             var notifications = new GameObject("NotificationHelper").AddComponent<NotificationHelper>();
             notifications.Obj = Resources.Load<GameObject>("Shared/Ui/MessagePanel");
