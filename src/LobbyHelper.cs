@@ -91,7 +91,9 @@ public class LobbyHelper : Singleton<LobbyHelper>
     {
         var team = LobbyRoomHelper.Get(data.TeamId);
 
-        if (team is { Status: RoomStatus.InGame } || (team is { PlayerList: { Count: > 3 } }))
+        // A party whose record is gone (its match opened) while its players are still in the lobby is in a game.
+        if (team is { Status: RoomStatus.InGame } || (team is { PlayerList: { Count: > 3 } }) ||
+            (team == null && UnityEngine.Object.FindObjectsOfType<LobbyPlayer>().Any(x => x.TeamId == data.TeamId)))
         {
             data.TeamId = Guid.NewGuid().ToString();
 

@@ -146,6 +146,13 @@ namespace Game.Tests
             Assert.Equal(lobbyPlayer.TeamId, world.Host.Backend.Players[steamId].TeamId);
             Assert.Single(busy.PlayerList);
             Assert.Equal(PlayerType.Commander, lobbyPlayer.Type);
+
+            // Its match opened: the party's record is gone while Eve is still in the lobby.
+            LobbyRoomHelper.Remove(busy.TeamId);
+            world.Host.Remotes.Accept("Eve");
+            Assert.True(world.Host.WaitFor(() => CPlayerHelper.Instance.Player.PlayerLobbyObject is { } p && p != lobbyPlayer, 5f));
+            Assert.NotEqual(busy.TeamId, CPlayerHelper.Instance.Player.PlayerLobbyObject.TeamId);
+            Assert.Equal(PlayerType.Commander, CPlayerHelper.Instance.Player.PlayerLobbyObject.Type);
         }
 
         [Fact]
