@@ -108,7 +108,7 @@ public class BottomPanel : UIWindow
             // Index 3 assumes PlayerType has at least four values left after removing Unsetted,
             // otherwise this throws.
             _selectedCharacter = _characters[3];
-            _selectedTheme = _themes[0];
+            _selectedTheme = (Theme)Enum.Parse(typeof(Theme), Singleton<CPlayerHelper>.Instance.Player.CurrentTheme);
             SetDisplay();
             _isDataSet = true;
         }

@@ -66,8 +66,7 @@ namespace Game.Tests
             Assert.Equal(PlayerType.Commander, lobbyPlayer.Type);
             Assert.True(LobbyScene.Instance.ReadyButton.interactable);
 
-            // The chosen theme becomes the player's.
-            world.Host.Click("LobbyUIManager.OnChangeTheme", "true");
+            // The chosen theme becomes the player's; the first shown is the player's (Viking).
             world.Host.Click("LobbyUIManager.OnChangeTheme", "true");
             Assert.Equal("Egypt", CPlayerHelper.Instance.Player.CurrentTheme);
 
