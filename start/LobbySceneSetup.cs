@@ -215,6 +215,7 @@ namespace Start
             Set(ui, "_readyButton", scene.ReadyButton);
             scene.ReadyButton.onClick.AddPersistentListener(ui.OnReady);
             scene.PlayButton.onClick.AddPersistentListener(ui.OnPlay);
+            scene.InviteButtons.ForEach(x => x.GetComponent<Button>().onClick.AddPersistentListener(ui.OnInvite));
             foreach (var button in difficulty.GetComponentsInChildren<Button>(true))
             {
                 button.onClick.AddPersistentListener(() => ui.OnSelectDifficulty(button));

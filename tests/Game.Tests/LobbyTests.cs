@@ -108,7 +108,7 @@ namespace Game.Tests
             Console.SetOut(output);
             try
             {
-                world.Host.Click("LobbyUIManager.OnInvite", null);
+                world.Host.Click("Pointer.Click", "Invite1");
             }
             finally
             {
