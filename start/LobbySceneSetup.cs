@@ -281,10 +281,12 @@ namespace Start
             var video = Scenes.Ui<UIWindow>("VideoPanel", settings.transform);
             Set(settings, "_videoSettings", video.gameObject.AddComponent<VideoSettings>());
             var level = 0;
+            var group = video.gameObject.AddComponent<ToggleGroup>();
             foreach (var name in new[] { "LowQ", "MedQ", "HiQ" })
             {
                 var toggle = Scenes.Ui<Image>(name, video.transform).gameObject.AddComponent<QualityToggle>();
                 Set(toggle, "_qualityLevel", level++);
+                toggle.GetComponent<Toggle>().group = group;
             }
 
             var audio = Scenes.Ui<AudioPanel>("AudioPanel", settings.transform);

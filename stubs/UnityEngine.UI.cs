@@ -290,9 +290,26 @@ namespace UnityEngine.UI
         }
 
         [SerializeField] private bool m_IsOn;
+        private ToggleGroup m_Group;
 
         public ToggleEvent onValueChanged = new ToggleEvent();
 
+        /// <summary>The group of which it is one choice.</summary>
+        public ToggleGroup group
+        {
+            get { return m_Group; }
+            set
+            {
+                m_Group?.Toggles.Remove(this);
+                m_Group = value;
+                m_Group?.Toggles.Add(this);
+            }
+        }
+
+        /// <summary>
+        /// In a group, a toggle switched on switches the others off, and the last one on stays on unless the group
+        /// allows switching off (its listeners still hear it, as Unity's do).
+        /// </summary>
         public bool isOn
         {
             get { return m_IsOn; }
@@ -303,6 +320,11 @@ namespace UnityEngine.UI
                     return;
                 }
                 m_IsOn = value;
+                if (m_Group != null && (m_IsOn || !m_Group.allowSwitchOff && !m_Group.Toggles.Exists(x => x.m_IsOn)))
+                {
+                    m_IsOn = true;
+                    m_Group.Toggles.FindAll(x => x != this).ForEach(x => x.isOn = false);
+                }
                 onValueChanged.Invoke(m_IsOn);
             }
         }
@@ -316,6 +338,13 @@ namespace UnityEngine.UI
             }
             isOn = !isOn;
         }
+    }
+
+    /// <summary>Toggles of which one is on at a time (Toggle.group).</summary>
+    public class ToggleGroup : UIBehaviour
+    {
+        public bool allowSwitchOff;
+        internal readonly List<Toggle> Toggles = new List<Toggle>();
     }
 
     public class Slider : Selectable

@@ -127,6 +127,7 @@ namespace Game.Tests
             world.Host.Click("Pointer.Click", "Video");
             world.Host.Click("Pointer.Click", "LowQ");
             Assert.Equal(0, PlayerPrefs.GetInt("Quality"));
+            Assert.False(GameObject.Find("MedQ").GetComponent<Toggle>().isOn); // one choice
 
             var host = Restart(world);
             try
