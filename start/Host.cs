@@ -114,6 +114,12 @@ namespace Start
                 return;
             }
 
+            if (words[0] is "as" or "accept" or "play" or "leave" && !Remotes.Has(words[1]))
+            {
+                Console.WriteLine("no player " + words[1]);
+                return;
+            }
+
             switch (words[0])
             {
                 case "click":
@@ -147,6 +153,12 @@ namespace Start
                 case "steam":
                     // Steam sends a callback, e.g. `steam IPCFailure` (IPCFailure_t).
                     var callback = typeof(Steamworks.SteamStandIn).Assembly.GetType("Steamworks." + words[1] + "_t");
+                    if (callback == null)
+                    {
+                        Console.WriteLine("no Steam callback " + words[1]);
+                        break;
+                    }
+
                     typeof(Steamworks.SteamStandIn).GetMethod("Raise").MakeGenericMethod(callback).Invoke(null, new[] { Activator.CreateInstance(callback) });
                     Wait(Engine.FrameTime);
                     break;

@@ -32,6 +32,8 @@ namespace Start
         /// <summary>That player's client, e.g. to make a call of its own (RemoteClient.Call).</summary>
         public RemoteClient this[string name] => _clients[name];
 
+        public bool Has(string name) => _clients.ContainsKey(name);
+
         public RemoteClient Join(string name, bool ownParty)
         {
             var steamId = (76561199000000001UL + (ulong)_clients.Count).ToString();
@@ -64,7 +66,13 @@ namespace Start
             var player = _clients[name].Player;
             var found = player.GetComponents<NetworkBehaviour>()
                 .SelectMany(b => b.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance).Select(m => (b, m)))
-                .First(x => x.m.Name == methodName && x.m.GetParameters().Length == words.Length);
+                .FirstOrDefault(x => x.m.Name == methodName && x.m.GetParameters().Length == words.Length);
+            if (found.m == null)
+            {
+                Console.WriteLine("no " + methodName + " with " + words.Length + " arguments on " + name + "'s player");
+                return;
+            }
+
             _host.Call(found.m, found.b, found.m.GetParameters().Select((p, i) => p.ParameterType == typeof(Vector3)
                 ? Vector(words[i]) : Host.Convert(words[i], p.ParameterType)).ToArray(), _clients[name]);
         }
@@ -80,7 +88,13 @@ namespace Start
         public void Play(string name)
         {
             var lobby = _clients[name];
-            var response = (CreateGameResponse)lobby.LastReceived[nameof(LobbyPlayer.ActivateGameFound)][1];
+            if (!lobby.LastReceived.TryGetValue(nameof(LobbyPlayer.ActivateGameFound), out var found))
+            {
+                Console.WriteLine("no match found for " + name);
+                return;
+            }
+
+            var response = (CreateGameResponse)found[1];
             var player = lobby.Player.GetComponent<LobbyPlayer>();
             lobby.Disconnect();
             EnterMatch(name, player.SteamId, player.Type, response.SERVER_ADDRESS, response.SERVER_PORT);
