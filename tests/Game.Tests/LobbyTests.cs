@@ -66,8 +66,7 @@ namespace Game.Tests
             Assert.Equal(PlayerType.Commander, lobbyPlayer.Type);
             Assert.True(LobbyScene.Instance.ReadyButton.interactable);
 
-            // The chosen theme becomes the player's.
-            world.Host.Click("LobbyUIManager.OnChangeTheme", "true");
+            // The chosen theme becomes the player's; the first shown is the player's (Viking).
             world.Host.Click("LobbyUIManager.OnChangeTheme", "true");
             Assert.Equal("Egypt", CPlayerHelper.Instance.Player.CurrentTheme);
 
@@ -109,7 +108,7 @@ namespace Game.Tests
             Console.SetOut(output);
             try
             {
-                world.Host.Click("LobbyUIManager.OnInvite", null);
+                world.Host.Click("Pointer.Click", "Invite1");
             }
             finally
             {
@@ -146,6 +145,13 @@ namespace Game.Tests
             Assert.Equal(lobbyPlayer.TeamId, world.Host.Backend.Players[steamId].TeamId);
             Assert.Single(busy.PlayerList);
             Assert.Equal(PlayerType.Commander, lobbyPlayer.Type);
+
+            // Its match opened: the party's record is gone while Eve is still in the lobby.
+            LobbyRoomHelper.Remove(busy.TeamId);
+            world.Host.Remotes.Accept("Eve");
+            Assert.True(world.Host.WaitFor(() => CPlayerHelper.Instance.Player.PlayerLobbyObject is { } p && p != lobbyPlayer, 5f));
+            Assert.NotEqual(busy.TeamId, CPlayerHelper.Instance.Player.PlayerLobbyObject.TeamId);
+            Assert.Equal(PlayerType.Commander, CPlayerHelper.Instance.Player.PlayerLobbyObject.Type);
         }
 
         [Fact]
