@@ -293,7 +293,7 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour mb in Behaviours.ToArray())
             {
-                if (!mb.m_Started && mb.m_EnableCalled && !mb.m_Destroyed)
+                if (!mb.m_Started && mb.m_EnableCalled && !mb.m_Destroyed && !mb.m_DestroyQueued)
                 {
                     mb.m_Started = true;
                     if (mb.m_Life.Start != null)
