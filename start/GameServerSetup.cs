@@ -110,7 +110,7 @@ namespace Start
             settings.CellSize = 1;
             settings.GridDimensions = 20f;
             settings.StunTime = 2f;
-            settings.BallistaRange = 60f;
+            settings.BallistaRange = 59f;
             settings.TeamLayers = new List<LayerMask> { 1 << 10, 1 << 11 };
             settings.CommanderLayers = new List<LayerMask> { 1 << 12, 1 << 13 };
             settings.PlayerRoleLayers = new List<LayerMask> { 1 << 12, 1 << 13, 1 << 14 };

@@ -229,9 +229,9 @@ namespace Game.Tests
             world.Host.Wait(2f);
             Assert.Equal(health - 40f, enemy.Health, 3);
 
-            // The marker stays within BallistaRange (60) of the ballista.
+            // The marker stays within BallistaRange (59) of the ballista.
             world.Host.Press("Horizontal", 5f);
-            Assert.Equal(60f, Vector3.Distance(marker.transform.position, ballista.transform.position), 2);
+            Assert.Equal(59f, Vector3.Distance(marker.transform.position, ballista.transform.position), 2);
 
             world.Host.Press("Interact", 0f);
             Assert.True(marker == null);
