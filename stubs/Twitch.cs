@@ -1,7 +1,9 @@
 // Stand-in for Twitch (id.twitch.tv OAuth, the Helix API at api.twitch.tv/helix and the chat server
 // irc.chat.twitch.tv): an HTTP server and an IRC server on 127.0.0.1, written from the calls in src/. It knows one
 // registered application (client id, secret, redirect) and one user signed in to the browser; codes, tokens, users,
-// polls and chat channels are made from the requests and kept in memory. Not the real service.
+// polls and chat channels are made from the requests and kept in memory, and the application, the users and the tokens
+// it issued also in a file in its working folder (twitch.json), kept across starts as a service keeps them. Not the
+// real service.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -45,22 +47,24 @@ namespace Twitch
     /// Start(httpPort, ircPort) listens on http://127.0.0.1:httpPort/ (/oauth2/authorize, /oauth2/token,
     /// /helix/users, /helix/polls) and on 127.0.0.1:ircPort for chat (PASS, NICK, JOIN, PART, PING, PRIVMSG).
     /// </summary>
+    [JsonObject(MemberSerialization.OptIn)]
     public class TwitchServer
     {
-        public string ClientId = NewKey();
-        public string ClientSecret = NewKey();
+        [JsonProperty] public string ClientId = NewKey();
+        [JsonProperty] public string ClientSecret = NewKey();
         public string RedirectUri;
         /// <summary>The login of the user signed in to Twitch in the player's browser.</summary>
         public string BrowserUser = "streamer";
 
-        public readonly Dictionary<string, TwitchUser> Users = new Dictionary<string, TwitchUser>();
-        public readonly Dictionary<string, TwitchToken> AccessTokens = new Dictionary<string, TwitchToken>();
-        public readonly Dictionary<string, TwitchToken> RefreshTokens = new Dictionary<string, TwitchToken>();
+        [JsonProperty] public readonly Dictionary<string, TwitchUser> Users = new Dictionary<string, TwitchUser>();
+        [JsonProperty] public readonly Dictionary<string, TwitchToken> AccessTokens = new Dictionary<string, TwitchToken>();
+        [JsonProperty] public readonly Dictionary<string, TwitchToken> RefreshTokens = new Dictionary<string, TwitchToken>();
         public readonly List<TwitchPoll> Polls = new List<TwitchPoll>();
 
         private readonly Dictionary<string, (TwitchToken token, string redirect)> _codes = new Dictionary<string, (TwitchToken, string)>();
         private readonly Dictionary<string, List<ChatClient>> _channels = new Dictionary<string, List<ChatClient>>();
         private readonly object _lock = new object();
+        private static readonly JsonSerializerSettings Kept = new JsonSerializerSettings { PreserveReferencesHandling = PreserveReferencesHandling.Objects };
         private HttpListener _http;
         private TcpListener _irc;
 
@@ -69,6 +73,11 @@ namespace Twitch
 
         public void Start(int httpPort, int ircPort)
         {
+            if (File.Exists("twitch.json"))
+            {
+                JsonConvert.PopulateObject(File.ReadAllText("twitch.json"), this, Kept);
+            }
+
             Url = "http://127.0.0.1:" + httpPort + "/";
             _http = new HttpListener();
             _http.Prefixes.Add(Url);
@@ -240,6 +249,7 @@ namespace Twitch
             var access = NewKey();
             AccessTokens[access] = grant;
             Console.WriteLine("[twitch] token (" + form["grant_type"] + ") for " + grant.User.Login);
+            File.WriteAllText("twitch.json", JsonConvert.SerializeObject(this, Kept));
             return (200, new
             {
                 access_token = access,
