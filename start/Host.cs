@@ -58,6 +58,7 @@ namespace Start
             Backend.Stop();
             TwitchSetup.Server?.Stop();
             Engine.Reset();
+            Mirror.NetworkClient.Reset();
             DG.Tweening.DOTween.KillAll();
             // A gamepad that a press connected goes with this machine.
             var gamepad = InputSystem.GetDevice<Gamepad>();

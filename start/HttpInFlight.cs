@@ -1,67 +1,49 @@
 using System;
-using System.Collections.Generic;
-using System.Diagnostics;
-using System.Collections.Concurrent;
+using System.Diagnostics.Tracing;
+using System.Threading;
 
 namespace Start
 {
     /// <summary>
     /// Counts this process's HTTP requests that have been sent and not yet answered, and tells when
     /// the last answer came, so that game time does not run ahead of the network while frames are
-    /// stepped faster than real time.
+    /// stepped faster than real time. A request counts from the call that makes it (HttpClient's
+    /// own RequestStart event), also while it waits for a connection, until it ends.
     /// </summary>
-    public sealed class HttpInFlight : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+    public sealed class HttpInFlight : EventListener
     {
-        private static readonly ConcurrentDictionary<object, bool> _requests = new ConcurrentDictionary<object, bool>();
+        private static int _count;
         private static HttpInFlight _instance;
 
-        public static int Count => _requests.Count;
+        public static int Count => _count;
 
         /// <summary>When the last answer came, in real time.</summary>
         public static DateTime LastAnswer { get; private set; }
 
         public static void Watch()
         {
-            if (_instance == null)
+            _instance ??= new HttpInFlight();
+        }
+
+        protected override void OnEventSourceCreated(EventSource source)
+        {
+            if (source.Name == "System.Net.Http")
             {
-                _instance = new HttpInFlight();
-                DiagnosticListener.AllListeners.Subscribe(_instance);
+                EnableEvents(source, EventLevel.Informational);
             }
         }
 
-        public void OnNext(DiagnosticListener listener)
+        protected override void OnEventWritten(EventWrittenEventArgs e)
         {
-            if (listener.Name == "HttpHandlerDiagnosticListener")
+            if (e.EventName == "RequestStart")
             {
-                listener.Subscribe(this);
+                Interlocked.Increment(ref _count);
             }
-        }
-
-        public void OnNext(KeyValuePair<string, object> value)
-        {
-            var request = value.Value?.GetType().GetProperty("Request")?.GetValue(value.Value);
-            if (request == null)
+            else if (e.EventName == "RequestStop")
             {
-                return;
-            }
-
-            if (value.Key == "System.Net.Http.HttpRequestOut.Start")
-            {
-                _requests[request] = true;
-            }
-            else if (value.Key == "System.Net.Http.HttpRequestOut.Stop")
-            {
-                _requests.TryRemove(request, out _);
+                Interlocked.Decrement(ref _count);
                 LastAnswer = DateTime.UtcNow;
             }
-        }
-
-        public void OnCompleted()
-        {
-        }
-
-        public void OnError(Exception error)
-        {
         }
     }
 }

@@ -184,31 +184,32 @@ namespace Backend
                     return;
                 }
 
-                string reply;
-                if (context.Request.HttpMethod == "GET" && context.Request.Url.AbsolutePath == "/proxy")
-                {
-                    var api = Url + "api";
-                    reply = JsonConvert.SerializeObject(new { api = new { Development = api, Beta = api, Production = api } });
-                }
-                else
-                {
-                    var body = new StreamReader(context.Request.InputStream).ReadToEnd();
-                    lock (_lock)
-                    {
-                        reply = JsonConvert.SerializeObject(Handle(JObject.Parse(body)));
-                    }
-                }
-
-                var bytes = Encoding.UTF8.GetBytes(reply);
                 try
                 {
+                    string reply;
+                    if (context.Request.HttpMethod == "GET" && context.Request.Url.AbsolutePath == "/proxy")
+                    {
+                        var api = Url + "api";
+                        reply = JsonConvert.SerializeObject(new { api = new { Development = api, Beta = api, Production = api } });
+                    }
+                    else
+                    {
+                        var body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                        lock (_lock)
+                        {
+                            reply = JsonConvert.SerializeObject(Handle(JObject.Parse(body)));
+                        }
+                    }
+
+                    var bytes = Encoding.UTF8.GetBytes(reply);
                     context.Response.ContentType = "application/json";
                     context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                     context.Response.Close();
                 }
                 catch (Exception)
                 {
-                    return; // stopped while answering
+                    // A request that fails to be read or answered (the server stopped meanwhile) is dropped; the
+                    // thread goes on while the server listens.
                 }
             }
         }

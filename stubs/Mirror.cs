@@ -498,6 +498,16 @@ namespace Mirror
             }
         }
 
+        /// <summary>
+        /// This process's client ends with its world (the start's Stop): a connect or disconnect still under way
+        /// completes nowhere, as when the process ends.
+        /// </summary>
+        public static void Reset()
+        {
+            Pending.Clear();
+            Session = null;
+        }
+
         public static void Send<T>(T message) where T : struct, NetworkMessage
         {
             if (Session == null || Session.State != ClientSession.States.Connected)

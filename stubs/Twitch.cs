@@ -138,54 +138,61 @@ namespace Twitch
                     return;
                 }
 
-                var request = context.Request;
-                var query = request.QueryString;
-                var body = new StreamReader(request.InputStream).ReadToEnd();
-                var bearer = (request.Headers["Authorization"] ?? "").Replace("Bearer ", "");
-                int status;
-                object reply;
-                lock (_lock)
+                try
                 {
-                    switch (request.HttpMethod + " " + request.Url.AbsolutePath)
+                    var request = context.Request;
+                    var query = request.QueryString;
+                    var body = new StreamReader(request.InputStream).ReadToEnd();
+                    var bearer = (request.Headers["Authorization"] ?? "").Replace("Bearer ", "");
+                    int status;
+                    object reply;
+                    lock (_lock)
                     {
-                        case "GET /oauth2/authorize":
-                            (status, reply) = Authorize(query["client_id"], query["redirect_uri"], query["response_type"], query["scope"], query["state"]);
-                            break;
-                        case "POST /oauth2/token":
-                            (status, reply) = Token(query.Count > 0 ? query : System.Web.HttpUtility.ParseQueryString(body));
-                            break;
-                        case "GET /helix/users":
-                            (status, reply) = Authorized(bearer, request.Headers["Client-Id"], null, out var token)
-                                ?? (200, new { data = new[] { new { id = token.User.Id, login = token.User.Login, display_name = token.User.Login } } });
-                            break;
-                        case "POST /helix/polls":
-                            (status, reply) = Authorized(bearer, request.Headers["Client-Id"], "channel:manage:polls", out token)
-                                ?? (Body(body) is JObject created ? CreatePoll(token.User, created) : Error(400, "Invalid request body"));
-                            break;
-                        case "PATCH /helix/polls":
-                            (status, reply) = Authorized(bearer, request.Headers["Client-Id"], "channel:manage:polls", out token)
-                                ?? (Body(body) is JObject ended ? EndPoll(token.User, ended) : Error(400, "Invalid request body"));
-                            break;
-                        default:
-                            (status, reply) = Error(404, "Not Found");
-                            break;
+                        switch (request.HttpMethod + " " + request.Url.AbsolutePath)
+                        {
+                            case "GET /oauth2/authorize":
+                                (status, reply) = Authorize(query["client_id"], query["redirect_uri"], query["response_type"], query["scope"], query["state"]);
+                                break;
+                            case "POST /oauth2/token":
+                                (status, reply) = Token(query.Count > 0 ? query : System.Web.HttpUtility.ParseQueryString(body));
+                                break;
+                            case "GET /helix/users":
+                                (status, reply) = Authorized(bearer, request.Headers["Client-Id"], null, out var token)
+                                    ?? (200, new { data = new[] { new { id = token.User.Id, login = token.User.Login, display_name = token.User.Login } } });
+                                break;
+                            case "POST /helix/polls":
+                                (status, reply) = Authorized(bearer, request.Headers["Client-Id"], "channel:manage:polls", out token)
+                                    ?? (Body(body) is JObject created ? CreatePoll(token.User, created) : Error(400, "Invalid request body"));
+                                break;
+                            case "PATCH /helix/polls":
+                                (status, reply) = Authorized(bearer, request.Headers["Client-Id"], "channel:manage:polls", out token)
+                                    ?? (Body(body) is JObject ended ? EndPoll(token.User, ended) : Error(400, "Invalid request body"));
+                                break;
+                            default:
+                                (status, reply) = Error(404, "Not Found");
+                                break;
+                        }
                     }
-                }
 
-                var response = context.Response;
-                response.StatusCode = status;
-                if (reply is Uri redirect)
-                {
-                    response.Redirect(redirect.AbsoluteUri);
-                }
-                else
-                {
-                    var bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(reply));
-                    response.ContentType = "application/json";
-                    response.OutputStream.Write(bytes, 0, bytes.Length);
-                }
+                    var response = context.Response;
+                    response.StatusCode = status;
+                    if (reply is Uri redirect)
+                    {
+                        response.Redirect(redirect.AbsoluteUri);
+                    }
+                    else
+                    {
+                        var bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(reply));
+                        response.ContentType = "application/json";
+                        response.OutputStream.Write(bytes, 0, bytes.Length);
+                    }
 
-                response.Close();
+                    response.Close();
+                }
+                catch (Exception)
+                {
+                    // A request that fails to be read or answered (the server stopped meanwhile) is dropped.
+                }
             }
         }
 

@@ -83,7 +83,7 @@ namespace Game.Tests
             "press AssignInfantry",
             "wait 6.5",
             "press Horizontal 1.6", "press Interact", "wait 2",
-            "press Horizontal 1.28 -1", "wait 13", "press Fire1", "wait 4", "press Fire1", "wait 4", "press Fire1", "wait 2",
+            "press Horizontal 1.28 -1", "wait 15", "press Fire1", "wait 4", "press Fire1", "wait 4", "press Fire1", "wait 2",
             "press Interact", "press Vertical 1.6 -1", "press Horizontal 2 -1", "press PickUp",
             "press Vertical 0.5", "press Horizontal 0.03 -1", "press PickUp", "wait 5.5", "press PickUp",
             "press Vertical 0.4", "press Horizontal 0.03 -1", "press PickUp", "wait 4.5", "press PickUp",
