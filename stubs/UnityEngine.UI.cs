@@ -307,8 +307,8 @@ namespace UnityEngine.UI
         }
 
         /// <summary>
-        /// In a group, a toggle switched on switches the others off, and the last one on stays on unless the group
-        /// allows switching off (its listeners still hear it, as Unity's do).
+        /// In a group, a toggle switched on switches the others off, and the last one on stays on (its listeners still
+        /// hear it, as Unity's do).
         /// </summary>
         public bool isOn
         {
@@ -320,7 +320,7 @@ namespace UnityEngine.UI
                     return;
                 }
                 m_IsOn = value;
-                if (m_Group != null && (m_IsOn || !m_Group.allowSwitchOff && !m_Group.Toggles.Exists(x => x.m_IsOn)))
+                if (m_Group != null && (m_IsOn || !m_Group.Toggles.Exists(x => x.m_IsOn)))
                 {
                     m_IsOn = true;
                     m_Group.Toggles.FindAll(x => x != this).ForEach(x => x.isOn = false);
@@ -343,7 +343,6 @@ namespace UnityEngine.UI
     /// <summary>Toggles of which one is on at a time (Toggle.group).</summary>
     public class ToggleGroup : UIBehaviour
     {
-        public bool allowSwitchOff;
         internal readonly List<Toggle> Toggles = new List<Toggle>();
     }
 
