@@ -28,7 +28,7 @@ public class LobbyHelper : Singleton<LobbyHelper>
             Lobby.Players.TryAdd(player.SessionId, player);
         }
 
-        Singleton<LobbyMerger>.Instance.UpdateLobby(LobbyActionType.Disconnect, player);
+        Singleton<LobbyMerger>.Instance.UpdateLobby(LobbyActionType.Join, player);
     }
 
     public void RemovePlayer(LobbyPlayer player)

@@ -156,6 +156,8 @@ public class LobbyPlayer : NetworkBehaviour
     public void RequestKick(string playerId)
     {
         var targetPlayer = FindObjectsOfType<LobbyPlayer>().FirstOrDefault(x => x.PlayerId == playerId);
+        if (!IsLeader || targetPlayer == null || targetPlayer.TeamId != TeamId) // only the leader kicks, and only its own party
+            return;
         targetPlayer.DisconnectMe(targetPlayer.GetComponent<NetworkIdentity>().connectionToClient);
     }
 
@@ -434,7 +436,9 @@ public class LobbyPlayer : NetworkBehaviour
             if (lobbyPlayers.Count() == 1) // 1 player yanı kendisi
             {
                 var button = Singleton<LobbyUIManager>.Instance._mainMenu._tutorialButton;
-                button.enabled = true;
+                button.interactable = true;
+                if (button.TryGetComponent(out UISelectable selectable))
+                    selectable.enabled = true;
             }
 
             var playerNickNamePanel = FindObjectsOfType<PlayerNickNamePanel>().FirstOrDefault(x => x.Index == Index);

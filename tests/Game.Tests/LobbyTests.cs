@@ -170,11 +170,21 @@ namespace Game.Tests
             world.Host.Remotes.As("Bob", "ChangeType", new[] { "Commander" });
             Assert.False(LobbyScene.Instance.ReadyButton.interactable);
 
+            // Only the leader kicks, and only a player who is there.
+            world.Host.Remotes.As("Bob", "RequestKick", new[] { CPlayerHelper.Instance.Player.PlayerLobbyObject.PlayerId });
+            CPlayerHelper.Instance.Player.PlayerLobbyObject.RequestKick("nobody");
+            world.Host.Wait(0.2f);
+            Assert.Equal("LobbyScene", SceneManager.GetActiveScene().name);
+            var tutorial = LobbyUIManager.Instance._mainMenu._tutorialButton;
+            Assert.False(tutorial.interactable);
+
             world.Host.Click("Pointer.Click", "Kick1");
             Assert.Equal("DisconnectMe", bob.Received.Last());
             world.Host.Remotes.Leave("Bob");
             Assert.Equal("", nickName.text);
             Assert.Single(LobbyHelper.Instance.Lobby.Players);
+            Assert.True(tutorial.interactable); // alone again, the tutorial may be played
+            Assert.True(tutorial.GetComponent<UISelectable>().enabled);
         }
 
         [Fact]
@@ -211,12 +221,18 @@ namespace Game.Tests
             Assert.InRange(room.RoomCode, 100000, 999998);
             Assert.Equal(room.RoomCode.ToString(), LobbyUIManager.Instance.PrivateGamePanel.codeText.text);
 
+            var eve = world.Host.Remotes.Join("Eve", true);
+            world.Host.Remotes.As("Eve", "SetRoomCode", new[] { "654321" });
             world.Host.Click("LobbyUIManager.OnReady", null);
             world.Host.Click("LobbyScene.SetCode", "654321");
 
             Assert.Equal(654321, room.RoomCode);
             Assert.Equal(RoomStatus.LOOKING_FOR_GAME, room.Status);
             Assert.Equal(GameTypes.Private, room.GameType);
+
+            // The merged party hears of a player joining this one as a join.
+            world.Host.Remotes.Join("Bob", false);
+            Assert.Equal(LobbyActionType.Join, eve.LastReceived["UpdateLobby"][1]);
         }
 
         [Fact]
