@@ -209,7 +209,12 @@ public class GameNetworkManager : NetworkManager
 
 
         //get all owned network identities
-        var player = conn.owned.FirstOrDefault().GetComponent<Player>();
+        var player = conn.identity?.GetComponent<Player>();
+        if (player == null) // it left before its player was spawned
+        {
+            base.OnServerDisconnect(conn);
+            return;
+        }
         player.StopCheckGameLoad();
 
 
@@ -249,7 +254,7 @@ public class GameNetworkManager : NetworkManager
            player?.HeldGood?.Type == XItemTypes.RepairHammer)
         { 
             var declaration = GameScenario.GetObjectDecleration(player.HeldGood.Type, player.Team);
-            var containerType = (player.HeldGood.Type == XItemTypes.ForgeHammer) ? XItemTypes.RepairHammerContainer : XItemTypes.ForgeHammerContainer;
+            var containerType = (player.HeldGood.Type == XItemTypes.ForgeHammer) ? XItemTypes.ForgeHammerContainer : XItemTypes.RepairHammerContainer;
 
             var container = FindObjectsOfType<CastleObject>().FirstOrDefault(x => x.Team == player.Team && x.Type == containerType);
             container.TakeGood(player.HeldGood.AssetId, player.PlayerId);
@@ -382,9 +387,15 @@ public class GameNetworkManager : NetworkManager
 
     public void CreatePlayer(NetworkConnectionToClient conn, PlayerTeamData data)
     {
+        var teamData = Singleton<TeamHelper>.Instance.Players.FirstOrDefault(x => x.SteamId == data.SteamId);
+        if (teamData == null || teamData.PlayerIsOnline) // not in this match, or its player is here already
+        {
+            conn.Disconnect();
+            return;
+        }
+
         var player = Instantiate(Resources.Load<GameObject>("Shared/Server/Player"));
 
-        var teamData = Singleton<TeamHelper>.Instance.Players.FirstOrDefault(x => x.SteamId == data.SteamId);
         teamData.ConnectionId = conn.connectionId;
 
         player.GetComponent<NetworkTeam>().teamId = "team" + teamData.Team;

@@ -121,9 +121,11 @@ public class GamePlayer : Player
         return item;
     }
 
-    [Command(requiresAuthority = false)]
+    [Command]
     public void SetData(string steamId, string nickName, TwitchData twitch)
     {
+        if (steamId != SteamId) // the id its connection was given the player for (GameNetworkManager.CreatePlayer)
+            return;
         var currentPlayer =
             Singleton<TeamHelper>.Instance.Players.FirstOrDefault(x => x.SteamId == steamId);
         NetworkTeam = currentPlayer.Team;

@@ -110,7 +110,7 @@ namespace Start
             _clients[name] = game;
             game.Send(new PlayerTeamData { SteamId = steamId, Role = role });
             var player = game.Player.GetComponent<GamePlayer>();
-            player.SetData(steamId, name, new TwitchData());
+            game.Call(() => player.SetData(steamId, name, new TwitchData()));
             player.transform.position = CTeamHelper.GetTeamCastle(player.Team).PlayerSpawnPoints[0].position;
             _host.Wait(Engine.FrameTime);
             return player;

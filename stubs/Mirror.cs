@@ -138,7 +138,7 @@ namespace Mirror
         internal bool IsLocal => Server.LocalClient == this;
 
         /// <summary>The server drops this client; both sides hear of it on the next frame.</summary>
-        internal void Disconnect()
+        public void Disconnect()
         {
             Remote?.Disconnect();
             if (Session != null)

@@ -147,6 +147,30 @@ namespace Game.Tests
             var spot = match.Castle.transform.position + new Vector3(-1, 0, -4);
             var mate = Join(match, "300", PlayerType.Engineer, spot);
 
+            // No client sets another's player, nor its own as another's; a client takes no slot that is taken or
+            // not in the match, and one leaving before it has a player costs the server nothing.
+            var client = match.World.Host.Remotes["P300"];
+            var errors = 0;
+            Application.LogCallback count = (_, _, type) => errors += type == LogType.Error || type == LogType.Exception ? 1 : 0;
+            Application.logMessageReceived += count;
+            client.Call(() => match.Me.SetData("200", "X", new TwitchData()));
+            client.Call(() => mate.SetData("200", "X", new TwitchData()));
+            foreach (var id in new[] { "300", "999", null })
+            {
+                var other = Mirror.RemoteClient.Connect("Other", "127.0.0.1", (ushort)match.Game.Port);
+                if (id != null)
+                    other.Send(new PlayerTeamData { SteamId = id, Role = PlayerType.Engineer });
+                match.Wait(0.1f);
+                Assert.Null(other.Player);
+                other.Disconnect();
+            }
+            match.Wait(0.1f);
+            Application.logMessageReceived -= count;
+            Assert.Equal(0, errors);
+            Assert.Equal(0, match.Me.Team);
+            Assert.Equal(0, mate.Team);
+            Assert.Equal(client.Connection.connectionId, Singleton<TeamHelper>.Instance.Players.Single(x => x.SteamId == "300").ConnectionId);
+
             match.Face(spot);
             Assert.Same(mate, OH.ActivePlayer());
             match.Press("Interact");
@@ -157,7 +181,6 @@ namespace Game.Tests
             // The mate's Command from this player's client is refused (no authority); from its own, it slaps.
             mate.SendPlayerRequest(RequestType.Slap, match.Me, null, null);
             Assert.False(match.Me.IsStunned);
-            var client = match.World.Host.Remotes["P300"];
             client.Call(() => mate.SendPlayerRequest(RequestType.Slap, match.Me, null, null));
             Assert.True(match.Me.IsStunned);
             match.Press("Interact");

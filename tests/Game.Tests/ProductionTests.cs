@@ -96,6 +96,12 @@ namespace Game.Tests
             Assert.Equal(damaged + 30, match.Castle.Health);
             match.Wait(2f);
             Assert.Equal(damaged + 30, match.Castle.Health);
+
+            // Leaving with the hammer in hand puts it back in its own container.
+            var hammer = match.Me.HeldGood.AssetId;
+            Mirror.NetworkClient.Disconnect();
+            match.Wait(0.5f);
+            Assert.True(match.Object(XItemTypes.RepairHammerContainer).StoredObjects.ContainsKey(hammer));
         }
 
         [Fact]
