@@ -19,17 +19,18 @@ public class SurrenderPanel : UIWindow
 
     public void Init(SurrenderData data)
     {
-        if (!_isInit)
+        if (!_isInit || Votes.Count < CTeamHelper.GetPlayers().Count(x => x.Team == data.Team))
         {
-            // One row is created per player on the voting team, but only on the first Init. Later
-            // calls just reset the existing rows.
+            // One row is created per player on the voting team: all on the first Init, then one for
+            // each player who joined since. Later calls just reset the existing rows.
             var team = CTeamHelper.GetPlayers().Where(x => x.Team == data.Team).ToList();
 
             _votePrefab = Resources.Load<GameObject>("Shared/Ui/SurrenderVote");
 
             SetKeys();
 
-            foreach (var player in team)
+            Votes.ForEach(x => x.SetDefault());
+            foreach (var player in team.Skip(Votes.Count))
             {
                 SurrenderVote vote = Instantiate(_votePrefab, _container.transform).GetComponent<SurrenderVote>();
 

@@ -62,6 +62,16 @@ namespace Game.Tests
             world.Host.Click("UIManager.OnSurrender", null);
             Assert.Equal("Surrender is on cooldown", errors.Last());
             Assert.False(ui.VoteIsActive);
+
+            // A teammate who joined since has its row in the next vote.
+            var late = Object.Instantiate(Resources.Load<GameObject>("Shared/Server/Player")).GetComponent<Player>();
+            var lateClient = RemoteClient.Connect("Late", "127.0.0.1", (ushort)game.Port);
+            NetworkServer.Spawn(late.gameObject, lateClient.Connection);
+            GateTests.WaitLong(world, 60f);
+            world.Host.Click("UIManager.OnSurrender", null);
+            client.Call(() => mate.SendVote(0));
+            lateClient.Call(() => late.SendVote(0));
+            Assert.Equal(3, Object.FindObjectsOfType<SurrenderVote>().Length);
         }
 
         [Fact]
