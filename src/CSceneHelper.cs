@@ -24,10 +24,10 @@ public class CSceneHelper : Singleton<CSceneHelper>
     IEnumerator LoadScene(string scene, Action<float> loadProgress)
     {
         AsyncOperation load = SceneManager.LoadSceneAsync(scene);
-        // Progress is reported once, right after the load starts, not on each frame of the loop.
-        loadProgress?.Invoke(load.progress * 100);
+        // Progress is reported on each frame of the loop.
         while (!load.isDone)
         {
+            loadProgress?.Invoke(load.progress * 100);
             yield return null;
         }
         

@@ -11,8 +11,7 @@ public class GameRoomHelper : Singleton<GameRoomHelper>
 
     public void AddOrUpdate(GameRoom room)
     {
-        // Only a new guid is added to TestGameRooms. An update replaces the dictionary entry only,
-        // so TestGameRooms keeps the first object added for that guid.
+        // An update replaces the object in both Rooms and TestGameRooms.
         if (!Rooms.ContainsKey(room.GameGuid))
         {
             Rooms.TryAdd(room.GameGuid, room);
@@ -20,6 +19,8 @@ public class GameRoomHelper : Singleton<GameRoomHelper>
         }
         else
         {
+            LobbyNetworkManager.Instance.TestGameRooms.Remove(Rooms[room.GameGuid]);
+            LobbyNetworkManager.Instance.TestGameRooms.Add(room);
             Rooms[room.GameGuid] = room;
         }
     }

@@ -205,9 +205,6 @@ public class GameServerManager : Singleton<GameServerManager>
         {
             x.CreateChildForPlayer(conn);
         }
-        FindObjectsOfType<CastleObject>().FirstOrDefault(x => x.Team == (player.Team == 0 ? 1 : 0) && x.Type == XItemTypes.Ballista)
-            .CreateChildForPlayer(conn);
-
         var secondObjects = FindObjectsOfType<CastleObject>().Where(x => x.Team == 1).ToList();
         foreach (var x in secondObjects)
         {

@@ -43,13 +43,15 @@ public class LoadingHelper : Singleton<LoadingHelper>
     public void EndLoad()
     {
         // Leaves CurrentLoading pointing at the destroyed object. Unity's overloaded null check
-        // then treats it as null on the next Load.
-        Destroy(CurrentLoading?.gameObject);
+        // then treats it as null on the next Load and here.
+        if (CurrentLoading != null)
+            Destroy(CurrentLoading.gameObject);
     }
 
     public void HideButton()
     {
         // Hides the whole current overlay, not only a button.
-        CurrentLoading?.gameObject.SetActive(false);
+        if (CurrentLoading != null)
+            CurrentLoading.gameObject.SetActive(false);
     }
 }

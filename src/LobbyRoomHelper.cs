@@ -22,8 +22,7 @@ public static class LobbyRoomHelper
 
     public static void AddOrUpdate(LobbyRoom room)
     {
-        // Only a newly added team is appended to TestLobbyRooms; replacing an existing TeamId
-        // leaves the old room object in that list.
+        // Replacing an existing TeamId replaces the room object in TestLobbyRooms too.
         if (!Rooms.ContainsKey(room.TeamId))
         {
             Rooms.TryAdd(room.TeamId, room);
@@ -31,6 +30,8 @@ public static class LobbyRoomHelper
         }
         else
         {
+            LobbyNetworkManager.Instance.TestLobbyRooms.Remove(Rooms[room.TeamId]);
+            LobbyNetworkManager.Instance.TestLobbyRooms.Add(room);
             Rooms[room.TeamId] =  room;
         }
     }

@@ -26,8 +26,8 @@ public class LoginHelper : MonoBehaviour
     private Tween _tween;
 
     /// <summary>
-    /// Without Steam, no callbacks or event handlers are registered, so the login chain never
-    /// starts from here.
+    /// Without Steam, no callbacks or event handlers are registered here; Update registers them
+    /// once Steam is up.
     /// </summary>
     private void Start()
     {
@@ -192,6 +192,10 @@ public class LoginHelper : MonoBehaviour
             return;
         }
         _steamLoaded = true;
+        if (m_GameRichPresenceJoinRequested == null) // Start ran before Steam was up
+        {
+            Start();
+        }
 
 
 
@@ -202,8 +206,7 @@ public class LoginHelper : MonoBehaviour
     }
 
     /// <summary>
-    /// NextStep(true) moves to 1; otherwise it moves to ProgressStep. With the default 0.2 every
-    /// step moves to the same 0.2, not further.
+    /// NextStep(true) moves to 1; otherwise it moves ProgressStep further.
     /// </summary>
     private void NextStep(bool fill =false)
     {
@@ -214,7 +217,7 @@ public class LoginHelper : MonoBehaviour
         }
 
 
-        _tween = DOVirtual.Float(ProgressBar.fillAmount, fill? 1f:ProgressStep, 0.3f, (f) =>
+        _tween = DOVirtual.Float(ProgressBar.fillAmount, fill? 1f:ProgressBar.fillAmount + ProgressStep, 0.3f, (f) =>
         {
             ProgressBar.fillAmount = f;
         });

@@ -89,13 +89,12 @@ public class SurrenderHelper : Singleton<SurrenderHelper>
             duration = Singleton<GameScenario>.Instance.Game.SurrenderVoteTime / 4;
         }
 
-        // This one shared timer is used by both teams, so two votes running at once would
-        // overwrite each other's time left.
-        SurrenderTimeLeft = duration;
-        while (SurrenderTimeLeft > 0f)
+        // Each vote counts down its own time left, so both teams' votes may run at once.
+        float timeLeft = duration;
+        while (timeLeft > 0f)
         {
-            SurrenderTimeLeft -= Time.deltaTime;
-            TeamHelper.GetCastle(team).ShowSurrenderTimeLeft(SurrenderTimeLeft, duration);
+            timeLeft -= Time.deltaTime;
+            TeamHelper.GetCastle(team).ShowSurrenderTimeLeft(timeLeft, duration);
             yield return null;
         }
 
