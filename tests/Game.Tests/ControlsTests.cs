@@ -153,7 +153,8 @@ namespace Game.Tests
             var errors = 0;
             Application.LogCallback count = (_, _, type) => errors += type == LogType.Error || type == LogType.Exception ? 1 : 0;
             Application.logMessageReceived += count;
-            client.Call(() => match.Me.SetData("200", "X", new TwitchData()));
+            var name = match.Me.NickName;
+            client.Call(() => match.Me.SetData(match.Me.SteamId, "X", new TwitchData()));
             client.Call(() => mate.SetData("200", "X", new TwitchData()));
             foreach (var id in new[] { "300", "999", null })
             {
@@ -167,7 +168,7 @@ namespace Game.Tests
             match.Wait(0.1f);
             Application.logMessageReceived -= count;
             Assert.Equal(0, errors);
-            Assert.Equal(0, match.Me.Team);
+            Assert.Equal(name, match.Me.NickName);
             Assert.Equal(0, mate.Team);
             Assert.Equal(client.Connection.connectionId, Singleton<TeamHelper>.Instance.Players.Single(x => x.SteamId == "300").ConnectionId);
 

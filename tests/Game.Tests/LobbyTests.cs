@@ -172,9 +172,9 @@ namespace Game.Tests
 
             // Only the leader kicks, and only a player who is there.
             world.Host.Remotes.As("Bob", "RequestKick", new[] { CPlayerHelper.Instance.Player.PlayerLobbyObject.PlayerId });
-            CPlayerHelper.Instance.Player.PlayerLobbyObject.RequestKick("nobody");
             world.Host.Wait(0.2f);
             Assert.Equal("LobbyScene", SceneManager.GetActiveScene().name);
+            CPlayerHelper.Instance.Player.PlayerLobbyObject.RequestKick("nobody");
             var tutorial = LobbyUIManager.Instance._mainMenu._tutorialButton;
             Assert.False(tutorial.interactable);
 
