@@ -123,9 +123,9 @@ public class CRune : MonoBehaviour,IPointerEnterHandler,IPointerExitHandler
         }
 
         var nrOfSelectedRunes = _window.GetTotalSelectedCount(_panel);
-        // Count is taken before this rune is added, so a panel already at SelectionLimit still
-        // accepts one more.
-        if (nrOfSelectedRunes > _panel.SelectionLimit)
+        // Count is taken before this rune is added: the two slots, or this panel at its
+        // SelectionLimit, take no more.
+        if (nrOfSelectedRunes >= 2 || _panel.GetSelectedCount() >= _panel.SelectionLimit)
         {
             return;
         }

@@ -74,7 +74,7 @@ public class RuneWindow : UIWindow
         // Only panel runes are reset; bottom slot runes are cleared below through Clean.
         var bottoms = transform.GetComponentsInChildren<CRune>().Where(x => !x.IsBottom);
         var playerType = Singleton<CPlayerHelper>.Instance.Player.Type.ToString().ToLower();
-        foreach (var rune in bottoms.Where(x => x.Data.PLAYER_TYPE.StringCompare(playerType)).ToList())
+        foreach (var rune in bottoms.Where(x => x.Data.PLAYER_TYPE.StringCompare(playerType) || x.Type == RuneCategory.Special).ToList())
         {
             rune.Selected = false;
             var runeImage = Resources.Load<Sprite>("2D/Runes/" + rune.Data.PLAYER_TYPE.Clean() + "/" + rune.Data.TYPE.Clean().Replace("\n", "").Replace("\r", ""));

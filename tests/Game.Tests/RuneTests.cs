@@ -54,17 +54,22 @@ namespace Game.Tests
             // Another class's rune is shown disabled, and ignored even when reached.
             world.Host.Click("Pointer.Rune", "2");
             Object.FindObjectsOfType<CRune>().Single(x => x.Data?.ID == 2 && !x.IsBottom).OnSelect();
+            // The special panel holds its one rune: the other special rune is refused.
+            var other = Object.FindObjectsOfType<CRune>().Single(x => x.Data?.ID == 6 && !x.IsBottom);
+            other.OnSelect();
             world.Host.Click("Pointer.Rune", "1");
             Assert.Equal(new[] { 5, 1 }, CRuneHelper.Instance.SelectedRunes.Select(x => x.ID));
 
             // Both slots are full: the other special rune is disabled and refused.
-            var other = Object.FindObjectsOfType<CRune>().Single(x => x.Data?.ID == 6 && !x.IsBottom);
             Assert.False(other.Button.interactable);
             other.OnSelect();
             Assert.Equal(2, CRuneHelper.Instance.SelectedRunes.Count);
 
+            // Clearing frees the special runes too.
             world.Host.Click("RuneWindow.CleanSelection", null);
             Assert.Empty(CRuneHelper.Instance.SelectedRunes);
+            Assert.DoesNotContain(Object.FindObjectsOfType<CRune>(), x => x.Selected);
+            Assert.True(other.Button.interactable);
             world.Host.Click("RuneWindow.ClosePanel", null);
             Assert.Equal("{\"Type\":4,\"Rune1\":-1,\"Rune2\":-1}", PlayerPrefs.GetString("rune_commander"));
             Assert.Null(mainMenu.Rune1.Data);
