@@ -14,9 +14,10 @@ public class DummyEvents : MonoBehaviour
     public XWaypoint Waypoint;
     private Unit _unit;
     /// <summary>
-    /// Counts cavalry exits in a row on this component only. Any other unit type resets it to zero.
+    /// Counts each team's cavalry exits in a row, across its units. Any other unit type resets it
+    /// to zero.
     /// </summary>
-    private int cavalaryCount;
+    private static readonly int[] cavalaryCount = new int[2];
 
     private void Awake()
     {
@@ -67,16 +68,16 @@ public class DummyEvents : MonoBehaviour
     {
         if (type == UnitTypes.Cavalry)
         {
-            cavalaryCount++;
+            cavalaryCount[team]++;
         }
         else
         {
-            cavalaryCount = 0;
+            cavalaryCount[team] = 0;
         }
 
         // Fires only on exactly the third cavalry in a row. A fourth or fifth does not fire it
         // again until another unit type resets the count.
-        if (cavalaryCount == 3)
+        if (cavalaryCount[team] == 3)
         {
 
             var players = TeamHelper.GetPlayers(team);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -62,6 +63,31 @@ namespace Game.Tests
             var stored = world.Host.Backend.Achievements[me];
             Assert.Equal(100, (int)stored["WIN_COMPETITIVE_COUNT"]);
             Assert.True((bool)stored["WIN_COMPETITIVE_100_CLAIMED"]);
+        }
+
+        [Fact]
+        public void ThreeCavalriesInARowUnlockTheirAchievement()
+        {
+            using var world = new World();
+            GateTests.JoinMatch(world);
+            var unlocked = new List<Achievements>();
+            EventManager.SubscribeLocal<Achievements>(LocalActionTypes.Achievement, unlocked.Add);
+            var wear = TeamHelper.GetCastle(0).Waypoints.First(x => x.Type == WaypointType.Wear);
+
+            // Each cavalry ordered is equipped at the wear slot and leaves, and the next one moves up.
+            for (var i = 0; i < 3; i++)
+            {
+                Singleton<UnitManager>.Instance.AssignType(UnitTypes.Cavalry, 0, TeamHelper.GetCastle(0).Waypoints);
+                var unit = wear.Unit.GetComponent<Unit>();
+                foreach (var type in GameScenario.Instance.Game.Cavalary.RequiredEquipments)
+                {
+                    unit.Helper.Wear(type, 0, null);
+                }
+
+                world.Host.Wait(0.5f);
+            }
+
+            Assert.Contains(Achievements.Create_3_cavalaries_in_a_row, unlocked);
         }
 
         [Fact]
