@@ -180,7 +180,7 @@ public class TutorialHelper : Singleton<TutorialHelper>
           }
         }
 
-        if (OH.ActiveCastleObject().Type != XItemTypes.DisposeLever) {
+        if (OH.ActiveCastleObject()?.Type != XItemTypes.DisposeLever) {
           return true;
         }
 
@@ -196,7 +196,7 @@ public class TutorialHelper : Singleton<TutorialHelper>
       // Leaving the ballista is blocked while the step asks to fire it or to use map mode, so the
       // player cannot walk away mid-step.
       if (interactionType == InteractionType.EndInteract) {
-        if (OH.ActiveCastleObject().Type == XItemTypes.Ballista && CurrentTutorialStep.CastleObjectType == XItemTypes.Ballista) {
+        if (OH.ActiveCastleObject()?.Type == XItemTypes.Ballista && CurrentTutorialStep.CastleObjectType == XItemTypes.Ballista) {
           if (CurrentTutorialStep.ActionType == InteractionType.FireBallista || CurrentTutorialStep.ActionType == InteractionType.MapMode) {
             return false;
           }
@@ -327,7 +327,7 @@ public class TutorialHelper : Singleton<TutorialHelper>
           break;
         }
         case RequestType.WearMinion: {
-          interactionType = InteractionType.WearMinion;
+          interactionType = CurrentTutorialStep.ActionType == InteractionType.WrongWearMinion ? InteractionType.WrongWearMinion : InteractionType.WearMinion;
           break;
         }
         case RequestType.EndInteract: {
@@ -667,11 +667,12 @@ public class TutorialHelper : Singleton<TutorialHelper>
         if (CurrentArrow == null) {
           CurrentArrow = Instantiate(RedArrow, SettingsHelper.Instance.PersistentPanel);
           var arrowPos = subject.transform.gameObject.GetWorldPositionForUIObject(UIPosition.Center);
-          // The offset is scaled in place on the step object, so each new arrow for the same step
-          // scales it again.
-          CurrentTutorialStep.ArrowOffset.x *= Screen.currentResolution.width / 1920;
-          CurrentTutorialStep.ArrowOffset.y *= Screen.currentResolution.height / 1080;
-          CurrentArrow.transform.position   =  arrowPos + CurrentTutorialStep.ArrowOffset;
+          // The step's offset is scaled to the screen for this arrow only, so a new arrow for the
+          // same step scales it afresh.
+          var arrowOffset = CurrentTutorialStep.ArrowOffset;
+          arrowOffset.x *= Screen.currentResolution.width / 1920f;
+          arrowOffset.y *= Screen.currentResolution.height / 1080f;
+          CurrentArrow.transform.position   =  arrowPos + arrowOffset;
         }
       }
     }
