@@ -331,10 +331,8 @@ public class InputHelper : Singleton<InputHelper>
                 {
                     Singleton<UIManager>.Instance.IndicatorOn = false;
                     Singleton<UIManager>.Instance.SwitchIndicatorPanel(false);
-                    // The key is cleared only when UIManager exists. Without it, "ShowIndicator"
-                    // stays in CurrentKey and blocks every other listener.
-                    CurrentKey = null;
                 }
+                CurrentKey = null;
             }
         }
     }
