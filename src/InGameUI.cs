@@ -28,10 +28,20 @@ public class InGameUI : MonoBehaviour
         RightPanel.gameObject.SetActive(false);
     }
 
+    private string _createPlayerSubscription;
+
     private void Start()
     {
         playerNames = BottomPanel.GetComponentsInChildren<PlayerPanel>(true);
-        EventManager.SubscribeLocal<PlayerMessage>(LocalActionTypes.CreatePlayer,OnPlayerJoinedGame);
+        _createPlayerSubscription = EventManager.SubscribeLocal<PlayerMessage>(LocalActionTypes.CreatePlayer,OnPlayerJoinedGame);
+    }
+
+    private void OnDestroy()
+    {
+        if (_createPlayerSubscription != null && EventManager.Instance != null)
+        {
+            EventManager.UnSubscribeLocal(_createPlayerSubscription);
+        }
     }
 
     private void OnPlayerJoinedGame(PlayerMessage pm)

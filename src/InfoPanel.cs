@@ -14,11 +14,21 @@ public class InfoPanel : MonoBehaviour
     private Vector3 offset;
 
     public TMPro.TextMeshProUGUI UpgradeCost;
+    private string _upgradeSubscription, _moveSubscription;
     
     private void Start()
     {
-    EventManager.SubscribeLocal<PlayerAction>(LocalActionTypes.CastleObjectUpgradeCompleted, OnSourceUpdated);
-	EventManager.SubscribeLocal<PlayerAction>(LocalActionTypes.EndMove, OnItemMoved);
+    _upgradeSubscription = EventManager.SubscribeLocal<PlayerAction>(LocalActionTypes.CastleObjectUpgradeCompleted, OnSourceUpdated);
+	_moveSubscription = EventManager.SubscribeLocal<PlayerAction>(LocalActionTypes.EndMove, OnItemMoved);
+    }
+
+    private void OnDestroy()
+    {
+        if (EventManager.Instance != null)
+        {
+            EventManager.UnSubscribeLocal(_upgradeSubscription);
+            EventManager.UnSubscribeLocal(_moveSubscription);
+        }
     }
 
 	public void Init(Item type)
@@ -40,9 +50,9 @@ public class InfoPanel : MonoBehaviour
 		isTrash = item.CastleObj.Type == XItemTypes.Trash;
 		// Init runs position and text once so the panel is correct even while the indicator panel
 		// is hidden and Update skips them.
+        SetOffset();
 		UpdatePosition();
 		UpdateText();
-        SetOffset();
 
         if (isRack)
 		{
