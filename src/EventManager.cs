@@ -46,7 +46,7 @@ public class EventManager : Singleton<EventManager> {
     /// Unknown or already removed keys are ignored.
     /// </summary>
     public static void UnSubscribe(string guid) {
-        if (Instance._events.ContainsKey(guid)) {
+        if (guid != null && Instance._events.ContainsKey(guid)) {
             Instance._events.Remove(guid);
         }
     }

@@ -219,7 +219,7 @@ public class InputDeviceManager : Singleton<InputDeviceManager>
             return _primaryButton;
         }
 
-        var defaultButton = GetDefaultButton();
+        var defaultButton = w?.DefaultButton;
 
         if (defaultButton == null && _primaryButton != null)
         {
@@ -979,6 +979,9 @@ public class InputDeviceManager : Singleton<InputDeviceManager>
         }
 
         #region TEMPFIX - MINIMIZE
+        if (window == null)
+            return;
+
         if (window.GetComponentInParent<PrivateGamePanel>() != null)
         {
             window.GetComponentInParent<PrivateGamePanel>().Minimize();
