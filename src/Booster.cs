@@ -36,7 +36,11 @@ public class Booster : MonoBehaviour
             if(_player.Type == PlayerType.Commander&&_player.InWarZone)
                  CheckRange();
             else if (_player.Type == PlayerType.Commander && !_player.InWarZone)
+            {
                 _player.NetworkIsBoosting = false;
+                _boostedMinions.ForEach(x => x.Boost(_booster, false));
+                _boostedMinions.Clear();
+            }
 
         }
     }

@@ -255,8 +255,11 @@ namespace Game.Tests
             Assert.True(Me.IsBoosting);
             Assert.True(unit.Damage > damage);
 
+            // Back inside its castle, the Commander's minions lose the boost.
             Me.transform.position = TeamHelper.GetCastle(0).transform.position;
             Assert.True(world.Host.WaitFor(() => !Me.IsBoosting, 1f));
+            Assert.False(unit.Boosted);
+            Assert.Equal(damage, unit.Damage, 3);
         }
 
         [Fact]
