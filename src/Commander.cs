@@ -119,14 +119,15 @@ public class Commander : CharacterControl
     {
         if (_powerUpExpansion == null) return;
 
-        // Play is skipped if the effect is already running; every false request stops it.
+        // Play is skipped if the effect is already running, which keeps it running; every false
+        // request stops it.
         if (play && !_powerUpExpansion.isPlaying)
         {
             _powerUpExpansion.Play();
             return;
         }
 
-        _powerUpExpansion.Stop();
+        if (!play) _powerUpExpansion.Stop();
     }
 
     public void LateUpdate()
