@@ -191,7 +191,7 @@ public class CMinion : MonoBehaviour
     {
         // `this == null` uses Unity's overloaded check, which catches a destroyed component even
         // though its reference is still held.
-        if (gameObject == null || this == null || Animator == null) return;
+        if (this == null || gameObject == null || Animator == null) return;
         Animator?.SetFloat("MoveSpeed", 0f);
         Animator?.SetTrigger("Attack");
         PlayAttackSFX();
@@ -271,8 +271,8 @@ public class CMinion : MonoBehaviour
         Rigidbody[] rigidbodies = GetComponentsInChildren<Rigidbody>();
         foreach (var rb in rigidbodies)
         {
-            // The force is centred on each body's own position with a radius of 2.
-            rb.AddExplosionForce(200, rb.transform.position, 2f);
+            // The force is centred on the unit's position with a radius of 2.
+            rb.AddExplosionForce(200, transform.position, 2f);
         }
     }
 
@@ -436,6 +436,6 @@ public class CMinion : MonoBehaviour
     public void DeathHandling(Animator animator)
     {
         // The routine declares no parameter, so the passed animator is ignored.
-        StartCoroutine(nameof(DeathRoutine), animator);
+        StartCoroutine(nameof(DeathRoutine));
     }
 }
