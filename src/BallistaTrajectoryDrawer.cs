@@ -58,7 +58,6 @@ public class BallistaTrajectoryDrawer : MonoBehaviour
     {
         i = 0;
         _lr.positionCount = _points;
-        _lr.enabled = false;
 
         _startPosition = transform.position;
         // Velocity is the forward direction tilted by _rot and scaled by force; with the angle at
@@ -84,8 +83,8 @@ public class BallistaTrajectoryDrawer : MonoBehaviour
             else
             {
                 // The last point kept above y = 0 becomes the landing spot; PathList is empty if
-                // the first step is already at or below zero.
-                if (Indicator != null)
+                // the first step is already at or below zero, and the marker then stays put.
+                if (Indicator != null && PathList.Count > 0)
                             Indicator.transform.position = PathList[PathList.Count - 1];
                 // Trims the line so it ends where the arc meets the ground.
                 _lr.positionCount = i;
