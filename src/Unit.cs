@@ -511,7 +511,7 @@ public class Unit : NetworkBehaviour
         if (!IsFirstTarget)
             return Object.FindObjectsOfType<CastleWall>()
                 .Where(x => x.GameCastle.Team != Team && x.Attackable).ToList().OrderBy(x =>
-                    Vector3.Distance(x.transform.position, transform.position)).FirstOrDefault().transform;
+                    Vector3.Distance(x.transform.position, transform.position)).FirstOrDefault()?.transform ?? DefaultTarget;
         return DefaultTarget;
     }
 
