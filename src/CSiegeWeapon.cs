@@ -75,7 +75,7 @@ public class CSiegeWeapon : CMinion
     }
 
     /// <summary>
-    /// Only the last mesh's material count survives, so every mesh gets an array of that size.
+    /// Only the last mesh's material count survives; SetMaterial sizes the array again for each mesh.
     /// </summary>
     private void GetAllChildMaterials()
     {
@@ -105,11 +105,12 @@ public class CSiegeWeapon : CMinion
             }
             for (int i = 0; i < meshes.Length; i++)
             {
+                // Each mesh keeps its own number of material slots.
+                mats = new Material[meshes[i].materials.Length];
                 for (int m = 0; m < mats.Length; m++)
                 {
                     mats[m] = Singleton<SettingsHelper>.Instance.TransparentMaterial;
                 }
-                // The same array instance is handed to every mesh.
                 meshes[i].materials = mats;
             }
             return;
@@ -125,6 +126,7 @@ public class CSiegeWeapon : CMinion
         }
         for (int i = 0; i < meshes.Length; i++)
         {
+            mats = new Material[meshes[i].materials.Length];
             for (int m = 0; m < mats.Length; m++)
             {
                 mats[m] = Singleton<SettingsHelper>.Instance.OpaqueMaterial;
@@ -159,7 +161,7 @@ public class CSiegeWeapon : CMinion
         Rigidbody[] rigidbodies = GetComponentsInChildren<Rigidbody>();
         foreach (var rb in rigidbodies)
         {
-            rb.AddExplosionForce(200, rb.transform.position, 2f);
+            rb.AddExplosionForce(200, transform.position, 2f);
         }
 
 
