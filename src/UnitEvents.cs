@@ -194,21 +194,21 @@ public class UnitEvents : MonoBehaviour
         {
             OnChangeState(newState);
         }
-        if (newState == UnitState.Ready && OnMinionReady != null)
+        if (newState == UnitState.Ready)
         {
-            OnMinionReady();
+            OnMinionReady?.Invoke();
         }
-        else if (newState == UnitState.Exit && OnMinionExit != null)
+        else if (newState == UnitState.Exit)
         {
-            OnMinionExit();
+            OnMinionExit?.Invoke();
         }
         else if (newState == UnitState.Attacking && OnAttackStarted != null)
         {
             OnAttackStarted();
         }
-		else if ((newState == UnitState.Dead || newState == UnitState.ExplodeDead) && OnDead != null)
+		else if (newState == UnitState.Dead || newState == UnitState.ExplodeDead)
         {
-            OnDead(newState == UnitState.ExplodeDead);
+            OnDead?.Invoke(newState == UnitState.ExplodeDead);
         }
         else if (newState != UnitState.Attacking)
         {
