@@ -114,7 +114,7 @@ public class CastleManager : MonoBehaviour
         {
             // The trade-completed event fires before the character's own EndMove handling, so
             // listeners see the trade first.
-            ObjectTradeOrder orderTradeData = new ObjectTradeOrder(action.Co.Type, action.Team, action.PlayerId);
+            ObjectTradeOrder orderTradeData = new ObjectTradeOrder(action.Co?.Type ?? XItemTypes.None, action.Team, action.PlayerId);
             EventManager.FireLocal<ObjectTradeOrder>(LocalActionTypes.CastleObjectTradeCompleted, orderTradeData);
             // character is already known to be non-null here, so the null check in this call never
             // matters.

@@ -431,9 +431,9 @@ public class CastleObject : NetworkBehaviour
         }
 
 
-        // Taking a good out of a processing object aborts any running process or burn timer and
-        // clears the busy flags.
-        if (HasProcess)
+        // Taking a good out of a processing object, or one still working (an anvil's burn timer),
+        // aborts any running process or burn timer and clears the busy flags.
+        if (HasProcess || IsWorking)
         {
             NetworkIsWorking = false;
             IsBusy = false;
@@ -743,7 +743,7 @@ public class CastleObject : NetworkBehaviour
             return;
         }
 
-        NotifyGood(CurrentGood);
+        NotifyGood(CurrentGood ?? StoredObjects.Values.First());
   
         LocalObjects.Objects.First().Obj.SetActive(true);
         var action = PlayerAction.Create(assetId, null, playerId, team, null);

@@ -248,15 +248,15 @@ public class CharacterHelper : MonoBehaviour {
 
     /// <summary>
     /// Runs for both completed and cancelled moves; cells are cleared and the drop applied only
-    /// when not cancelled.
+    /// when not cancelled and the object is still known here.
     /// </summary>
     public void EndMove(PlayerAction action) {
-        var castleObj = COHelper.Get(action.Co.AssetId);
+        var castleObj = COHelper.Get(action.Co?.AssetId);
 
-        castleObj.ItemObj.OnMoveEnded();
-        castleObj.ItemObj.DestroyDummy();
+        castleObj?.ItemObj.OnMoveEnded();
+        castleObj?.ItemObj.DestroyDummy();
 
-        if (!action.IsCancel) {
+        if (!action.IsCancel && castleObj != null) {
             castleObj.ItemObj.ClearCells();
             castleObj.ItemObj.GetDropped(out var dropped);
         }
@@ -269,7 +269,7 @@ public class CharacterHelper : MonoBehaviour {
         _cc.Busy = false;
         // Carry state is reset before _ProcessEnd so it sees the player as empty-handed.
         _cc._ProcessEnd();
-        action.Co.ItemObj.SetCarrier(null);
+        action.Co?.ItemObj.SetCarrier(null);
     }
 
     public void StartRepair(PlayerAction action) {

@@ -187,7 +187,7 @@ public class DesicionGatesHelper : Singleton<DesicionGatesHelper>
         // twice.
         if (!gate.Choosen)
         {
-            ChooseDesicionGate(gate.Team, random);
+            ChooseDesicionGate(team, random);
         }
     }
 
@@ -399,8 +399,10 @@ public class DesicionGatesHelper : Singleton<DesicionGatesHelper>
 
             foreach (var co in castleObjects)
             {
-                co.NetworkInteractionTime = co.InteractionTime / gate.Modifier.InteractionTime;
-                co.NetworkCapacity = co.Capacity - Convert.ToInt32(gate.Modifier.Capacity);
+                if (gate.Variable == "InteractionTime")
+                    co.NetworkInteractionTime = co.InteractionTime / gate.Modifier.InteractionTime;
+                else if (gate.Variable == "Capacity")
+                    co.NetworkCapacity = co.Capacity - Convert.ToInt32(gate.Modifier.Capacity);
             }
         }
         else if (gate.Category == "Players")

@@ -41,13 +41,13 @@ public class Horse : ProductionGood
     }
 
     /// <summary>
-    /// Clearing the carrier stops Update from following, but the rope object stays active and its
-    /// ends stay set.
+    /// Clearing the carrier stops Update from following, and the rope is hidden again.
     /// </summary>
     public override void Put()
     {
         base.Put();
         _cc = null;
+        _rope.gameObject.SetActive(false);
     }
 
     private void SetSpeed(float speed)

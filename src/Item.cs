@@ -94,9 +94,8 @@ public class Item : NetworkBehaviour
         {
             SetRotation(CastleObj.transform.rotation.eulerAngles.y);
             SnapToCell();
-            // Places without an availability check, and a failed snap still calls it with a list
-            // holding nulls.
-            PlaceObject(onHoveredCells);
+            // Places without an occupancy check; a failed snap (a missing cell) places nothing.
+            if (canBePlaced) PlaceObject(onHoveredCells);
         }
     }
 
@@ -571,17 +570,16 @@ public class Item : NetworkBehaviour
         if (!isShaking)
         {
             isShaking = true;
-            // Keeps shaking in a loop while the object is working; isShaking stays true once it
-            // stops, so later Alerts do nothing.
+            // Keeps shaking in a loop while the object is working.
             _tween = transform.DOShakeScale(0.3f, 0.16f, 10, 90, true).OnComplete(() =>
             {
+                isShaking = false;
                 if (!CastleObj.IsWorking)
                 {
                     DOTween.Kill(_tween);
                     return;
                 }
 
-                isShaking = false;
                 ShakeAnimation();
             });
         }

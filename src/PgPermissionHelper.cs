@@ -451,7 +451,7 @@ public class PgPermissionHelper : Singleton<PgPermissionHelper>
                 return gr;
             }
 
-            if (decl.BlockedObjects.Count > 0 && decl.BlockedObjects.Count >= obj.Level + 1 && decl.BlockedObjects[obj.Level].Objects.Count(x => x == pg.Type) > 0)
+            if (decl.BlockedObjects.Count > 0 && decl.BlockedObjects.Count >= obj.Level + 1 && decl.BlockedObjects[obj.Level].Objects.Count(x => x == pg?.Type) > 0)
             {
                 gr.Success = false;
                 gr.Message = "You can use this object with " + pg.Type;
@@ -487,7 +487,7 @@ public class PgPermissionHelper : Singleton<PgPermissionHelper>
                 return gr;
             }
 
-            if (obj.Process.RequiredGood != XItemTypes.None && obj.Process.RequiredGood != pg.Type)
+            if (obj.Process.RequiredGood != XItemTypes.None && obj.Process.RequiredGood != pg?.Type)
             {
                 gr.Success = false;
                 gr.Message = string.Format("You need {0} for interaction", obj.Process.RequiredGood);

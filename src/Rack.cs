@@ -20,12 +20,15 @@ public class Rack : Item
 	}
 
 	/// <summary>
-	/// Returns the same Equipment each time and never lowers the count.
+	/// Returns the same Equipment each time and lowers the count by one.
 	/// </summary>
 	public Equipment TakeEquipment()
 	{
 		if(_equipmentCount > 0)
+		{
+			_equipmentCount--;
 			return _equipment;
+		}
 		return null;
 	}
 

@@ -66,6 +66,10 @@ namespace Game.Tests
         public void GateIsOfferedChosenOnThePanelAndExpires()
         {
             using var world = new World();
+            world.Host.Backend.DesicionGates[4] = new
+            {
+                ID = 5, LEVEL = "LEVEL_2", OBJECT = "Oven", OBJECT_VARIABLE = "Capacity", CATEGORY = "CastleObject", VALUE = 2f, TIME = 1f
+            };
             JoinWithGateAtTwoSeconds(world);
             Assert.Equal("Castle Health: 1.2", Shown("DesicionGate0"));
             Assert.Equal("Players MoveSpeed: 1.1, 1 min", Shown("DesicionGate1"));
@@ -80,12 +84,20 @@ namespace Game.Tests
             Assert.Equal(2, Singleton<DesicionGatesHelper>.Instance.SelectedGates.Single(x => x.Team == 0).Id);
             Assert.Equal(50, GameScenario.GetIncome(0));
             Assert.Equal(75, GameScenario.GetIncome(1));
+            // The next level's oven capacity gate, taken at once, expires with the others.
+            var oven = COHelper.Get(0, XItemTypes.Oven);
+            var (capacity, time) = (oven.Capacity, oven.InteractionTime);
+            Singleton<DesicionGatesHelper>.Instance._currentLevel = 2;
+            Singleton<DesicionGatesHelper>.Instance.ChooseDesicionGate(0, 0);
+            Assert.Equal(capacity + 2, oven.Capacity);
             world.Host.Wait(2.5f);
             Assert.False(Singleton<UIManager>.Instance.DesicionGatesPanel.activeSelf);
             WaitLong(world, 60f);
             Assert.Equal(speed, player.MoveSpeed, 3);
             Assert.Empty(Singleton<DesicionGatesHelper>.Instance.SelectedGates);
             Assert.Equal(50, GameScenario.GetIncome(1));
+            Assert.Equal(capacity, oven.Capacity);
+            Assert.Equal(time, oven.InteractionTime);
         }
 
         [Fact]

@@ -64,6 +64,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void OvenShakesAgainAtTheNextBurningAlert()
+        {
+            using var match = new Match(PlayerType.Armorer);
+            var oven = match.Object(XItemTypes.Oven).ItemObj.transform;
+            var rest = oven.localScale;
+            // The first ore is taken out while the oven shakes its burning alert.
+            match.PickOrPut(XItemTypes.OreSource);
+            match.PickOrPut(XItemTypes.Oven, 5.5f);
+            match.PickOrPut(XItemTypes.Oven);
+            match.PickOrPut(XItemTypes.ArmorMold);
+            match.PickOrPut(XItemTypes.OreSource);
+            match.PickOrPut(XItemTypes.Oven, 5.1f);
+
+            var shaken = false;
+            for (var i = 0; i < 10 && !shaken; i++)
+            {
+                match.Wait(0.05f);
+                shaken = oven.localScale != rest;
+            }
+            Assert.True(shaken);
+        }
+
+        [Fact]
         public void RopeInTheStablesBecomesAHorse()
         {
             using var match = new Match(PlayerType.Engineer);
