@@ -112,9 +112,11 @@ namespace Game.Tests
         public void PollVotesChooseTheTeamsGate()
         {
             using var world = new World();
+            // The second level has two rows, one pair that both teams share; it comes after the first level's timeout.
+            world.Host.Backend.DesicionGates.RemoveRange(6, 2);
             StreamMatch(world);
             var gates = Singleton<DesicionGatesHelper>.Instance;
-            gates.GateLevels = new System.Collections.Generic.List<int> { 1, 20 };
+            gates.GateLevels = new System.Collections.Generic.List<int> { 1, 25 };
             Assert.True(world.Host.WaitFor(() => TwitchSetup.Server.Polls.Count == 1, 30f));
             var options = gates.CurrentGates[0].Select(x => x.ID).ToList();
 
