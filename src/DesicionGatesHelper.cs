@@ -44,11 +44,11 @@ public class DesicionGatesHelper : Singleton<DesicionGatesHelper>
     {
         // Levels 1 to 5 only. Of each level's rows, the first two go to team 0 and the last two to
         // team 1, so with exactly four rows per level the teams get different pairs; with two rows
-        // both teams share the same pair.
+        // both teams get the same pair, team 1 as copies of its own.
         for(int level = 1; level < 6; level++)
         {
             List<DesicionGate> team1 = gates.Where(x => x.LEVEL == ("LEVEL_" + level)).Take(2).ToList();
-            List<DesicionGate> team2 = gates.Where(x => x.LEVEL == ("LEVEL_" + level)).TakeLast(2).ToList();
+            List<DesicionGate> team2 = gates.Where(x => x.LEVEL == ("LEVEL_" + level)).TakeLast(2).Select(x => JsonConvert.DeserializeObject<DesicionGate>(JsonConvert.SerializeObject(x))).ToList();
 
             foreach (DesicionGate gate in team1)
             {

@@ -134,6 +134,8 @@ namespace Game.Tests
             options = gates.CurrentGates[0].Select(x => x.ID).ToList();
             Assert.True(world.Host.WaitFor(() => gates.SelectedGates.Count(x => x.Team == 0) == 2, 20f));
             Assert.Contains(gates.SelectedGates.Last(x => x.Team == 0).Id, options);
+            // Team 1 gets its own gate of the shared pair at the timeout.
+            Assert.True(world.Host.WaitFor(() => gates.SelectedGates.Count(x => x.Team == 1) == 2, 10f));
         }
     }
 }
