@@ -251,7 +251,7 @@ public class DesicionGatesHelper : Singleton<DesicionGatesHelper>
 
         selectedGate = selectedGates[option];
 
-        if(selectedGate != null || !selectedGate.Choosen)
+        if(selectedGate != null && !selectedGate.Choosen)
         {
             selectedGate.Choosen = true;
             var playerGate = new PlayerGate();

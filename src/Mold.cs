@@ -64,10 +64,9 @@ public class Mold : Item
         {
             // Busy stays true for two seconds after a put, then LockPlayer clears it.
             cc.Busy = true;
-            // Stopping a freshly created enumerator has no effect on one already running, so two
-            // quick puts each start their own two-second lock and the first to finish clears Busy.
-            StopCoroutine(LockPlayer(cc));
-            StartCoroutine(LockPlayer(cc));
+            // Started by name so a second quick put stops the first lock and starts its own.
+            StopCoroutine(nameof(LockPlayer));
+            StartCoroutine(nameof(LockPlayer), cc);
         }
     }
 
@@ -79,7 +78,7 @@ public class Mold : Item
     
     public void OrePoured()
     {
-        // Started by name so StopCoroutine("PourSequence") could stop it by name.
+        // Started by name so OnEmpty stops it by name.
         StartCoroutine("PourSequence");
     }
 
@@ -95,6 +94,8 @@ public class Mold : Item
     
     public void OnEmpty()
     {
+        StopCoroutine("PourSequence");
+        DOTween.Kill(_lavaPlane.transform);
         ResetPlane();
 
         _particleSystem.Stop();

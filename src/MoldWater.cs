@@ -69,6 +69,7 @@ public class MoldWater : MonoBehaviour
 
     public void OnReset()
     {
+        DOTween.Kill(_pourSequence);
         _waterInContainer.SetActive(true);
         _waterInMold.SetActive(false);
         var position = _waterInMold.transform.position;
