@@ -64,9 +64,10 @@ public class Mold : Item
         {
             // Busy stays true for two seconds after a put, then LockPlayer clears it.
             cc.Busy = true;
-            // Started by name so a second quick put stops the first lock and starts its own.
-            StopCoroutine(nameof(LockPlayer));
-            StartCoroutine(nameof(LockPlayer), cc);
+            // Stopping a freshly created enumerator has no effect on one already running, so two
+            // quick puts each start their own two-second lock and the first to finish clears Busy.
+            StopCoroutine(LockPlayer(cc));
+            StartCoroutine(LockPlayer(cc));
         }
     }
 
