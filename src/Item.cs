@@ -414,7 +414,7 @@ public class Item : NetworkBehaviour
 
     private ObjectOrientation GetOrientation(FacingTowards ft)
     {
-        if (ft == FacingTowards.Right || ft == FacingTowards.Down)
+        if (ft == FacingTowards.Up || ft == FacingTowards.Down)
             return ObjectOrientation.Horizontal;
         else return ObjectOrientation.Vertical;
     }
