@@ -44,11 +44,11 @@ public class DesicionGatesHelper : Singleton<DesicionGatesHelper>
     {
         // Levels 1 to 5 only. Of each level's rows, the first two go to team 0 and the last two to
         // team 1, so with exactly four rows per level the teams get different pairs; with two rows
-        // both teams share the same pair.
+        // both teams get the same pair, team 1 as copies of its own.
         for(int level = 1; level < 6; level++)
         {
             List<DesicionGate> team1 = gates.Where(x => x.LEVEL == ("LEVEL_" + level)).Take(2).ToList();
-            List<DesicionGate> team2 = gates.Where(x => x.LEVEL == ("LEVEL_" + level)).TakeLast(2).ToList();
+            List<DesicionGate> team2 = gates.Where(x => x.LEVEL == ("LEVEL_" + level)).TakeLast(2).Select(x => JsonConvert.DeserializeObject<DesicionGate>(JsonConvert.SerializeObject(x))).ToList();
 
             foreach (DesicionGate gate in team1)
             {
@@ -187,7 +187,7 @@ public class DesicionGatesHelper : Singleton<DesicionGatesHelper>
         // twice.
         if (!gate.Choosen)
         {
-            ChooseDesicionGate(gate.Team, random);
+            ChooseDesicionGate(team, random);
         }
     }
 
@@ -251,7 +251,7 @@ public class DesicionGatesHelper : Singleton<DesicionGatesHelper>
 
         selectedGate = selectedGates[option];
 
-        if(selectedGate != null || !selectedGate.Choosen)
+        if(selectedGate != null && !selectedGate.Choosen)
         {
             selectedGate.Choosen = true;
             var playerGate = new PlayerGate();
@@ -399,8 +399,10 @@ public class DesicionGatesHelper : Singleton<DesicionGatesHelper>
 
             foreach (var co in castleObjects)
             {
-                co.NetworkInteractionTime = co.InteractionTime / gate.Modifier.InteractionTime;
-                co.NetworkCapacity = co.Capacity - Convert.ToInt32(gate.Modifier.Capacity);
+                if (gate.Variable == "InteractionTime")
+                    co.NetworkInteractionTime = co.InteractionTime / gate.Modifier.InteractionTime;
+                else if (gate.Variable == "Capacity")
+                    co.NetworkCapacity = co.Capacity - Convert.ToInt32(gate.Modifier.Capacity);
             }
         }
         else if (gate.Category == "Players")

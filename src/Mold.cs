@@ -79,7 +79,7 @@ public class Mold : Item
     
     public void OrePoured()
     {
-        // Started by name so StopCoroutine("PourSequence") could stop it by name.
+        // Started by name so OnEmpty stops it by name.
         StartCoroutine("PourSequence");
     }
 
@@ -95,6 +95,8 @@ public class Mold : Item
     
     public void OnEmpty()
     {
+        StopCoroutine("PourSequence");
+        DOTween.Kill(_lavaPlane.transform);
         ResetPlane();
 
         _particleSystem.Stop();
