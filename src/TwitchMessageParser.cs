@@ -44,8 +44,8 @@ public class TwitchMessageParser : MonoBehaviour
 
     public void Connect(string steamId, int team, string bearer, string refreshToken, Action onSucces, Action<GameResponse> onError)
     {
-        // IsActivated stays true until Disconnect or an Irc exception. IsConnected is set only by
-        // OnConnected.
+        // IsActivated stays true until Disconnect or an Irc exception. IsConnected is set by
+        // OnConnected and cleared by the same two.
         if (IsActivated)
         {
             onError?.Invoke(GameResponse.Error("Twitch already started"));
@@ -142,6 +142,7 @@ public class TwitchMessageParser : MonoBehaviour
         }
 
         IsActivated = false;
+        IsConnected = false;
 
         Irc.Disconnect();
     }
@@ -221,6 +222,7 @@ public class TwitchMessageParser : MonoBehaviour
                         // it in EndPollPost. A failed create clears PollData.
                         PollData = Newtonsoft.Json.Linq.JObject.Parse(r.ReadAsString())["data"][0].ToObject<TwitchPollData>();
                         PollData.status = "TERMINATED";
+                        onSuccess?.Invoke();
                     }
                     else
                     {
@@ -230,7 +232,7 @@ public class TwitchMessageParser : MonoBehaviour
                 }, null);
         }, e =>
         {
-            _onError?.Invoke(e);
+            onError?.Invoke(e);
         });
     }
     
@@ -275,7 +277,7 @@ public class TwitchMessageParser : MonoBehaviour
                 }, null);
         }, e =>
         {
-            _onError?.Invoke(e);
+            onError?.Invoke(e);
         });
     }
     
@@ -286,7 +288,6 @@ public class TwitchMessageParser : MonoBehaviour
 
     IEnumerator RefreshTokenRoutine(Action onSuccess, Action<GameResponse> onError)
     {
-        onSuccess?.Invoke();
         yield return null ;
         
         string url = Irc.RefreshTokenUrl;
@@ -302,7 +303,23 @@ public class TwitchMessageParser : MonoBehaviour
         httpWebRequest.Headers["Authorization"] = "Bearer " + Irc.Bearer;
         httpWebRequest.ContentType = "application/json";
 
-        HttpWebResponse httpResponse = (HttpWebResponse) httpWebRequest.GetResponse();
+        HttpWebResponse httpResponse;
+        try
+        {
+            httpResponse = (HttpWebResponse) httpWebRequest.GetResponse();
+        }
+        catch (WebException e)
+        {
+            // An error status (an expired refresh token) comes with the exception and is read
+            // below; an unreachable endpoint gives no response at all.
+            httpResponse = (HttpWebResponse) e.Response;
+            if (httpResponse == null)
+            {
+                onError?.Invoke(GameResponse.Error("can not retrive refresh token"));
+                yield break;
+            }
+        }
+
         using (StreamReader streamReader = new StreamReader(httpResponse.GetResponseStream()))
         {
             var result = streamReader.ReadToEnd();
@@ -310,6 +327,7 @@ public class TwitchMessageParser : MonoBehaviour
             {
                 var refreshTokenResult = JsonConvert.DeserializeObject<RefreshTokenResult>(result);
                 Irc.Bearer = refreshTokenResult.access_token;
+                onSuccess?.Invoke();
             }
             else
             {

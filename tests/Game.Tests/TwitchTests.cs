@@ -39,7 +39,7 @@ namespace Game.Tests
         }
 
         /// <summary>A linked player joins a PVP match as team 0's Commander.</summary>
-        private static BackendGame StreamMatch(World world, string type = "PVP")
+        private static BackendGame StreamMatch(World world, string type = "PVP", Action server = null)
         {
             var me = Steamworks.SteamUser.GetSteamID().m_SteamID.ToString();
             world.Host.Backend.Players[me] = new BackendPlayer { SteamId = me, PlayedTutorial = 1 };
@@ -54,7 +54,7 @@ namespace Game.Tests
                 Players = "[{\"SteamId\":\"" + me + "\",\"NickName\":\"Me\",\"Team\":0,\"Role\":4,\"Runes\":[1]},"
                     + "{\"SteamId\":\"200\",\"NickName\":\"Other\",\"Team\":1,\"Role\":4,\"Runes\":[1]}]"
             };
-            world.JoinMatch(game, PlayerType.Commander);
+            world.JoinMatch(game, PlayerType.Commander, server);
             return game;
         }
 
@@ -68,10 +68,38 @@ namespace Game.Tests
             Assert.Equal("streamer", TwitchManager.Get(0).Irc.Channel);
             Assert.True(CPlayerHelper.Instance.Player.PlayerServerObject.IsTwitchConnected);
             Assert.False(TeamHelper.GetCastle(1).IsTwitchConnected);
-            // The token is refreshed after the call: the channel goes on with a fresh one.
+            // The token is refreshed before the call: the channel goes on with the fresh one.
             var bearer = TwitchManager.Get(0).Irc.Bearer;
             Assert.NotEqual(PlayerPrefs.GetString("access_token"), bearer);
             Assert.True(TwitchSetup.Server.AccessTokens.ContainsKey(bearer));
+
+            // A poll shown says so; the channel disconnected connects again.
+            var parser = TwitchManager.Get(0);
+            var shown = false;
+            parser.ShowPoll("Which gate?", 15, () => shown = true, null, "F1", "F2");
+            Assert.True(world.Host.WaitFor(() => shown, 5f));
+            parser.Disconnect();
+            string error = null;
+            var again = false;
+            parser.Connect(parser.Connector, 0, bearer, PlayerPrefs.GetString("refresh_token"), () => again = true, e => error = e.Message);
+            Assert.True(world.Host.WaitFor(() => again, 5f), error);
+        }
+
+        [Fact]
+        public void AnExpiredRefreshTokenLeavesTheChannelOffAndSaysSo()
+        {
+            using var world = new World();
+            var errors = new System.Collections.Generic.List<string>();
+            StreamMatch(world, server: () =>
+            {
+                TwitchSetup.Server.RefreshTokens.Clear();
+                EventManager.SubscribeLocal<GameResponse>(LocalActionTypes.Error, x => errors.Add(x.Message));
+            });
+
+            Assert.True(world.Host.WaitFor(() => errors.Count > 0, 10f));
+            Assert.Equal("can not retrive refresh token", errors.Single());
+            Assert.False(CPlayerHelper.Instance.Player.PlayerServerObject.IsTwitchConnected);
+            Assert.Null(TwitchManager.Get(0).Irc.Channel);
         }
 
         [Fact]
