@@ -97,8 +97,15 @@ public class TwitchConnector : Singleton<TwitchConnector>
     /// </summary>
     private void IncomingHttpRequest(IAsyncResult result)
     {
-        httpListener = (HttpListener) result.AsyncState;
-        HttpListenerContext context = httpListener.EndGetContext(result);
+        // A listener that a later OpenConnectUrl stopped ends its wait here; httpListener is
+        // already the new one.
+        HttpListener listener = (HttpListener) result.AsyncState;
+        if (!listener.IsListening)
+        {
+            return;
+        }
+
+        HttpListenerContext context = listener.EndGetContext(result);
         HttpListenerRequest request = context.Request;
 
         string code = request.QueryString.Get("code");
@@ -111,7 +118,15 @@ public class TwitchConnector : Singleton<TwitchConnector>
         // returned.
         if (!string.IsNullOrEmpty(code) && state == _twitchAuthStateVerify)
         {
-            GetTokenFromCode(code);
+            try
+            {
+                GetTokenFromCode(code);
+            }
+            catch (Exception e)
+            {
+                // A reply that can't be read leaves TwitchConnected false, as a failed exchange does.
+                Debug.LogException(e);
+            }
         }
 
         HttpListenerResponse response = context.Response;
@@ -159,6 +174,13 @@ public class TwitchConnector : Singleton<TwitchConnector>
         // JsonUtility matches fields by name, so ApiCodeTokenResponse must keep the field names
         // access_token and refresh_token.
         var apiResponseData = JsonUtility.FromJson<ApiCodeTokenResponse>(response);
+        // A failed exchange (the helper has logged it) gives no token: nothing is saved and
+        // TwitchConnected stays false.
+        if (string.IsNullOrEmpty(apiResponseData?.access_token))
+        {
+            return;
+        }
+
         Battlehub.Dispatcher.Dispatcher.Current.BeginInvoke(() =>
         {
             TwitchConnected = true;
@@ -174,8 +196,8 @@ public class TwitchConnector : Singleton<TwitchConnector>
     }
 
     /// <summary>
-    /// onSuccess runs only when helix/users answers 200 for the given token; any other status calls
-    /// onError.
+    /// onSuccess runs only when helix/users answers 200 for the given token; any other status, or no
+    /// answer, calls onError.
     /// </summary>
     public void CheckConnected(string access_token, string refresh_token, Action onSuccess, Action onError)
     {
@@ -186,17 +208,18 @@ public class TwitchConnector : Singleton<TwitchConnector>
     {
         string url = twitchUsersUrl;
 
-        HttpClient client = new HttpClient();
+        using HttpClient client = new HttpClient();
 
-        HttpRequestMessage message = new HttpRequestMessage(HttpMethod.Get, url);
+        using HttpRequestMessage message = new HttpRequestMessage(HttpMethod.Get, url);
         message.Headers.Add("Client-Id", Singleton<CPlayerHelper>.Instance.Twitch.ClientId);
         message.Headers.Add("Authorization", "Bearer " + access_token);
 
         var response = client.SendAsync(message);
 
-        // Result blocks until the request completes, so the whole check runs before the
-        // coroutine's first yield.
-        if ((int) response.Result.StatusCode == 200)
+        // The frames go on while the request runs; a request that fails (no network, a timeout)
+        // calls onError as any other status does.
+        yield return new WaitUntil(() => response.IsCompleted);
+        if (response.IsCompletedSuccessfully && (int) response.Result.StatusCode == 200)
         {
             string responseBody = response.Result.Content.ReadAsStringAsync().Result;
             var userResult = JsonConvert.DeserializeObject<TwitchUserInfo>(responseBody);

@@ -36,6 +36,32 @@ namespace Game.Tests
 
             Assert.False(PlayerPrefs.HasKey("access_token"));
             Assert.False(PlayerPrefs.HasKey("refresh_token"));
+
+            // The application's secret changed on Twitch's side: the exchange fails and nothing is linked.
+            TwitchSetup.Server.ClientSecret = "changed";
+            toggle.isOn = true;
+            world.Host.Wait(3f);
+            Assert.False(Singleton<TwitchConnector>.Instance.TwitchConnected);
+            Assert.False(PlayerPrefs.HasKey("access_token"));
+
+            // Twitch can't be reached: a sign-in opened three times, and the users check says so.
+            var connector = Singleton<TwitchConnector>.Instance;
+            Field("twitchAuthUrl").SetValue(connector, "http://127.0.0.1:1/oauth2/authorize");
+            Field("twitchUsersUrl").SetValue(connector, "http://127.0.0.1:1/helix/users");
+            for (var i = 0; i < 3; i++)
+            {
+                connector.OpenConnectUrl();
+                world.Host.Wait(1f);
+            }
+
+            var failed = false;
+            connector.CheckConnected(token, "", null, () => failed = true);
+            Assert.True(world.Host.WaitFor(() => failed, 5f));
+        }
+
+        private static System.Reflection.FieldInfo Field(string name)
+        {
+            return typeof(TwitchConnector).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
         }
 
         /// <summary>A linked player joins a PVP match as team 0's Commander.</summary>
