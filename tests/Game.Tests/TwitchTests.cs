@@ -36,10 +36,36 @@ namespace Game.Tests
 
             Assert.False(PlayerPrefs.HasKey("access_token"));
             Assert.False(PlayerPrefs.HasKey("refresh_token"));
+
+            // The application's secret changed on Twitch's side: the exchange fails and nothing is linked.
+            TwitchSetup.Server.ClientSecret = "changed";
+            toggle.isOn = true;
+            world.Host.Wait(3f);
+            Assert.False(Singleton<TwitchConnector>.Instance.TwitchConnected);
+            Assert.False(PlayerPrefs.HasKey("access_token"));
+
+            // Twitch can't be reached: a sign-in opened three times, and the users check says so.
+            var connector = Singleton<TwitchConnector>.Instance;
+            Field("twitchAuthUrl").SetValue(connector, "http://127.0.0.1:1/oauth2/authorize");
+            Field("twitchUsersUrl").SetValue(connector, "http://127.0.0.1:1/helix/users");
+            for (var i = 0; i < 3; i++)
+            {
+                connector.OpenConnectUrl();
+                world.Host.Wait(1f);
+            }
+
+            var failed = false;
+            connector.CheckConnected(token, "", null, () => failed = true);
+            Assert.True(world.Host.WaitFor(() => failed, 5f));
+        }
+
+        private static System.Reflection.FieldInfo Field(string name)
+        {
+            return typeof(TwitchConnector).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
         }
 
         /// <summary>A linked player joins a PVP match as team 0's Commander.</summary>
-        private static BackendGame StreamMatch(World world, string type = "PVP")
+        private static BackendGame StreamMatch(World world, string type = "PVP", Action server = null)
         {
             var me = Steamworks.SteamUser.GetSteamID().m_SteamID.ToString();
             world.Host.Backend.Players[me] = new BackendPlayer { SteamId = me, PlayedTutorial = 1 };
@@ -54,7 +80,7 @@ namespace Game.Tests
                 Players = "[{\"SteamId\":\"" + me + "\",\"NickName\":\"Me\",\"Team\":0,\"Role\":4,\"Runes\":[1]},"
                     + "{\"SteamId\":\"200\",\"NickName\":\"Other\",\"Team\":1,\"Role\":4,\"Runes\":[1]}]"
             };
-            world.JoinMatch(game, PlayerType.Commander);
+            world.JoinMatch(game, PlayerType.Commander, server);
             return game;
         }
 
@@ -68,10 +94,38 @@ namespace Game.Tests
             Assert.Equal("streamer", TwitchManager.Get(0).Irc.Channel);
             Assert.True(CPlayerHelper.Instance.Player.PlayerServerObject.IsTwitchConnected);
             Assert.False(TeamHelper.GetCastle(1).IsTwitchConnected);
-            // The token is refreshed after the call: the channel goes on with a fresh one.
+            // The token is refreshed before the call: the channel goes on with the fresh one.
             var bearer = TwitchManager.Get(0).Irc.Bearer;
             Assert.NotEqual(PlayerPrefs.GetString("access_token"), bearer);
             Assert.True(TwitchSetup.Server.AccessTokens.ContainsKey(bearer));
+
+            // A poll shown says so; the channel disconnected connects again.
+            var parser = TwitchManager.Get(0);
+            var shown = false;
+            parser.ShowPoll("Which gate?", 15, () => shown = true, null, "F1", "F2");
+            Assert.True(world.Host.WaitFor(() => shown, 5f));
+            parser.Disconnect();
+            string error = null;
+            var again = false;
+            parser.Connect(parser.Connector, 0, bearer, PlayerPrefs.GetString("refresh_token"), () => again = true, e => error = e.Message);
+            Assert.True(world.Host.WaitFor(() => again, 5f), error);
+        }
+
+        [Fact]
+        public void AnExpiredRefreshTokenLeavesTheChannelOffAndSaysSo()
+        {
+            using var world = new World();
+            var errors = new System.Collections.Generic.List<string>();
+            StreamMatch(world, server: () =>
+            {
+                TwitchSetup.Server.RefreshTokens.Clear();
+                EventManager.SubscribeLocal<GameResponse>(LocalActionTypes.Error, x => errors.Add(x.Message));
+            });
+
+            Assert.True(world.Host.WaitFor(() => errors.Count > 0, 10f));
+            Assert.Equal("can not retrive refresh token", errors.Single());
+            Assert.False(CPlayerHelper.Instance.Player.PlayerServerObject.IsTwitchConnected);
+            Assert.Null(TwitchManager.Get(0).Irc.Channel);
         }
 
         [Fact]
