@@ -36,9 +36,9 @@ public class TwitchManager : Singleton<TwitchManager>
         return Singleton<TwitchManager>.Instance.IrcList[team];
     }
     
-    public static void ActivateTeamChannel(string teamId, int team, string bearer, string refreshToken, Action onSuccess, Action<GameResponse> onError)
+    public static void ActivateTeamChannel(string steamId, int team, string bearer, string refreshToken, Action onSuccess, Action<GameResponse> onError)
     {
-        Singleton<TwitchManager>.Instance.IrcList[team].Connect(teamId, team, bearer, refreshToken, () =>
+        Singleton<TwitchManager>.Instance.IrcList[team].Connect(steamId, team, bearer, refreshToken, () =>
         {
             onSuccess?.Invoke();
         }, e =>
