@@ -21,7 +21,7 @@ public static class MessageParser
         {
             if (type == ActionTypes.Login)
             {
-                LoginResponse loginResponse = (LoginResponse)response.Data.ToObject<LoginResponse>();
+                LoginResponse loginResponse = response.Data.ToObject<LoginResponse>();
                 EventManager.Fire<LoginResponse>(ActionTypes.Login, loginResponse);
 
                 return;
@@ -29,7 +29,7 @@ public static class MessageParser
             
             if (type == ActionTypes.LobbyData)
             {
-                LobbyData lobbyData = (LobbyData)response.Data.ToObject<LobbyData>();
+                LobbyData lobbyData = response.Data.ToObject<LobbyData>();
                 EventManager.Fire<LobbyData>(ActionTypes.LobbyData, lobbyData);
 
                 return;
@@ -37,7 +37,7 @@ public static class MessageParser
             
             if (type == ActionTypes.GameCreate)
             {
-                CreateGameResponse gameDetailsResponse = (CreateGameResponse)response.Data.ToObject<CreateGameResponse>();
+                CreateGameResponse gameDetailsResponse = response.Data.ToObject<CreateGameResponse>();
                 EventManager.Fire<CreateGameResponse>(ActionTypes.GameCreate, gameDetailsResponse);
 
                 return;
@@ -45,7 +45,7 @@ public static class MessageParser
             
             if (type == ActionTypes.GetGameDetails)
             {
-                GameDetailsResponse detailsResponse = (GameDetailsResponse)response.Data.ToObject<GameDetailsResponse>();
+                GameDetailsResponse detailsResponse = response.Data.ToObject<GameDetailsResponse>();
                 EventManager.Fire<GameDetailsResponse>(ActionTypes.GetGameDetails, detailsResponse);
 
                 return;
@@ -53,7 +53,7 @@ public static class MessageParser
             
             if (type == ActionTypes.CheckActiveGame)
             {
-                GameDetailsResponse detailsResponse = (GameDetailsResponse)response.Data.ToObject<GameDetailsResponse>();
+                GameDetailsResponse detailsResponse = response.Data.ToObject<GameDetailsResponse>();
                 EventManager.Fire<GameDetailsResponse>(ActionTypes.CheckActiveGame, detailsResponse);
 
                 return;
@@ -61,7 +61,7 @@ public static class MessageParser
             
             if (type == ActionTypes.GetDesicionGates)
             {
-                List<DesicionGate> gates = (List<DesicionGate>)response.Data.ToObject<List<DesicionGate>>();
+                List<DesicionGate> gates = response.Data.ToObject<List<DesicionGate>>();
                 EventManager.Fire<List<DesicionGate>>(ActionTypes.GetDesicionGates, gates);
 
                 return;
@@ -69,7 +69,7 @@ public static class MessageParser
             
             if (type == ActionTypes.Runes)
             {
-                List<RuneData> data = (List<RuneData>)response.Data.ToObject<List<RuneData>>();
+                List<RuneData> data = response.Data.ToObject<List<RuneData>>();
                 EventManager.Fire<List<RuneData>>(ActionTypes.Runes, data);
 
                 return;
@@ -77,7 +77,7 @@ public static class MessageParser
             
             if (type == ActionTypes.GetCpuGame)
             {
-                List<Dictionary<string, object>> data = (List<Dictionary<string, object>>)response.Data.ToObject<List<Dictionary<string, object>>>();
+                List<Dictionary<string, object>> data = response.Data.ToObject<List<Dictionary<string, object>>>();
                 EventManager.Fire<List<Dictionary<string, object>>>(ActionTypes.GetCpuGame, data);
 
                 return;
@@ -85,7 +85,7 @@ public static class MessageParser
             
             if (type == ActionTypes.GetAchievements)
             {
-                AchievementData data = (AchievementData)response.Data.ToObject<AchievementData>();
+                AchievementData data = response.Data.ToObject<AchievementData>();
                 EventManager.Fire<AchievementData>(ActionTypes.GetAchievements, data);
 
                 return;
@@ -93,7 +93,7 @@ public static class MessageParser
             
             if (type == ActionTypes.LoadLanguage)
             {
-                List<LocalizationRow> data = (List<LocalizationRow>)response.Data.ToObject<List<LocalizationRow>>();
+                List<LocalizationRow> data = response.Data.ToObject<List<LocalizationRow>>();
                 EventManager.Fire<List<LocalizationRow>>(ActionTypes.LoadLanguage, data);
 
                 return;
@@ -101,7 +101,7 @@ public static class MessageParser
             
             if (type == ActionTypes.Shop)
             {
-                List<ShopData> data = (List<ShopData>)response.Data.ToObject<List<ShopData>>();
+                List<ShopData> data = response.Data.ToObject<List<ShopData>>();
                 EventManager.Fire<List<ShopData>>(ActionTypes.Shop, data);
 
                 return;
@@ -118,7 +118,7 @@ public static class MessageParser
             
             if (type == ActionTypes.SteamUserInfo)
             {
-                SteamUserInfo data = (SteamUserInfo)response.Data.ToObject<SteamUserInfo>();
+                SteamUserInfo data = response.Data.ToObject<SteamUserInfo>();
                 EventManager.Fire<SteamUserInfo>(ActionTypes.SteamUserInfo, data);
 
                 return;
@@ -126,7 +126,7 @@ public static class MessageParser
             
             if (type == ActionTypes.CompleteOrder)
             {
-                SteamOrderResult data = (SteamOrderResult)response.Data.ToObject<SteamOrderResult>();
+                SteamOrderResult data = response.Data.ToObject<SteamOrderResult>();
                 EventManager.Fire<SteamOrderResult>(ActionTypes.CompleteOrder, data);
 
                 return;
@@ -134,7 +134,7 @@ public static class MessageParser
             
             if (type == ActionTypes.Products)
             {
-                List<GameProduct> data = (List<GameProduct>)response.Data.ToObject<List<GameProduct>>();
+                List<GameProduct> data = response.Data.ToObject<List<GameProduct>>();
                 EventManager.Fire<List<GameProduct>>(ActionTypes.Products, data);
 
                 return;
@@ -142,7 +142,7 @@ public static class MessageParser
             
             if (type == ActionTypes.PurchaseProduct)
             {
-                PurchaseResult data = (PurchaseResult)response.Data.ToObject<PurchaseResult>();
+                PurchaseResult data = response.Data.ToObject<PurchaseResult>();
                 // Listeners receive only the total emerald count as an int. Convert.ToInt32 throws
                 // if the value cannot be converted.
                 EventManager.Fire<int>(ActionTypes.PurchaseProduct, Convert.ToInt32(data.TOTAL_EMERALD));
@@ -152,7 +152,7 @@ public static class MessageParser
 
             if (type == ActionTypes.LoadRune)
             {
-                List<RuneData> data = (List<RuneData>)response.Data.ToObject<List<RuneData>>();
+                List<RuneData> data = response.Data.ToObject<List<RuneData>>();
                 EventManager.Fire<List<RuneData>>(ActionTypes.LoadRune, data);
 
                 return;
