@@ -37,8 +37,8 @@ public static class MessageParser
             
             if (type == ActionTypes.GameCreate)
             {
-                CreateGameResponse gameDetailsResponse = response.Data.ToObject<CreateGameResponse>();
-                EventManager.Fire<CreateGameResponse>(ActionTypes.GameCreate, gameDetailsResponse);
+                CreateGameResponse createGameResponse = response.Data.ToObject<CreateGameResponse>();
+                EventManager.Fire<CreateGameResponse>(ActionTypes.GameCreate, createGameResponse);
 
                 return;
             }
