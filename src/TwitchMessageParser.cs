@@ -199,11 +199,11 @@ public class TwitchMessageParser : MonoBehaviour
         ShowPollPost(twitchPollRequest, onSuccess, onError);
     }
     
-    public void ShowPollPost(TwitchPollRequest o, Action onSuccess, Action<GameResponse> onError)
+    public void ShowPollPost(TwitchPollRequest pollRequest, Action onSuccess, Action<GameResponse> onError)
     {
         RefreshToken(() =>
         {
-            var jsonStr = JsonConvert.SerializeObject(o).Normalize();
+            var jsonStr = JsonConvert.SerializeObject(pollRequest).Normalize();
                         
             HttpClient client = new HttpClient();
                         
@@ -248,11 +248,11 @@ public class TwitchMessageParser : MonoBehaviour
         EndPollPost(PollData, onSuccess, onError);
     }
 
-    public void EndPollPost(TwitchPollData o, Action<TwitchPollResult> onSuccess, Action<GameResponse> onError)
+    public void EndPollPost(TwitchPollData poll, Action<TwitchPollResult> onSuccess, Action<GameResponse> onError)
     {
         RefreshToken(() =>
         {
-            var jsonStr = JsonConvert.SerializeObject(o).Normalize();
+            var jsonStr = JsonConvert.SerializeObject(poll).Normalize();
                         
             HttpClient client = new HttpClient();
                         
