@@ -96,13 +96,13 @@ public class DummyEvents : MonoBehaviour
         var spawnObj = GameObject.FindGameObjectWithTag("Team" + _unit.Team);
         // The path runs from the tent, through the siege waypoint, to the exit, as a CatmullRom
         // curve.
-        var v3_test = TeamHelper.GetCastleObject(XItemTypes.Tent, _unit.Team).transform.position;
+        var v3_tent = TeamHelper.GetCastleObject(XItemTypes.Tent, _unit.Team).transform.position;
 
         var v3_siege = UnityEngine.Object.FindObjectsOfType<XWaypoint>().FirstOrDefault(x => x.Team == _unit.Team && x.Type == WaypointType.SiegeWeapon).transform.position;
         var v3_last = UnityEngine.Object.FindObjectsOfType<XWaypoint>().FirstOrDefault(x => x.Team == _unit.Team && x.Type == WaypointType.Exit).transform.position;
 
         var waypoints = new List<Vector3>();
-        waypoints.Add(v3_test);
+        waypoints.Add(v3_tent);
         waypoints.Add(v3_siege);
         waypoints.Add(v3_last);
 
