@@ -11,9 +11,9 @@ public class SwordAttack : StateMachineBehaviour
     {
         // Counts clips whose name contains "Attack" anywhere, ignoring case, so the animator must
         // hold one variant per counted clip.
-        int clipCountStartsWithAttack = animator.runtimeAnimatorController.animationClips.ToList().FindAll(x => x.name.Contains("Attack", System.StringComparison.CurrentCultureIgnoreCase)).Count;
+        int attackClipCount = animator.runtimeAnimatorController.animationClips.ToList().FindAll(x => x.name.Contains("Attack", System.StringComparison.CurrentCultureIgnoreCase)).Count;
         // The int overload excludes the upper bound: with 3 matching clips the index is 0, 1 or 2.
-        int index = Random.Range(0, clipCountStartsWithAttack);
+        int index = Random.Range(0, attackClipCount);
         animator.SetInteger("AttackType", index);
     }
 
