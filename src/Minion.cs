@@ -369,8 +369,4 @@ public class Minion : Unit
         // set.
         Price = GameScenario.GetMinionDecleration(Type, Team).Price;
     }
-
-    private void MirrorProcessed()
-    {
-    }
 }
