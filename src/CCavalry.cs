@@ -184,7 +184,7 @@ public class CCavalry : CMinion
 	public void TestRide()
 	{
 		Animator.SetBool("IsHorseEquipped", true);
-        _horseAnimator.SetFloat("Speed", 1);
-        Animator.SetFloat("MoveSpeed", 1f);
+        _horseAnimator.SetFloat("Speed", _horseSpeed);
+        Animator.SetFloat("MoveSpeed", _horseSpeed);
     }
 }
