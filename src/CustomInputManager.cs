@@ -16,7 +16,7 @@ public class CustomInputManager : Singleton<CustomInputManager>
     /// <summary>
     /// Maps an action name to its input; a name can be registered only once.
     /// </summary>
-    public Dictionary<string, CustomInput> _ah;
+    public Dictionary<string, CustomInput> _actions;
     private bool _secondActionStarted = false;
 
     public bool isGamePadConnected = false;
@@ -27,7 +27,7 @@ public class CustomInputManager : Singleton<CustomInputManager>
     public override void Awake()
     {
         base.Awake();
-        _ah = new Dictionary<string, CustomInput>();
+        _actions = new Dictionary<string, CustomInput>();
 
         string[] joysticNames = Input.GetJoystickNames();
         // Read once at startup; a gamepad plugged in later does not change this flag.
@@ -36,7 +36,7 @@ public class CustomInputManager : Singleton<CustomInputManager>
 
     public void RegisterAction(CustomInput input){
         // Dictionary.Add throws if an action with the same ActionName is already registered.
-        _ah.Add(input.ActionName, input); 
+        _actions.Add(input.ActionName, input); 
     }
 
     private IEnumerator ListenRoutine()
