@@ -202,8 +202,7 @@ public class InputDeviceManager : Singleton<InputDeviceManager>
 
     UISelectable OnDisabledSelection(Vector2 direction)
     {        
-        UISelectable buttn = GetNewSelection(direction);
-        return buttn;
+        return GetNewSelection(direction);
     }
 
     /// <summary>
@@ -357,9 +356,7 @@ public class InputDeviceManager : Singleton<InputDeviceManager>
             return null;
         }
 
-        var fitsr = orders.FirstOrDefault();
-
-        return fitsr;
+        return orders.FirstOrDefault();
     }
 
 
