@@ -114,10 +114,10 @@ public class RuneWindow : UIWindow
         SelectedRune1.Clean();
         SelectedRune2.Clean();
         var playerType = Singleton<CPlayerHelper>.Instance.Player.Type;
-        var josn = PlayerPrefs.GetString("rune_" + playerType.ToString().ToLower());
-        if (string.IsNullOrEmpty(josn))
+        var json = PlayerPrefs.GetString("rune_" + playerType.ToString().ToLower());
+        if (string.IsNullOrEmpty(json))
             return;
-        var data = JsonConvert.DeserializeObject<PlayerRuneData>(josn);
+        var data = JsonConvert.DeserializeObject<PlayerRuneData>(json);
         // Scans the whole scene, so the saved ID must be unique across all panels; a stale ID is
         // skipped.
         var rune1 = FindObjectsOfType<CRune>().FirstOrDefault(x => x.Data != null && x.Data.ID == data.Rune1);
