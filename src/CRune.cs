@@ -168,8 +168,7 @@ public class CRune : MonoBehaviour,IPointerEnterHandler,IPointerExitHandler
 
         if (t is null) return RuneCategory.None;
         // PLAYER_TYPE must match a RuneCategory name exactly, or Enum.Parse throws.
-        RuneCategory result = (RuneCategory) Enum.Parse(typeof(RuneCategory), t);
-        return result;
+        return (RuneCategory) Enum.Parse(typeof(RuneCategory), t);
     }
     
     public void Enable()
