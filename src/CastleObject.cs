@@ -655,20 +655,20 @@ public class CastleObject : NetworkBehaviour
             if (Type == XItemTypes.Anvil)
             {
                 var prefab = Resources.Load<GameObject>("Shared/UI/ProductionProgressBar");
-                ProgressionSlider = (GameObject) Instantiate(prefab, Singleton<SettingsHelper>.Instance.PersistentPanel);
+                ProgressionSlider = Instantiate(prefab, Singleton<SettingsHelper>.Instance.PersistentPanel);
                 ProgressionSlider.GetComponent<ProducingProgressBar>().Init(this, ProductionType.Forging);
             }
             else if (Type == XItemTypes.Oven)
             {
                 var prefab = Resources.Load<GameObject>("Shared/UI/ProductionProgressBar");
-                ProgressionSlider = (GameObject) Instantiate(prefab, Singleton<SettingsHelper>.Instance.PersistentPanel);
+                ProgressionSlider = Instantiate(prefab, Singleton<SettingsHelper>.Instance.PersistentPanel);
                 ProgressionSlider.GetComponent<ProducingProgressBar>().Init(this, ProductionType.Processing);
             }
             else if (Type == XItemTypes.ArmorMold ||Type == XItemTypes.ShieldMold ||
                      Type == XItemTypes.SwordMold ||Type == XItemTypes.ArbaletMold)
             {
                 var prefab = Resources.Load<GameObject>("Shared/UI/ProductionProgressBar");
-                ProgressionSlider = (GameObject) Instantiate(prefab, Singleton<SettingsHelper>.Instance.PersistentPanel);
+                ProgressionSlider = Instantiate(prefab, Singleton<SettingsHelper>.Instance.PersistentPanel);
                 ProgressionSlider.GetComponent<ProducingProgressBar>().Init(this, ProductionType.Cooling);
             }
         }
@@ -685,7 +685,7 @@ public class CastleObject : NetworkBehaviour
     public void ShowItemActionBar(ItemActionType type)
     {
         var prefab = Resources.Load<GameObject>("Shared/UI/ProductionProgressBar");
-        ProgressionSlider =(GameObject) Instantiate(prefab, Singleton<UIManager>.Instance.MainPanel.transform);
+        ProgressionSlider = Instantiate(prefab, Singleton<UIManager>.Instance.MainPanel.transform);
         ProgressionSlider.GetComponent<ProducingProgressBar>().Init(type, this);
     }
 
@@ -698,7 +698,7 @@ public class CastleObject : NetworkBehaviour
         if (AssetId == assetId)
         {
             var prefab = Resources.Load<GameObject>("Shared/UI/ProductionProgressBar");
-            ProgressionSlider = (GameObject) Instantiate(prefab,  Singleton<SettingsHelper>.Instance.PersistentPanel);
+            ProgressionSlider = Instantiate(prefab,  Singleton<SettingsHelper>.Instance.PersistentPanel);
             ProgressionSlider.GetComponent<ProducingProgressBar>().Init(type, time, this);
         }
     }
