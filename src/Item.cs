@@ -155,14 +155,14 @@ public class Item : NetworkBehaviour
         }
         if (CastleObj.Type == XItemTypes.Oven)
         {
-            var g = Instantiate(Resources.Load("Shared/Ui/PersistentIndicator") as GameObject, (Singleton<SettingsHelper>.Instance).PersistentPanel.transform);
+            var g = Instantiate(Resources.Load("Shared/Ui/PersistentIndicator") as GameObject, Singleton<SettingsHelper>.Instance.PersistentPanel.transform);
 
             PersistentIndicator p = g.GetComponent<PersistentIndicator>();
             Indicator = p;
             p.Init(CastleObj, CastleObj.StoredObjects.Count().ToString());
         }
 
-        GameObject _panelObject = Instantiate(Resources.Load("Shared/Ui/InfoPanel") as GameObject, (Singleton<SettingsHelper>.Instance).IndicatorPanel.transform);
+        GameObject _panelObject = Instantiate(Resources.Load("Shared/Ui/InfoPanel") as GameObject, Singleton<SettingsHelper>.Instance.IndicatorPanel.transform);
         _panel = _panelObject.GetComponent<InfoPanel>();
         _panel.Init(this);
     }
@@ -177,8 +177,8 @@ public class Item : NetworkBehaviour
 
         int minX = (int)((float)Width / 2) * Singleton<SettingsHelper>.Instance.CellSize;
         int minZ = (int)((float)Height / 2) * Singleton<SettingsHelper>.Instance.CellSize;
-        int maxX = (int)Mathf.CeilToInt((float)Width / 2) * Singleton<SettingsHelper>.Instance.CellSize;
-        int maxZ = (int)Mathf.CeilToInt((float)Height / 2) * Singleton<SettingsHelper>.Instance.CellSize;
+        int maxX = Mathf.CeilToInt((float)Width / 2) * Singleton<SettingsHelper>.Instance.CellSize;
+        int maxZ = Mathf.CeilToInt((float)Height / 2) * Singleton<SettingsHelper>.Instance.CellSize;
         for (int x = -minX; x < maxX; x += Singleton<SettingsHelper>.Instance.CellSize)
         {
             for (int z = -minZ; z < maxZ; z += Singleton<SettingsHelper>.Instance.CellSize)
