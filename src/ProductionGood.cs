@@ -88,7 +88,6 @@ public class ProductionGood : MonoBehaviour
             // behind the good.
             repairEffect = Instantiate(particles, walls[0].transform);
             repairEffect.transform.position = transform.position - 1.5f * transform.forward;
-            var ps = repairEffect.GetComponent<ParticleSystem>();
         }
 
         // Null when no wall of the team is in range; StopRepair accepts null.
