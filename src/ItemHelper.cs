@@ -104,7 +104,6 @@ public class ItemHelper : Singleton<ItemHelper>
 
                 foreach (XItemTypes item in obj.Goods)
                 {
-                    XItemTypes _type = _go.GetComponent<CastleObject>().Type;
                     XItem _item = GameScenario.GetObjectDecleration(item, castle.Team);
                     // StoredObjects is keyed by AssetId, so two goods with the same AssetId on one
                     // object would collide.
