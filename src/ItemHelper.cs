@@ -76,13 +76,13 @@ public class ItemHelper : Singleton<ItemHelper>
                 UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Shared/Server/CastleObject"));
                 _go.name = _newItem.ResourceName + "[T:" + castle.Team + "]";
                 // set up positions
-                Vector3 _castleCre = castle.transform.position + new Vector3(obj.Positions[i].XPos, obj.Positions[i].YPos, obj.Positions[i].ZPos);
+                Vector3 _position = castle.transform.position + new Vector3(obj.Positions[i].XPos, obj.Positions[i].YPos, obj.Positions[i].ZPos);
 
                 // set team
                 _newItem.Team = castle.Team;
 
                 // store new objects
-                _go.transform.position = _castleCre;
+                _go.transform.position = _position;
                 _go.transform.rotation = Quaternion.Euler(new Vector3(obj.Rotations[i].XPos, obj.Rotations[i].YPos, obj.Rotations[i].ZPos));
 
                 _go.GetComponent<CastleObject>().SetData(_newItem);
@@ -147,7 +147,7 @@ public class ItemHelper : Singleton<ItemHelper>
         GameObject co = UnityEngine.Object.Instantiate(_go);
         co.name = _newItem.ResourceName + "[T:" + player.Team + "]";
         // set up positions
-        Vector3 _castleCre = Vector3.one * 100f;
+        Vector3 _position = Vector3.one * 100f;
 
         // set team
         _newItem.Team = player.Team;
@@ -164,7 +164,7 @@ public class ItemHelper : Singleton<ItemHelper>
         }
 
         // store new objects
-        co.transform.position = _castleCre;
+        co.transform.position = _position;
         co.transform.rotation = Quaternion.identity;
         
         co.GetComponent<CastleObject>().SetData(_newItem);
