@@ -37,12 +37,12 @@ public class ItemHelper : Singleton<ItemHelper>
         {
             // The player list is parsed again on every pass, and a team with no entries adds no
             // opponents.
-            IEnumerable<PlayerTeamData> _collection = JsonConvert.DeserializeObject<List<PlayerTeamData>>(GameNetworkManager.Instance.CurrentGame.PLAYERS).Where(x => x.Team == i);
+            IEnumerable<PlayerTeamData> _teamPlayers = JsonConvert.DeserializeObject<List<PlayerTeamData>>(GameNetworkManager.Instance.CurrentGame.PLAYERS).Where(x => x.Team == i);
             // Only works for two teams: team 0 faces team 1, and every other team index also maps
             // to 0.
             int _enemyTeam = i == 0 ? 1 : 0;
             Castle _enemyCastle = TeamHelper.GetCastle(_enemyTeam);
-            foreach (var data in _collection)
+            foreach (var data in _teamPlayers)
             {
                 CastlePlayer _player = new CastlePlayer();
                 _player.NickName = data.NickName;
