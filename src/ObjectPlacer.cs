@@ -28,15 +28,15 @@ public class ObjectPlacer : MonoBehaviour
         var objs = objects.Where(x => x.Team == team).OrderBy(x => x.Type);
 
         int index = -1;
-        XItemTypes xIT = XItemTypes.Unsetted;
+        XItemTypes currentType = XItemTypes.Unsetted;
 
         foreach (var obj in objs)
         {
 
-            if (xIT != obj.Type)
+            if (currentType != obj.Type)
             {
                 index = -1;
-                xIT = obj.Type;
+                currentType = obj.Type;
 
             }
 
