@@ -512,7 +512,7 @@ public class DesicionGatesHelper : Singleton<DesicionGatesHelper>
 
     public float GetTotalForPlayers(int team, ObjectProperty key, string type, bool IsMuiltiplier)
     {
-        var result = GetSumForPlayers(team, key, type.ToString());
+        var result = GetSumForPlayers(team, key, type);
         return result > 0 ? result : IsMuiltiplier ? 1 : 0;
     }
 
