@@ -25,7 +25,7 @@ public class Oven : Item
     /// <summary>
     /// isOn stops a second put from replaying the effect and sound.
     /// </summary>
-    public void TurnOn(ProductionGood a)
+    public void TurnOn(ProductionGood pg)
     {
         if (!isOn)
         {
@@ -44,7 +44,7 @@ public class Oven : Item
         }
     }
 
-    public void TurnOff(ProductionGood a)
+    public void TurnOff(ProductionGood pg)
     {
         if (isOn)
         {
