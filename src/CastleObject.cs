@@ -378,14 +378,14 @@ public class CastleObject : NetworkBehaviour
 
         var poDecleration = GameScenario.GetObjectDecleration(po.Type, Team);
 
-        var puttedComebineWith = poDecleration.Process.CombineWith;
-        var found = StoredObjects.FirstOrDefault(x => x.Value.Type == puttedComebineWith && x.Value.CurrentState == ProductionGoodState.Unready);
+        var combineWith = poDecleration.Process.CombineWith;
+        var found = StoredObjects.FirstOrDefault(x => x.Value.Type == combineWith && x.Value.CurrentState == ProductionGoodState.Unready);
         if (found.Value != null)
         {
             return true;
         }
 
-        found = StoredObjects.FirstOrDefault(x => x.Value.Type == puttedComebineWith);
+        found = StoredObjects.FirstOrDefault(x => x.Value.Type == combineWith);
         return found.Value != null;
     }
 
