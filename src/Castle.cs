@@ -653,7 +653,7 @@ public class Castle : NetworkBehaviour
     /// </summary>
     void CheckGameIsReady()
     {
-        bool first = false, second = false, third = false;
+        bool objectsReady = false, playersReady = false, minionsReady = false;
 
         var objects =  FindObjectsOfType<CastleObject>();
         var allObjects = objects.Count();
@@ -661,7 +661,7 @@ public class Castle : NetworkBehaviour
 
         if(allObjects <= created)
         {
-            first = true;
+            objectsReady = true;
         }
 
         var players = FindObjectsOfType<GamePlayer>();
@@ -670,7 +670,7 @@ public class Castle : NetworkBehaviour
 
         if(allPlayers <= createdPlayers)
         {
-            second = true;
+            playersReady = true;
         }
 
         var minions = FindObjectsOfType<Minion>();
@@ -679,10 +679,10 @@ public class Castle : NetworkBehaviour
 
         if (allMinions <= createdMinions)
         {
-            third = true;
+            minionsReady = true;
         }
 
-        if (first && second && third)
+        if (objectsReady && playersReady && minionsReady)
         {
             Singleton<GameManager>.Instance.GameIsReady = true;
             // Polling stops once ready, so SetGameAsLoaded is sent at most once per
