@@ -48,8 +48,8 @@ public class CastleWall : MonoBehaviour
         LastPartic.SetActive(true);
         // Includes every Rigidbody in the hierarchy, the particle instance's included, since it
         // was just parented here.
-        var l = GetComponentsInChildren<Rigidbody>().ToList();
-        foreach (var rb in l)
+        var rigidbodies = GetComponentsInChildren<Rigidbody>().ToList();
+        foreach (var rb in rigidbodies)
         {
             rb.isKinematic = false;
             rb.AddExplosionForce(700f, transform.position, 6f);
@@ -58,7 +58,7 @@ public class CastleWall : MonoBehaviour
         }
 
         // Gets the same list, so fragments are destroyed five seconds after the explosion.
-        StartCoroutine(DestroyObjects(l));
+        StartCoroutine(DestroyObjects(rigidbodies));
     }
     public void Repair()
     {
