@@ -378,14 +378,14 @@ public class CastleObject : NetworkBehaviour
 
         var poDecleration = GameScenario.GetObjectDecleration(po.Type, Team);
 
-        var puttedComebineWith = poDecleration.Process.CombineWith;
-        var found = StoredObjects.FirstOrDefault(x => x.Value.Type == puttedComebineWith && x.Value.CurrentState == ProductionGoodState.Unready);
+        var combineWith = poDecleration.Process.CombineWith;
+        var found = StoredObjects.FirstOrDefault(x => x.Value.Type == combineWith && x.Value.CurrentState == ProductionGoodState.Unready);
         if (found.Value != null)
         {
             return true;
         }
 
-        found = StoredObjects.FirstOrDefault(x => x.Value.Type == puttedComebineWith);
+        found = StoredObjects.FirstOrDefault(x => x.Value.Type == combineWith);
         return found.Value != null;
     }
 
@@ -655,20 +655,20 @@ public class CastleObject : NetworkBehaviour
             if (Type == XItemTypes.Anvil)
             {
                 var prefab = Resources.Load<GameObject>("Shared/UI/ProductionProgressBar");
-                ProgressionSlider = (GameObject) Instantiate(prefab, Singleton<SettingsHelper>.Instance.PersistentPanel);
+                ProgressionSlider = Instantiate(prefab, Singleton<SettingsHelper>.Instance.PersistentPanel);
                 ProgressionSlider.GetComponent<ProducingProgressBar>().Init(this, ProductionType.Forging);
             }
             else if (Type == XItemTypes.Oven)
             {
                 var prefab = Resources.Load<GameObject>("Shared/UI/ProductionProgressBar");
-                ProgressionSlider = (GameObject) Instantiate(prefab, Singleton<SettingsHelper>.Instance.PersistentPanel);
+                ProgressionSlider = Instantiate(prefab, Singleton<SettingsHelper>.Instance.PersistentPanel);
                 ProgressionSlider.GetComponent<ProducingProgressBar>().Init(this, ProductionType.Processing);
             }
             else if (Type == XItemTypes.ArmorMold ||Type == XItemTypes.ShieldMold ||
                      Type == XItemTypes.SwordMold ||Type == XItemTypes.ArbaletMold)
             {
                 var prefab = Resources.Load<GameObject>("Shared/UI/ProductionProgressBar");
-                ProgressionSlider = (GameObject) Instantiate(prefab, Singleton<SettingsHelper>.Instance.PersistentPanel);
+                ProgressionSlider = Instantiate(prefab, Singleton<SettingsHelper>.Instance.PersistentPanel);
                 ProgressionSlider.GetComponent<ProducingProgressBar>().Init(this, ProductionType.Cooling);
             }
         }
@@ -685,7 +685,7 @@ public class CastleObject : NetworkBehaviour
     public void ShowItemActionBar(ItemActionType type)
     {
         var prefab = Resources.Load<GameObject>("Shared/UI/ProductionProgressBar");
-        ProgressionSlider =(GameObject) Instantiate(prefab, Singleton<UIManager>.Instance.MainPanel.transform);
+        ProgressionSlider = Instantiate(prefab, Singleton<UIManager>.Instance.MainPanel.transform);
         ProgressionSlider.GetComponent<ProducingProgressBar>().Init(type, this);
     }
 
@@ -698,7 +698,7 @@ public class CastleObject : NetworkBehaviour
         if (AssetId == assetId)
         {
             var prefab = Resources.Load<GameObject>("Shared/UI/ProductionProgressBar");
-            ProgressionSlider = (GameObject) Instantiate(prefab,  Singleton<SettingsHelper>.Instance.PersistentPanel);
+            ProgressionSlider = Instantiate(prefab,  Singleton<SettingsHelper>.Instance.PersistentPanel);
             ProgressionSlider.GetComponent<ProducingProgressBar>().Init(type, time, this);
         }
     }

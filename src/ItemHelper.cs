@@ -37,12 +37,12 @@ public class ItemHelper : Singleton<ItemHelper>
         {
             // The player list is parsed again on every pass, and a team with no entries adds no
             // opponents.
-            IEnumerable<PlayerTeamData> _collection = JsonConvert.DeserializeObject<List<PlayerTeamData>>(GameNetworkManager.Instance.CurrentGame.PLAYERS).Where(x => x.Team == i);
+            IEnumerable<PlayerTeamData> _teamPlayers = JsonConvert.DeserializeObject<List<PlayerTeamData>>(GameNetworkManager.Instance.CurrentGame.PLAYERS).Where(x => x.Team == i);
             // Only works for two teams: team 0 faces team 1, and every other team index also maps
             // to 0.
             int _enemyTeam = i == 0 ? 1 : 0;
             Castle _enemyCastle = TeamHelper.GetCastle(_enemyTeam);
-            foreach (var data in _collection)
+            foreach (var data in _teamPlayers)
             {
                 CastlePlayer _player = new CastlePlayer();
                 _player.NickName = data.NickName;
@@ -76,13 +76,13 @@ public class ItemHelper : Singleton<ItemHelper>
                 UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Shared/Server/CastleObject"));
                 _go.name = _newItem.ResourceName + "[T:" + castle.Team + "]";
                 // set up positions
-                Vector3 _castleCre = castle.transform.position + new Vector3(obj.Positions[i].XPos, obj.Positions[i].YPos, obj.Positions[i].ZPos);
+                Vector3 _position = castle.transform.position + new Vector3(obj.Positions[i].XPos, obj.Positions[i].YPos, obj.Positions[i].ZPos);
 
                 // set team
                 _newItem.Team = castle.Team;
 
                 // store new objects
-                _go.transform.position = _castleCre;
+                _go.transform.position = _position;
                 _go.transform.rotation = Quaternion.Euler(new Vector3(obj.Rotations[i].XPos, obj.Rotations[i].YPos, obj.Rotations[i].ZPos));
 
                 _go.GetComponent<CastleObject>().SetData(_newItem);
@@ -104,7 +104,6 @@ public class ItemHelper : Singleton<ItemHelper>
 
                 foreach (XItemTypes item in obj.Goods)
                 {
-                    XItemTypes _type = _go.GetComponent<CastleObject>().Type;
                     XItem _item = GameScenario.GetObjectDecleration(item, castle.Team);
                     // StoredObjects is keyed by AssetId, so two goods with the same AssetId on one
                     // object would collide.
@@ -148,7 +147,7 @@ public class ItemHelper : Singleton<ItemHelper>
         GameObject co = UnityEngine.Object.Instantiate(_go);
         co.name = _newItem.ResourceName + "[T:" + player.Team + "]";
         // set up positions
-        Vector3 _castleCre = Vector3.one * 100f;
+        Vector3 _position = Vector3.one * 100f;
 
         // set team
         _newItem.Team = player.Team;
@@ -165,7 +164,7 @@ public class ItemHelper : Singleton<ItemHelper>
         }
 
         // store new objects
-        co.transform.position = _castleCre;
+        co.transform.position = _position;
         co.transform.rotation = Quaternion.identity;
         
         co.GetComponent<CastleObject>().SetData(_newItem);
