@@ -20,16 +20,16 @@ public class CPlayerHelper : Singleton<CPlayerHelper> {
     /// All three platform callbacks are stored in fields so they stay registered; each disconnects
     /// the network client then quits.
     /// </summary>
-    protected Callback<SteamServersDisconnected_t> m_MicroTxnAuthorizationResponse;
-    protected Callback<ClientGameServerDeny_t> m_MicroDeny;
-    protected Callback<IPCFailure_t> m_MicroError;
+    protected Callback<SteamServersDisconnected_t> m_SteamServersDisconnected;
+    protected Callback<ClientGameServerDeny_t> m_GameServerDeny;
+    protected Callback<IPCFailure_t> m_IPCFailure;
 
     void Start() {
         Version = Application.version;
         
-        m_MicroTxnAuthorizationResponse = Callback<SteamServersDisconnected_t>.Create(OnDisconnect);
-        m_MicroDeny = Callback<ClientGameServerDeny_t>.Create(OnDeny);
-        m_MicroError = Callback<IPCFailure_t>.Create(OnError);
+        m_SteamServersDisconnected = Callback<SteamServersDisconnected_t>.Create(OnDisconnect);
+        m_GameServerDeny = Callback<ClientGameServerDeny_t>.Create(OnDeny);
+        m_IPCFailure = Callback<IPCFailure_t>.Create(OnError);
     }
 
     [Client]
