@@ -476,8 +476,8 @@ public class LobbyPlayer : NetworkBehaviour
         {
             _activeGameType = GameTypes.PVE;
             team.GameType = _activeGameType;
-            var room = Random.Range(-3, -1);
-            Singleton<MatchHelper>.Instance.SetCpuGame(this, team, team.GameType,room);
+            var difficulty = Random.Range(-3, -1);
+            Singleton<MatchHelper>.Instance.SetCpuGame(this, team, team.GameType,difficulty);
             CancelInvoke(nameof(LookForPVPRoutine));
             return;
         }
