@@ -166,8 +166,8 @@ public class LobbyPlayer : NetworkBehaviour
     {
         NetworkClient.Disconnect();
         Singleton<CPlayerHelper>.Instance.Player.TeamId = null; // signs in again into a party of its own
-        var cnns = GameObject.FindGameObjectsWithTag("Scripts").ToList();
-        foreach (var o in cnns)
+        var scriptObjects = GameObject.FindGameObjectsWithTag("Scripts").ToList();
+        foreach (var o in scriptObjects)
         {
             Destroy(o);
         }
