@@ -42,10 +42,10 @@ public class LobbyHelper : Singleton<LobbyHelper>
 
             if (team != null)
             {
-                var isTeamMember = team.Seats.FirstOrDefault(x => x.PlayerId == player.PlayerId);
+                var seat = team.Seats.FirstOrDefault(x => x.PlayerId == player.PlayerId);
 
-                isTeamMember.IsSeating = false;
-                isTeamMember.PlayerId = null;
+                seat.IsSeating = false;
+                seat.PlayerId = null;
 
                 foreach (var teamPlayer in team.PlayerList)
                 {
