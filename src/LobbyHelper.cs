@@ -150,9 +150,9 @@ public class LobbyHelper : Singleton<LobbyHelper>
         if (usersInSameTeam.Count == 1)
         {
             // New Team
-            var team2 = LobbyRoomHelper.CreateAndAdd(1, data.TeamId, usersInSameTeam);
+            var newTeam = LobbyRoomHelper.CreateAndAdd(1, data.TeamId, usersInSameTeam);
 
-            var seat = team2.Seats.FirstOrDefault(x => x.IsSeating == false);
+            var seat = newTeam.Seats.FirstOrDefault(x => x.IsSeating == false);
 
             seat.IsSeating = true;
 
