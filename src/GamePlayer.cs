@@ -81,13 +81,11 @@ public class GamePlayer : Player
             NameLabel labelText;
             if (message.Type == PlayerType.Commander)
             {
-                int team = Singleton<SettingsHelper>.Instance.PlayerRoleLayers[Team].ToLayer();
-                gameObject.layer = team;
+                gameObject.layer = Singleton<SettingsHelper>.Instance.PlayerRoleLayers[Team].ToLayer();
             }
             else
             {
-                int team = Singleton<SettingsHelper>.Instance.PlayerRoleLayers.Last().ToLayer();
-                gameObject.layer = team;
+                gameObject.layer = Singleton<SettingsHelper>.Instance.PlayerRoleLayers.Last().ToLayer();
             }
             
             castle.HideOfflineSlot(Type);
