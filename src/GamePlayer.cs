@@ -115,8 +115,7 @@ public class GamePlayer : Player
     }
     public GameObject SetActor(GameObject go)
     {
-        GameObject item = Instantiate(go, transform);
-        return item;
+        return Instantiate(go, transform);
     }
 
     [Command]
