@@ -443,7 +443,7 @@ public class GameNetworkManager : NetworkManager
 
         Singleton<ItemHelper>.Instance.CreateCastles(Singleton<SettingsHelper>.Instance.CastlePositions);
 
-        Singleton<WebApi>.Instance.StartServer(Convert.ToInt32(Instance.CurrentGame.GAME_ID));
+        Singleton<WebApi>.Instance.StartServer(Instance.CurrentGame.GAME_ID);
 
         Singleton<GameServerManager>.Instance.StartCoolDown();
     }
