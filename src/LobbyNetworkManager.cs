@@ -145,7 +145,7 @@ public class LobbyNetworkManager : NetworkManager
         Singleton<LobbyHelper>.Instance.SetPlayerData(cnn, data);
 
         var lobbyPlayer = UnityEngine.Object.FindObjectsOfType<LobbyPlayer>()
-            .FirstOrDefault(x => x.GetComponent<LobbyPlayer>().SteamId == data.SteamId);
+            .FirstOrDefault(x => x.SteamId == data.SteamId);
 
         EventManager.FireLocal<LobbyPlayer>(LocalActionTypes.LobbyClientConnected, lobbyPlayer);
 
