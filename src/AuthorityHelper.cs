@@ -21,7 +21,7 @@ public class AuthorityHelper : Singleton<AuthorityHelper>
     {
         // Any current owner's authority is removed first, because Mirror does not allow assigning
         // authority to an object that already has an owner.
-        RemoveItemAuthority(item.GetComponent<ProductionObject>());
+        RemoveItemAuthority(item);
 
         NetworkConnectionToClient connectionToClient = player.GetComponent<NetworkIdentity>().connectionToClient;
 
