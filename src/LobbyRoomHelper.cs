@@ -40,8 +40,7 @@ public static class LobbyRoomHelper
     {
         if (Rooms.ContainsKey(room.TeamId))
         {
-            LobbyRoom r;
-            Rooms.TryRemove(room.TeamId, out r);
+            Rooms.TryRemove(room.TeamId, out _);
             LobbyNetworkManager.Instance.TestLobbyRooms.Remove(room);
         }
     }
@@ -56,8 +55,7 @@ public static class LobbyRoomHelper
         {
             var room = Rooms[teamId];
             LobbyNetworkManager.Instance.TestLobbyRooms.Remove(room);
-            LobbyRoom r;
-            Rooms.TryRemove(teamId, out r);
+            Rooms.TryRemove(teamId, out _);
         }
     }
 
