@@ -116,7 +116,7 @@ public class CPUGameHelper : Singleton<CPUGameHelper>
             // already.
             var wp = TeamHelper.GetCastle(CpuTeam).Waypoints.FirstOrDefault(x => x.Type == WaypointType.Wear );
 
-            unit = (wp.Unit.GetComponent<Unit>());
+            unit = wp.Unit.GetComponent<Unit>();
 
             // Equipment goes on in order with 1-second gaps; a -1 id stops the chain, so later
             // items are skipped too.
