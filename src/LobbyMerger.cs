@@ -63,11 +63,11 @@ public class LobbyMerger : Singleton<LobbyMerger>
 
     private List<CustomLobbyPlayer> TeamPlayersToData(List<LobbyPlayer> players)
     {
-        List<CustomLobbyPlayer> testList = new List<CustomLobbyPlayer>();
+        List<CustomLobbyPlayer> customLobbyPlayers = new List<CustomLobbyPlayer>();
 
         foreach (var player in players)
         {
-            testList.Add(new CustomLobbyPlayer
+            customLobbyPlayers.Add(new CustomLobbyPlayer
             {
                 PlayerId = player.PlayerId,
                 PlayerName = player.PlayerName,
@@ -75,6 +75,6 @@ public class LobbyMerger : Singleton<LobbyMerger>
             });
         }
 
-        return testList;
+        return customLobbyPlayers;
     }
 }
