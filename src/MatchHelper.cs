@@ -132,19 +132,19 @@ public class MatchHelper : Singleton<MatchHelper>
         var rooms = new List<string> { "1" };
         var playerData = new List<PlayerTeamData>();
 
-        foreach (var localPlayers in team.PlayerList)
+        foreach (var lobbyPlayer in team.PlayerList)
         {
             var data = new PlayerTeamData
             {
-                SteamId = localPlayers.SteamId,
+                SteamId = lobbyPlayer.SteamId,
                 Team = 0,
-                Role = localPlayers.Type,
-                NickName = localPlayers.PlayerName,
-                Runes = localPlayers.Runes.Select(x => x.ID).ToList()
+                Role = lobbyPlayer.Type,
+                NickName = lobbyPlayer.PlayerName,
+                Runes = lobbyPlayer.Runes.Select(x => x.ID).ToList()
             };
             playerData.Add(data);
 
-            localPlayers.NetworkGameGuid = uniqueGameName;
+            lobbyPlayer.NetworkGameGuid = uniqueGameName;
         }
 
         //Генерация фейк имен для ботов
