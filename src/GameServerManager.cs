@@ -37,7 +37,7 @@ public class GameServerManager : Singleton<GameServerManager>
 
         if (GameNetworkManager.Instance.CurrentGame.GAME_TYPE == "PVE")
         {
-            Singleton<CPUGameHelper>.Instance.Init(1, GameNetworkManager.Instance.CurrentGame.DIFFICULTY);
+            Singleton<CPUGameHelper>.Instance.Init(TeamEnum.Team2, GameNetworkManager.Instance.CurrentGame.DIFFICULTY);
         }
 
         InvokeRepeating(nameof(CountDownCoolDown), 1, 1);

@@ -137,7 +137,7 @@ public class MatchHelper : Singleton<MatchHelper>
             var data = new PlayerTeamData
             {
                 SteamId = lobbyPlayer.SteamId,
-                Team = 0,
+                Team = Teams.PLAYER,
                 Role = lobbyPlayer.Type,
                 NickName = lobbyPlayer.PlayerName,
                 Runes = lobbyPlayer.Runes.Select(x => x.ID).ToList()
@@ -167,7 +167,7 @@ public class MatchHelper : Singleton<MatchHelper>
             var fakePlayer = new PlayerTeamData
             {
                 SteamId = "0",
-                Team = 1,
+                Team = TeamEnum.Team2,
                 Role = botTypes[index],
                 NickName = fakeName,
                 Runes = new List<int>()
