@@ -144,11 +144,11 @@ public class SurrenderHelper : Singleton<SurrenderHelper>
 
     public void CheckResult(int team)
     {
-        int _surrenderList = Votes[team].Votes.Where(x => x.Choice == 1).Count();
+        int surrenderCount = Votes[team].Votes.Where(x => x.Choice == 1).Count();
         // This uses integer division, so with 3 players required is 1: 2 surrender votes win, and
         // anything less (a defence vote or a silent teammate) refuses.
         int requiredCount = FindObjectsOfType<Player>().Count(x => x.Team == team) / 2;
-        if (_surrenderList > requiredCount)
+        if (surrenderCount > requiredCount)
         {
             TeamHelper.GetCastle(team).OnDead();
         }
