@@ -25,9 +25,9 @@ public class QueuePanel : MonoBehaviour
 
     public void AddToQueue(UnitTypes type, bool wrong = false)
     {
-        SoldierPanel _soldierPanel = Instantiate(this._soldierPanel, transform).GetComponent<SoldierPanel>();
-        soldierPanels.Add(_soldierPanel);
-        _soldierPanel.Init(type, wrong);
+        SoldierPanel soldierPanel = Instantiate(_soldierPanel, transform).GetComponent<SoldierPanel>();
+        soldierPanels.Add(soldierPanel);
+        soldierPanel.Init(type, wrong);
         // Every add re-runs NextInLine on the head. That is harmless because NextInLine runs only
         // once per panel.
         UpdateNext();
