@@ -81,13 +81,11 @@ public class GamePlayer : Player
             NameLabel labelText;
             if (message.Type == PlayerType.Commander)
             {
-                int team = Singleton<SettingsHelper>.Instance.PlayerRoleLayers[Team].ToLayer();
-                gameObject.layer = team;
+                gameObject.layer = Singleton<SettingsHelper>.Instance.PlayerRoleLayers[Team].ToLayer();
             }
             else
             {
-                int team = Singleton<SettingsHelper>.Instance.PlayerRoleLayers.Last().ToLayer();
-                gameObject.layer = team;
+                gameObject.layer = Singleton<SettingsHelper>.Instance.PlayerRoleLayers.Last().ToLayer();
             }
             
             castle.HideOfflineSlot(Type);
@@ -117,8 +115,7 @@ public class GamePlayer : Player
     }
     public GameObject SetActor(GameObject go)
     {
-        GameObject item = Instantiate(go, transform);
-        return item;
+        return Instantiate(go, transform);
     }
 
     [Command]

@@ -42,10 +42,10 @@ public class LobbyHelper : Singleton<LobbyHelper>
 
             if (team != null)
             {
-                var isTeamMember = team.Seats.FirstOrDefault(x => x.PlayerId == player.PlayerId);
+                var seat = team.Seats.FirstOrDefault(x => x.PlayerId == player.PlayerId);
 
-                isTeamMember.IsSeating = false;
-                isTeamMember.PlayerId = null;
+                seat.IsSeating = false;
+                seat.PlayerId = null;
 
                 foreach (var teamPlayer in team.PlayerList)
                 {
@@ -150,9 +150,9 @@ public class LobbyHelper : Singleton<LobbyHelper>
         if (usersInSameTeam.Count == 1)
         {
             // New Team
-            var team2 = LobbyRoomHelper.CreateAndAdd(1, data.TeamId, usersInSameTeam);
+            var newTeam = LobbyRoomHelper.CreateAndAdd(1, data.TeamId, usersInSameTeam);
 
-            var seat = team2.Seats.FirstOrDefault(x => x.IsSeating == false);
+            var seat = newTeam.Seats.FirstOrDefault(x => x.IsSeating == false);
 
             seat.IsSeating = true;
 

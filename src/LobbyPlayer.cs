@@ -166,8 +166,8 @@ public class LobbyPlayer : NetworkBehaviour
     {
         NetworkClient.Disconnect();
         Singleton<CPlayerHelper>.Instance.Player.TeamId = null; // signs in again into a party of its own
-        var cnns = GameObject.FindGameObjectsWithTag("Scripts").ToList();
-        foreach (var o in cnns)
+        var scriptObjects = GameObject.FindGameObjectsWithTag("Scripts").ToList();
+        foreach (var o in scriptObjects)
         {
             Destroy(o);
         }
@@ -476,8 +476,8 @@ public class LobbyPlayer : NetworkBehaviour
         {
             _activeGameType = GameTypes.PVE;
             team.GameType = _activeGameType;
-            var room = Random.Range(-3, -1);
-            Singleton<MatchHelper>.Instance.SetCpuGame(this, team, team.GameType,room);
+            var difficulty = Random.Range(-3, -1);
+            Singleton<MatchHelper>.Instance.SetCpuGame(this, team, team.GameType,difficulty);
             CancelInvoke(nameof(LookForPVPRoutine));
             return;
         }
