@@ -67,8 +67,8 @@ public class EventManager : Singleton<EventManager> {
             if (data != null) {
                 // Data must be a T; any other type throws InvalidCastException and stops the
                 // remaining handlers.
-                var evenType = (T) data;
-                gameAction.Action?.Invoke(evenType);
+                var eventData = (T) data;
+                gameAction.Action?.Invoke(eventData);
             } else {
                 // Null data invokes handlers with default(T), for example 0 for int.
                 gameAction.Action?.Invoke(default);
@@ -148,8 +148,8 @@ public class EventManager : Singleton<EventManager> {
                                                     .ToList() ) 
         {
             if (data != null) {
-                var evenType = (T) data;
-                gameAction.Action?.Invoke(evenType);
+                var eventData = (T) data;
+                gameAction.Action?.Invoke(eventData);
             } else {
                 gameAction.Action?.Invoke(default);
             }
@@ -164,8 +164,8 @@ public class EventManager : Singleton<EventManager> {
                                              .ToList() ) 
         {
             if (data != null) {
-                var evenType = (T) data;
-                gameAction.Action?.Invoke(evenType);
+                var eventData = (T) data;
+                gameAction.Action?.Invoke(eventData);
             } else {
                 gameAction.Action?.Invoke(default);
             }
