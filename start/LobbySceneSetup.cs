@@ -13,17 +13,6 @@ using UnityEngine.UI;
 namespace Start
 {
     /// <summary>
-    /// The lobby's two roles. The lobby server is started at boot as its deployment starts it: lobby.json
-    /// beside it in the working folder, its scene's LobbyNetworkManager (IsClient false) with the server
-    /// helpers, kept across the client's scene loads (DontDestroyOnLoad) as its own process would be.
-    /// LobbyScene is the player's side: the client LobbyNetworkManager (IsClient true), the lobby UI,
-    /// the party slots and the client helpers, with the values its inspector would hold.
-    /// Where the code keeps one instance per process (LobbyNetworkManager.Instance, Singleton&lt;T&gt;,
-    /// WebApi, EventManager) the order of creation decides: the server is made at boot, the client
-    /// later in LobbyScene, so LobbyNetworkManager.Instance is the client's manager (the invite's
-    /// ForInvite belongs to it), and the server helpers and the client helpers are of distinct types.
-    /// </summary>
-    /// <summary>
     /// The player's pointer on the lobby's screen (the start's device, as `click` is): a typed
     /// `click Pointer.Click Name` clicks the shown button or toggle of that name, `click Pointer.Set
     /// Name value` drags that slider or picks that dropdown entry, `click Pointer.Rune id` clicks the rune button showing that rune.
@@ -84,6 +73,17 @@ namespace Start
         }
     }
 
+    /// <summary>
+    /// The lobby's two roles. The lobby server is started at boot as its deployment starts it: lobby.json
+    /// beside it in the working folder, its scene's LobbyNetworkManager (IsClient false) with the server
+    /// helpers, kept across the client's scene loads (DontDestroyOnLoad) as its own process would be.
+    /// LobbyScene is the player's side: the client LobbyNetworkManager (IsClient true), the lobby UI,
+    /// the party slots and the client helpers, with the values its inspector would hold.
+    /// Where the code keeps one instance per process (LobbyNetworkManager.Instance, Singleton&lt;T&gt;,
+    /// WebApi, EventManager) the order of creation decides: the server is made at boot, the client
+    /// later in LobbyScene, so LobbyNetworkManager.Instance is the client's manager (the invite's
+    /// ForInvite belongs to it), and the server helpers and the client helpers are of distinct types.
+    /// </summary>
     public static class LobbySceneSetup
     {
         public const int Seats = 4;
