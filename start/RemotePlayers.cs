@@ -12,7 +12,7 @@ using UnityEngine;
 namespace Start
 {
     /// <summary>
-    /// Other players' machines, for the jobs that need more players than this process's one: `join Name [own]`
+    /// Other players' machines, for the sessions that need more players than this process's one: `join Name [own]`
     /// signs a player in to the backend with a Steam id of its own (into the local player's party, as an
     /// accepted invite would, or with `own` into a party of its own) and connects its client to the lobby
     /// server, which it tells who it is as the game's client does; `as Name Method [args]` calls a method (a
