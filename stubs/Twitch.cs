@@ -64,7 +64,7 @@ namespace Twitch
         private readonly Dictionary<string, (TwitchToken token, string redirect)> _codes = new Dictionary<string, (TwitchToken, string)>();
         private readonly Dictionary<string, List<ChatClient>> _channels = new Dictionary<string, List<ChatClient>>();
         private readonly object _lock = new object();
-        private static readonly JsonSerializerSettings Kept = new JsonSerializerSettings { PreserveReferencesHandling = PreserveReferencesHandling.Objects };
+        private static readonly JsonSerializerSettings FileSettings = new JsonSerializerSettings { PreserveReferencesHandling = PreserveReferencesHandling.Objects };
         private HttpListener _http;
         private TcpListener _irc;
 
@@ -75,7 +75,7 @@ namespace Twitch
         {
             if (File.Exists("twitch.json"))
             {
-                JsonConvert.PopulateObject(File.ReadAllText("twitch.json"), this, Kept);
+                JsonConvert.PopulateObject(File.ReadAllText("twitch.json"), this, FileSettings);
             }
 
             Url = "http://127.0.0.1:" + httpPort + "/";
@@ -256,7 +256,7 @@ namespace Twitch
             var access = NewKey();
             AccessTokens[access] = grant;
             Console.WriteLine("[twitch] token (" + form["grant_type"] + ") for " + grant.User.Login);
-            File.WriteAllText("twitch.json", JsonConvert.SerializeObject(this, Kept));
+            File.WriteAllText("twitch.json", JsonConvert.SerializeObject(this, FileSettings));
             return (200, new
             {
                 access_token = access,
