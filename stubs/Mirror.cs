@@ -5,10 +5,10 @@
 // Messages sent with NetworkClient.Send reach the handler that the client's server registered; Spawn, Destroy and
 // AddPlayerForConnection act on the objects directly. [Command] methods are direct calls, refused when the calling
 // client does not own the object, and a [SyncVar] is its field. Another machine's client (RemoteClient, the
-// stand-in's own) connects through a connection of its own: a
-// [TargetRpc] addressed to it, and a [ClientRpc] on an object that it observes, reach it instead of running here
-// (Harmony patches the Rpc methods as Mirror's weaver rewrites them). With TeamInterestManagement on a server's
-// manager, a client observes only the objects of its player's team (NetworkTeam), those shown to all and its own.
+// stand-in's own) connects through a connection of its own: a [TargetRpc] addressed to it, and a [ClientRpc] on an
+// object that it observes, reach it instead of running here (Harmony patches the Rpc methods as Mirror's weaver
+// rewrites them). With TeamInterestManagement on a server's manager, a client observes only the objects of its
+// player's team (NetworkTeam), those shown to all and its own.
 //
 // Several servers may listen at once (the lobby server and a match's game server). NetworkServer's static calls act
 // on the server whose code is running (its start, its message handlers, its connect and disconnect callbacks);
