@@ -360,21 +360,7 @@ namespace UnityEngine.UI
 
         public SliderEvent onValueChanged => m_OnValueChanged;
 
-        /// <summary>Changing a bound clamps the value again, which notifies when the value moves.</summary>
-        public float minValue
-        {
-            get { return m_MinValue; }
-            set
-            {
-                if (m_MinValue == value)
-                {
-                    return;
-                }
-                m_MinValue = value;
-                Set(m_Value, true);
-            }
-        }
-
+        /// <summary>Changing the bound clamps the value again, which notifies when the value moves.</summary>
         public float maxValue
         {
             get { return m_MaxValue; }
