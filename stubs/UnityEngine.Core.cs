@@ -1499,8 +1499,6 @@ namespace UnityEngine
             set => rotation = Quaternion.LookRotation(value);
         }
 
-        public Vector3 right => rotation * Vector3.right;
-
         public Vector3 up => rotation * Vector3.up;
 
         public Transform parent
@@ -1920,14 +1918,6 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-
-        public static ScriptableObject CreateInstance(Type type)
-        {
-            var so = (ScriptableObject)Activator.CreateInstance(type, true);
-            so.m_Name = string.Empty;
-            return so;
-        }
     }
 
     /// <summary>Game time, advanced by Engine.Step by Engine.FrameTime times timeScale.</summary>
@@ -1972,8 +1962,6 @@ namespace UnityEngine
         }
 
         public string text => _text;
-
-        public byte[] bytes => System.Text.Encoding.UTF8.GetBytes(_text);
 
         public override string ToString() => _text;
     }
