@@ -95,16 +95,6 @@ namespace UnityEngine
             ProcessDestroys();
         }
 
-        /// <summary>Runs frames for the given span of game time (at FrameTime each).</summary>
-        public static void Run(float seconds)
-        {
-            int frames = (int)Math.Ceiling(seconds / FrameTime - 1e-4);
-            for (int i = 0; i < frames; i++)
-            {
-                Step();
-            }
-        }
-
         /// <summary>Destroys every object (calling OnDisable/OnDestroy), drops pending work and resets time.</summary>
         public static void Reset()
         {
@@ -1499,8 +1489,6 @@ namespace UnityEngine
             set => rotation = Quaternion.LookRotation(value);
         }
 
-        public Vector3 up => rotation * Vector3.up;
-
         public Transform parent
         {
             get => m_Parent;
@@ -1886,18 +1874,6 @@ namespace UnityEngine
         }
 
         public override bool keepWaiting => !_predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            _predicate = predicate;
-        }
-
-        public override bool keepWaiting => _predicate();
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction
