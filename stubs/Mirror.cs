@@ -650,7 +650,6 @@ namespace Mirror
             Name = name;
         }
 
-        public bool Connected => Connection != null;
         public GameObject Player => Connection?.identity != null ? Connection.identity.gameObject : null;
 
         public static RemoteClient Connect(string name, string address, ushort port)
