@@ -328,16 +328,6 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(m_IsOn);
             }
         }
-
-        /// <summary>A press flips the toggle while it is active and interactable.</summary>
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            if (!IsActive() || !IsInteractable())
-            {
-                return;
-            }
-            isOn = !isOn;
-        }
     }
 
     /// <summary>Toggles of which one is on at a time (Toggle.group).</summary>
