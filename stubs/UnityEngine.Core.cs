@@ -95,16 +95,6 @@ namespace UnityEngine
             ProcessDestroys();
         }
 
-        /// <summary>Runs frames for the given span of game time (at FrameTime each).</summary>
-        public static void Run(float seconds)
-        {
-            int frames = (int)Math.Ceiling(seconds / FrameTime - 1e-4);
-            for (int i = 0; i < frames; i++)
-            {
-                Step();
-            }
-        }
-
         /// <summary>Destroys every object (calling OnDisable/OnDestroy), drops pending work and resets time.</summary>
         public static void Reset()
         {
@@ -817,15 +807,6 @@ namespace UnityEngine
             Engine.QueueDestroy(obj, t);
         }
 
-        public static void DestroyImmediate(Object obj)
-        {
-            if (IsNull(obj))
-            {
-                return;
-            }
-            Engine.DestroyNow(obj);
-        }
-
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.m_GameObject;
@@ -1377,8 +1358,6 @@ namespace UnityEngine
             return null;
         }
 
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-
         public static GameObject FindGameObjectWithTag(string tag)
         {
             foreach (GameObject go in Engine.Objects)
@@ -1491,12 +1470,6 @@ namespace UnityEngine
             set => rotation = Quaternion.Euler(value);
         }
 
-        public Vector3 localEulerAngles
-        {
-            get => m_LocalRotation.eulerAngles;
-            set => m_LocalRotation = Quaternion.Euler(value);
-        }
-
         public Vector3 lossyScale
         {
             get
@@ -1516,10 +1489,6 @@ namespace UnityEngine
             set => rotation = Quaternion.LookRotation(value);
         }
 
-        public Vector3 right => rotation * Vector3.right;
-
-        public Vector3 up => rotation * Vector3.up;
-
         public Transform parent
         {
             get => m_Parent;
@@ -1538,8 +1507,6 @@ namespace UnityEngine
                 return t;
             }
         }
-
-        public int childCount => m_Children.Count;
 
         public Transform GetChild(int index) => m_Children[index];
 
@@ -1640,10 +1607,6 @@ namespace UnityEngine
             Vector3 v = Quaternion.Inverse(m_LocalRotation) * (local - m_LocalPosition);
             return new Vector3(Div(v.x, m_LocalScale.x), Div(v.y, m_LocalScale.y), Div(v.z, m_LocalScale.z));
         }
-
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 
         public void LookAt(Transform target) => LookAt(target, Vector3.up);
 
@@ -1913,18 +1876,6 @@ namespace UnityEngine
         public override bool keepWaiting => !_predicate();
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            _predicate = predicate;
-        }
-
-        public override bool keepWaiting => _predicate();
-    }
-
     public sealed class WaitForEndOfFrame : YieldInstruction
     {
     }
@@ -1943,14 +1894,6 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-
-        public static ScriptableObject CreateInstance(Type type)
-        {
-            var so = (ScriptableObject)Activator.CreateInstance(type, true);
-            so.m_Name = string.Empty;
-            return so;
-        }
     }
 
     /// <summary>Game time, advanced by Engine.Step by Engine.FrameTime times timeScale.</summary>
@@ -1995,8 +1938,6 @@ namespace UnityEngine
         }
 
         public string text => _text;
-
-        public byte[] bytes => System.Text.Encoding.UTF8.GetBytes(_text);
 
         public override string ToString() => _text;
     }
@@ -2429,12 +2370,6 @@ namespace UnityEngine
             {
                 Save();
             }
-        }
-
-        public static void DeleteAll()
-        {
-            Values.Clear();
-            Save();
         }
 
         public static void Save()

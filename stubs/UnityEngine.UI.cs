@@ -328,16 +328,6 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(m_IsOn);
             }
         }
-
-        /// <summary>A press flips the toggle while it is active and interactable.</summary>
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            if (!IsActive() || !IsInteractable())
-            {
-                return;
-            }
-            isOn = !isOn;
-        }
     }
 
     /// <summary>Toggles of which one is on at a time (Toggle.group).</summary>
@@ -360,21 +350,7 @@ namespace UnityEngine.UI
 
         public SliderEvent onValueChanged => m_OnValueChanged;
 
-        /// <summary>Changing a bound clamps the value again, which notifies when the value moves.</summary>
-        public float minValue
-        {
-            get { return m_MinValue; }
-            set
-            {
-                if (m_MinValue == value)
-                {
-                    return;
-                }
-                m_MinValue = value;
-                Set(m_Value, true);
-            }
-        }
-
+        /// <summary>Changing the bound clamps the value again, which notifies when the value moves.</summary>
         public float maxValue
         {
             get { return m_MaxValue; }
